@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using Mimedor.BralaVo.Agent.Persistence.Model.Common;
+
+namespace Mimedor.BralaVo.Agent.Persistence.Model.Module;
+
+/// <summary>
+/// Supplies the designers, designer settings and packages an installed add-on contributes, looked
+/// up per target designer or by id.
+/// </summary>
+public interface IInstalledModule
+{
+    IEnumerable<ApplicationDesignerPersistable> GetDesignersForInstallation();
+    /// <summary>
+    /// The parameter is a designer model despite its name, not an id string.
+    /// </summary>
+    IEnumerable<DesignerSettingsPersistable> GetDesignerSettingsForInstallation(ApplicationDesignerPersistable targetDesignerId);
+    IEnumerable<PackageModelPersistable> GetPackagesForInstallation(ApplicationDesignerPersistable targetDesignerId);
+
+    DesignerSettingsPersistable GetDesignerSetting(string settingsId);
+
+    PackageModelPersistable GetPackage(string packageId);
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace Mimedor.BralaVo.Agent.Persistence.Serialization
+{
+    /// <summary>
+    /// Options to customize serialized XML artifacts.
+    /// </summary>
+    [Flags]
+    public enum SerializationOptions
+    {
+        /// <summary>
+        /// Zero keeps the default output; combine flags with bitwise OR.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        /// Serializes the XML without any namespaces making it smaller. This will break any reference to
+        /// any namespace-qualified elements.
+        /// </summary>
+        WithoutNamespaces = 1 << 0
+    }
+}
