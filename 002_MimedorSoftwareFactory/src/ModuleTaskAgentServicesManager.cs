@@ -37,6 +37,7 @@ using Unity.RegistrationByConvention;
 using MetadataManager = Mimedor.SoftwareFactory.Engine.Metadata.MetadataManager;
 using IFileSystem = Mimedor.Engine.IFileSystem;
 using InstalledModuleManager = Mimedor.BralaVo.Agent.Services.Services.InstalledModuleManager;
+using Logging = Mimedor.Utils.Logging;
 
 namespace Mimedor.SoftwareFactory
 {
@@ -50,7 +51,7 @@ namespace Mimedor.SoftwareFactory
         {
             // Logging.Log is used without null checks further down, so construction stops here
             // before any service is registered if logging is not set up.
-            if (Logging.Log == null)
+            if (Logging.Log.Tracing == null)
             {
                 throw new Exception();
             }

@@ -13,6 +13,7 @@ using Mimedor.SoftwareFactory.Configuration;
 using Mimedor.SoftwareFactory.SharedMessaging;
 using Mimedor.Utils;
 using Path = Mimedor.BralaVo.CrossPlatform.IO.Path;
+using Logging = Mimedor.Utils.Logging;
 
 namespace Mimedor.SoftwareFactory
 {
@@ -38,7 +39,7 @@ namespace Mimedor.SoftwareFactory
 
             // Tracing is set before the try block so the failure messages in the catch are routed
             // through it.
-            Logging.SetTracing(tracing);
+            Logging.Log.SetTracing(tracing);
             try
             {
                 var executionContextData = client.SendAndWait<ModuleTaskExecutionContextResponse>(new ModuleTaskExecutionContextRequest());

@@ -34,6 +34,7 @@ using Mimedor.SoftwareFactory.Modules;
 using Mimedor.Utils;
 using Unity;
 using Unity.Lifetime;
+using Logging = Mimedor.Utils.Logging;
 
 namespace Mimedor.SoftwareFactory
 {
@@ -52,9 +53,8 @@ namespace Mimedor.SoftwareFactory
         /// </summary>
         private SoftwareFactoryServicesManager(ExecutionContext executionContext, IReadOnlyDictionary<Assembly, IMimedorModule> assemblyModuleMap)
         {
-            // Reading Logging.Log forces its static setup to run; construction stops here if no
-            // logger is available.
-            if (Logging.Log == null)
+            // Construction stops here if no tracing has been set on Logging.Log.
+            if (Logging.Log.Tracing == null)
             {
                 // To ensure that Logging.Log static class is initialized before we proceed.
                 throw new Exception();

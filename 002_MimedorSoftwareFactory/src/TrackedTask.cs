@@ -6,6 +6,7 @@ using Mimedor.Exceptions;
 using Mimedor.BralaVo.Common.Exceptions;
 using Mimedor.SoftwareFactory.SharedMessaging;
 using Mimedor.Utils;
+using Logging = Mimedor.Utils.Logging;
 
 namespace Mimedor.SoftwareFactory;
 

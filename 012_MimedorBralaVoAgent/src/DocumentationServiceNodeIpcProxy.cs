@@ -6,8 +6,8 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
-using IDocumentationService = Mimedor.BralaVo.Agent.Contracts.IDocumentationService;
-using DocumentationTopicDTO = Mimedor.BralaVo.Agent.Contracts.DocumentationService.DocumentationTopicDTO;
+using IDocumentationService = Mimedor.BralaVo.Agent.IDocumentationService;
+using DocumentationTopicDTO = Mimedor.BralaVo.Agent.Contracts.DocumentationService.DocumentationTopicDto;
 
 using Newtonsoft.Json;
 using Unity;

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
-using IFileWatcherService = Mimedor.BralaVo.Agent.Contracts.IFileWatcherService;
+using IFileWatcherService = Mimedor.BralaVo.Agent.IFileWatcherService;
 using SubscribePackageDTO = Mimedor.BralaVo.Agent.Contracts.FileWatcherService.SubscribePackageDTO;
 using UnsubscribeDTO = Mimedor.BralaVo.Agent.Contracts.FileWatcherService.UnsubscribeDTO;
 using SubscribeToMetadataFileCorrelationsDTO = Mimedor.BralaVo.Agent.Contracts.FileWatcherService.SubscribeToMetadataFileCorrelationsDTO;

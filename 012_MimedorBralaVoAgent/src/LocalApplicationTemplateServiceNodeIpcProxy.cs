@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Mimedor.BralaVo.Agent.Contracts;
 using Mimedor.BralaVo.Agent.NodeIpcProxies;
-using Mimedor.BralaVo.Agent.Pooling;
-using Mimedor.BralaVo.Agent.Sidecars;
 using Mimedor.BralaVo.Agent.Unity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Mimedor.BralaVo.CrossCutting;
 using System.Threading;
-using Mimedor.BralaVo.Agent.PackageManager;
-using Mimedor.BralaVo.Agent.ContextImpl;
 using System;
 using Mimedor.BralaVo.Agent.Contracts;
 using Mimedor.BralaVo.Agent.Contracts.LocalPackageManagerService;

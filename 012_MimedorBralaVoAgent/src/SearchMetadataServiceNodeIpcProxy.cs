@@ -66,7 +66,7 @@ namespace Mimedor.BralaVo.Agent
         {
             // Position 0 is the search term; an empty parameter array throws here.
             var result = await _appService.SearchMetadata(
-                searchTerm: Deserialize<string>(methodParameters[0]),
+                searchText: Deserialize<string>(methodParameters[0]),
                 cancellationToken: cancellationToken);
 
 
@@ -94,11 +94,11 @@ namespace Mimedor.BralaVo.Agent
             string[] methodParameters,
             System.Threading.CancellationToken cancellationToken)
         {
-            // Position 0 is elementId and position 1 is searchTerm; fewer than two parameters
+            // Position 0 is typeId and position 1 is filterText; fewer than two parameters
             // throws before the service is called.
             var result = await _appService.FindUsagesOfType(
-                elementId: Deserialize<string>(methodParameters[0]),
-                searchTerm: Deserialize<string>(methodParameters[1]),
+                typeId: Deserialize<string>(methodParameters[0]),
+                filterText: Deserialize<string>(methodParameters[1]),
                 cancellationToken: cancellationToken);
 
 

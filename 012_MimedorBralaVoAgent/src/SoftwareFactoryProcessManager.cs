@@ -12,6 +12,10 @@ using Mimedor.SoftwareFactory.SharedMessaging;
 using AcknowledgePromptAttachDebugger = Mimedor.BralaVo.Agent.Events.AcknowledgePromptAttachDebugger;
 using ChangeConfirmation = Mimedor.BralaVo.Agent.Events.ChangeConfirmation;
 using ConfirmFileChangesMessage = Mimedor.BralaVo.Agent.Events.ConfirmFileChangesMessage;
+using ElementErrorMessage = Mimedor.SoftwareFactory.SharedMessaging.ElementErrorMessage;
+using TaskCompletedMessage = Mimedor.SoftwareFactory.SharedMessaging.TaskCompletedMessage;
+using TaskSkippedMessage = Mimedor.SoftwareFactory.SharedMessaging.TaskSkippedMessage;
+using TaskStartedMessage = Mimedor.SoftwareFactory.SharedMessaging.TaskStartedMessage;
 
 namespace Mimedor.BralaVo.Agent;
 

@@ -10,7 +10,6 @@ using Mimedor.BralaVo.Agent.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Unity;
-using Mimedor.BralaVo.Agent.Api;
 using Mimedor.Utils;
 
 #nullable enable

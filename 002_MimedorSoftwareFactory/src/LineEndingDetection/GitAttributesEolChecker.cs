@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Logging = Mimedor.Utils.Logging;
 
 namespace Mimedor.SoftwareFactory.LineEndingDetection;
 

@@ -60,7 +60,7 @@ namespace Mimedor.SoftwareFactory.Modules
                 throw new InvalidOperationException("Not supported during SF execution");
             }
 
-            public Task RunVersionChangeMigrations(string applicationId, IReadOnlyCollection<(string moduleid, string oldVersion, string newVersion)> modules)
+            public Task RunVersionChangeMigrations(string applicationId, IReadOnlyCollection<(string moduleId, string fromVersion, string toVersion)> modules)
             {
                 throw new InvalidOperationException("Not supported during SF execution");
             }

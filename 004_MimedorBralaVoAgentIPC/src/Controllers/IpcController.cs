@@ -53,7 +53,7 @@ public class IpcController : ControllerBase
                 });
             _ipcEventAggregatorInitialized = true;
             
-            Mimedor.Utils.Logging.SetTracing(new ConsoleMessagingTracer(IpcBridgingEventAggregator.Instance));
+            Mimedor.Utils.Logging.Log.SetTracing(new ConsoleMessagingTracer(IpcBridgingEventAggregator.Instance));
         }
     }
 

@@ -15,6 +15,7 @@ using Mimedor.Persistence;
 using Mimedor.BralaVo.Agent.Persistence.Events;
 using System.Xml.Serialization;
 using Path = Mimedor.BralaVo.CrossPlatform.IO.Path;
+using IconType = Mimedor.BralaVo.Common.Types.IconType;
 
 namespace Mimedor.BralaVo.Agent.Persistence.Model
 {

@@ -17,6 +17,12 @@ namespace Mimedor.BralaVo.Agent.Persistence.Serialization
         /// Serializes the XML without any namespaces making it smaller. This will break any reference to
         /// any namespace-qualified elements.
         /// </summary>
-        WithoutNamespaces = 1 << 0
+        WithoutNamespaces = 1 << 0,
+
+        /// <summary>
+        /// Keeps every part of the object inside the one serialized document, as the packager needs
+        /// for the spec it hashes and stores; this serializer writes no part to a separate file.
+        /// </summary>
+        SuppressOutOfBandFileExtraction = 1 << 1
     }
 }

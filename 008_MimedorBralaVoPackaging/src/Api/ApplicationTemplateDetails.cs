@@ -129,7 +129,7 @@ namespace Mimedor.BralaVo.Packaging.Api
                         modules: c.Modules?.Select(m =>
                         {
                             return new ApplicationTemplateDetails_ComponentModule(
-                                moduleId: m.Id,
+                                id: m.Id,
                                 version: m.Version,
                                 installationSettings: new ApplicationTemplateDetails_ComponentModule_InstallationSettings(
                                     enableFactoryExtensions: m.EnableFactoryExtensions,
@@ -171,9 +171,8 @@ namespace Mimedor.BralaVo.Packaging.Api
 
                 if (outputLocation.StartsWith("../../"))
                 {
-                    // Example: "../../src" becomes "${application.name}src", with no separator
-                    // added.
-                    return "${application.name}" + outputLocation.Substring("../../".Length);
+                    // Example: "../../src" becomes "${application.name}/src".
+                    return "${application.name}" + outputLocation.Substring("../..".Length);
                 }
 
                 return outputLocation;

@@ -10,10 +10,8 @@ using System.Net.Http.Formatting;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
-using Mimedor.BralaVo.Packager.Api.VersionService;
 using Mimedor.BralaVo.Packaging.Application.Contracts;
 using Mimedor.BralaVo.Packaging.Services;
-using Mimedor.BralaVo.Packaging.Services.Exceptions;
 using Mimedor.Utils.Logging;
 using NuGet.Versioning;
 
@@ -82,7 +80,7 @@ public class HttpClientService : IHttpClientService
                 // HttpRequestMessage cannot be sent twice.
                 var request = new HttpRequestMessage(HttpMethod.Post, requestUri)
                 {
-                    Content = new ObjectContent<T>(value, new JsonMediaTypeFormatter(), null)
+                    Content = new ObjectContent<T>(value, new JsonMediaTypeFormatter(), (string)null)
                 };
 
                 // Accept is reset inside the loop, so with no interceptors no Accept header is set

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Mimedor.Utils;
+using Logging = Mimedor.Utils.Logging;
 
 namespace Mimedor.BralaVo.Packaging.HttpClients
 {

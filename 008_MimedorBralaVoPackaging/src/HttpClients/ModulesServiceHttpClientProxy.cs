@@ -155,22 +155,22 @@ namespace Mimedor.BralaVo.Packaging.HttpClients
                         // On a false result from the artifact URL the legacy endpoint is tried,
                         // writing into the same stream.
                         if (await _httpClientService.DownloadFileAsync(
-                            requestUri: fullRequestUri,
+                            url: fullRequestUri,
                             destinationStream: destinationStream,
                             onProgress: onProgress,
-                            outdatedServerNoticeLevel: OutdatedServerNoticeLevel.Warning,
-                            cacheEnabled: true,
+                            noticeLevel: OutdatedServerNoticeLevel.Warning,
+                            isForModules: true,
                             cancellationToken: innerCancellationToken))
                         {
                             return true;
                         }
 
                         return await _httpClientService.DownloadFileAsync(
-                            requestUri: legacyUri,
+                            url: legacyUri,
                             destinationStream: destinationStream,
                             onProgress: onProgress,
-                            outdatedServerNoticeLevel: OutdatedServerNoticeLevel.None,
-                            cacheEnabled: true,
+                            noticeLevel: OutdatedServerNoticeLevel.None,
+                            isForModules: true,
                             cancellationToken: innerCancellationToken);
                     });
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Mimedor.BralaVo.CrossCutting;
 using Mimedor.BralaVo.CrossPlatform.IO;
+using Path = Mimedor.BralaVo.CrossPlatform.IO.Path;
 
 public class PackAll
 {

@@ -1,6 +1,8 @@
+using System.IO;
 using System.IO.Compression;
 using Mimedor.BralaVo.CrossCutting;
 using Mimedor.BralaVo.CrossPlatform.IO;
+using Path = Mimedor.BralaVo.CrossPlatform.IO.Path;
 
 namespace Mimedor.BralaVo.Packager.Utils;
 

@@ -61,6 +61,7 @@ public class IpcEventHandler :
     public IpcEventHandler(IEventAggregator eventAggregator, ISolutionContext solutionContext)
     {
         _eventAggregator = eventAggregator;
+        _solutionContext = solutionContext;
     }
     
     /// <summary>

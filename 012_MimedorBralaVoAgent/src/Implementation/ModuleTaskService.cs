@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Mimedor.BralaVo.Agent.Contracts.ModuleTaskService;
 using Mimedor.BralaVo.Agent.Implementation.ModuleTaskServiceHandlers;
 using Microsoft.Extensions.DependencyInjection;
  

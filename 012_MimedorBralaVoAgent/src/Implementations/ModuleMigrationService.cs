@@ -52,7 +52,7 @@ public class ModuleMigrationService : IModuleMigrationService
     /// Each tuple moves one module from CurrentVersion to RequiredVersion; modules run one after
     /// another in the order given.
     /// </summary>
-    public async Task RunVersionChangeMigrations(string applicationId, IReadOnlyCollection<(string ModuleId, string CurrentVersion, string RequiredVersion)> modules)
+    public async Task RunVersionChangeMigrations(string applicationId, IReadOnlyCollection<(string moduleId, string fromVersion, string toVersion)> modules)
     {
         if (modules.Count == 0)
         {

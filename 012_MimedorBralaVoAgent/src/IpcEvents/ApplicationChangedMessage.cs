@@ -1,6 +1,5 @@
 using Mimedor.BralaVo.Agent.Contracts.ApplicationService;
 using Mimedor.BralaVo.Agent.Events;
-using Mimedor.Util;
 
 namespace Mimedor.BralaVo.Agent.IpcEvents
 {

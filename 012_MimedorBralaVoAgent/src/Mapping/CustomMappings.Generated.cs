@@ -13,7 +13,6 @@ using Mimedor.BralaVo.Agent.Contracts.ApplicationService;
 using Mimedor.BralaVo.Agent.Contracts.SolutionService;
 using Mimedor.BralaVo.Agent.Contracts.LocalApplicationTemplateService;
 using Mimedor.BralaVo.Agent.Contracts.LocalPackageManagerService;
-using Mimedor.BralaVo.Agent.Contracts.LocalPackageService;
 using Mimedor.BralaVo.Agent.Contracts.LocalSamplesService;
 using Mimedor.BralaVo.Packaging.Api;
 using Mimedor.BralaVo.Agent.Persistence.Model.Configuration;

@@ -70,6 +70,7 @@ public class UnityConfig
         // Convention registrations come first so the explicit registrations below override any
         // matching-interface mapping they produced.
         LoadConventions(container);
+        container.SetupDomainPublishing();
 
         LoadGeneratedRegistrations(container);
         LoadCustom(container);
@@ -96,7 +97,7 @@ public class UnityConfig
         container.RegisterType<IEventPublishingFileWatcher, EventPublishingFileWatcher>(new ContainerControlledLifetimeManager());
         container.RegisterType<IAssetRepositoryFileWatcher, AssetRepositoryFileWatcher>(new ContainerControlledLifetimeManager());
         container.RegisterType<IFastSearchService, FastSearchService>(new ContainerControlledLifetimeManager());
-        container.RegisterType<IModulesService, ModulesServiceHttpClientProxy>();
+        container.RegisterFactory<IModulesService>(c => new ModulesServiceHttpClientProxy(c.Resolve<ApplicationSettings>().ServerAddress, c.Resolve<IHttpClientService>(), c.Resolve<IModuleServerHelper>()));
 
         // This unnamed registration replaces the singleton set up in SetupDomainPublishing, so
         // DomainPublisher gets a dispatcher whose lifetime comes from this registration instead.

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.Json;
 using Mimedor.Utils;
 using JetBrains.Rider.PathLocator;
+using Logging = Mimedor.Utils.Logging;
 
 namespace Mimedor.BralaVo.IdeIntegration.Rider;
 

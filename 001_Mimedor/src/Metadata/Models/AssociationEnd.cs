@@ -5,11 +5,10 @@ using Mimedor.BralaVo.Agent.Persistence.Dsl;
 using Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler;
 using Mimedor.BralaVo.Agent.Persistence.Model;
 using Mimedor.BralaVo.Agent.Persistence.Model.Common;
-using Mimedor.BralaVo.Agent.Persistence.Model.Modeler;
 
 namespace Mimedor.Metadata.Models;
 
-public class AssociationEnd : IAssociationEnd
+public class AssociationEnd : IAssociationEnd, IMutableElement
 {
     private readonly AssociationEndPersistable _model;
     private readonly PackageLoader _loader;
@@ -192,22 +191,22 @@ public class AssociationEnd : IAssociationEnd
 
     public void SortChildren()
     {
-        // A null option sorts the same as Default and Order; an unknown value throws.
+        // A null option sorts the same as Manually and SortByTypeThenManually; an unknown value throws.
         switch (_model.SortChildren)
         {
             case null:
-            case SortChildrenOptions.Default:
-            case SortChildrenOptions.Order:
+            case SortChildrenOptions.Manually:
+            case SortChildrenOptions.SortByTypeThenManually:
                 // Subtraction compares by Order; values far enough apart to overflow int would
                 // sort wrongly.
                 _childElements.Sort((x, y) => x.Order - y.Order);
                 break;
-            case SortChildrenOptions.Type:
+            case SortChildrenOptions.SortByTypeAndName:
                 _childElements = _childElements.OrderBy(x => x.SpecializationType)
                     .ThenBy(x => x.Name)
                     .ToList();
                 break;
-            case SortChildrenOptions.Name:
+            case SortChildrenOptions.SortByName:
                 _childElements = _childElements.OrderBy(x => x.Name).ToList();
                 break;
             default:

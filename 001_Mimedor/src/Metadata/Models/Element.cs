@@ -11,7 +11,7 @@ using Mimedor.BralaVo.Agent.Persistence.Model.Visual;
 
 namespace Mimedor.Metadata.Models
 {
-    public class Element : IElement
+    public class Element : IMutableElement
     {
         private readonly ElementPersistable _model;
         private readonly PackageLoader _loader;
@@ -238,25 +238,25 @@ namespace Mimedor.Metadata.Models
 
         public void SortChildren()
         {
-            // A null option sorts the same way as NoSorting: by the stored Order of each child, so
-            // NoSorting keeps the saved order.
+            // A null option sorts the same way as Manually: by the stored Order of each child, so
+            // Manually keeps the saved order.
             switch (_model.SortChildren)
             {
-                case SortChildrenOptions.NoSorting:
+                case SortChildrenOptions.Manually:
                 case null:
                     // Subtraction is safe here only while Order values stay small; values near int
                     // limits would overflow and give a wrong sign.
                     _childElements.Sort((x, y) => x.Order - y.Order);
                     break;
-                case SortChildrenOptions.Default:
+                case SortChildrenOptions.SortByTypeThenManually:
                     _childElements.Sort((x, y) => x.Order - y.Order);
                     break;
-                case SortChildrenOptions.TypeThenName:
+                case SortChildrenOptions.SortByTypeAndName:
                     // The name-based options replace the list with a new one, so any reference
                     // taken to the old ChildElements list goes stale.
                     _childElements = _childElements.OrderBy(x => x.SpecializationType).ThenBy(x => x.Name).ToList();
                     break;
-                case SortChildrenOptions.Name:
+                case SortChildrenOptions.SortByName:
                     _childElements = _childElements.OrderBy(x => x.Name).ToList();
                     break;
                 default:

@@ -68,19 +68,19 @@ namespace Mimedor.Metadata.Models
                 {
                     switch (_model.SortChildren)
                     {
-                        // ByOrderReversed sorts in the same ascending order as ByOrder.
-                        case SortChildrenOptions.ByOrder:
-                        case SortChildrenOptions.ByOrderReversed:
+                        // SortByTypeThenManually sorts in the same ascending order as Manually.
+                        case SortChildrenOptions.Manually:
+                        case SortChildrenOptions.SortByTypeThenManually:
                             _childElements = _childElements.OrderBy(x => x.Order).ToList();
                             break;
-                        case SortChildrenOptions.ByAssemblyInfo:
+                        case SortChildrenOptions.SortByTypeAndName:
                             // Sorted by specialization type first and then by name, so elements of
                             // the same kind stay grouped.
                             _childElements = _childElements.OrderBy(x => x.SpecializationType)
                                 .ThenBy(x => x.Name)
                                 .ToList();
                             break;
-                        case SortChildrenOptions.ByNameAscending:
+                        case SortChildrenOptions.SortByName:
                             _childElements = _childElements.OrderBy(x => x.Name).ToList();
                             break;
                         default:
@@ -409,7 +409,7 @@ namespace Mimedor.Metadata.Models
                             // error.
                             var prop = !string.IsNullOrWhiteSpace(value) ? JsonConvert.DeserializeObject<IconModelPersistable>(value) : null;
 
-                            return new StereotypeProperty<IIconModel>(propertyDefinition, property, prop != null ? new IconModel(prop.Type, prop.Source) : null);
+                            return new StereotypeProperty<IIconModel>(propertyDefinition, property, prop != null ? new IconModel((IconType)prop.Type, prop.Source) : null);
                         }))(),
                     StereotypePropertyControlType.List => new StereotypeProperty<IStereotype[]>(propertyDefinition, property, () =>
                     {
@@ -451,7 +451,7 @@ namespace Mimedor.Metadata.Models
             _loader = loader;
             Id = model.Id;
             // Assumes the persisted model always carries an icon; a null Icon throws here.
-            Icon = new IconModel(model.Icon.Type, model.Icon.Source);
+            Icon = new IconModel((IconType)model.Icon.Type, model.Icon.Source);
             // The parent folder is optional, so TryLookupElement may leave ParentElement null.
             ParentElement = loader.TryLookupElement(model.ParentFolderId);
             Properties = model.Properties.Select(x => new StereotypePropertyDefinition(x)).ToList<IStereotypePropertyDefinition>();

@@ -17,8 +17,8 @@ namespace Mimedor.Metadata.Models
             Hint = model.Hint;
             Name = model.Name;
             // Value throws if ControlType or OptionsSource is null in the persisted model.
-            ControlType = model.ControlType.Value;
-            OptionsSource = model.OptionsSource.Value;
+            ControlType = (StereotypePropertyControlType)model.ControlType.Value;
+            OptionsSource = (StereotypePropertyOptionsSource)model.OptionsSource.Value;
             DefaultValue = model.DefaultValue;
             Placeholder = model.Placeholder;
             ValueOptions = model.ValueOptions;

@@ -2,6 +2,7 @@ using Mimedor.Engine;
 using Mimedor.BralaVo.Agent.Persistence;
 using Mimedor.BralaVo.CrossCutting;
 using Mimedor.BralaVo.CrossPlatform.IO;
+using Path = Mimedor.BralaVo.CrossPlatform.IO.Path;
 using Mimedor.SoftwareFactory.Helpers;
 using Mimedor.SoftwareFactory.SharedMessaging;
 using System;

@@ -22,6 +22,7 @@ using Mimedor.SoftwareFactory.Templates.Outputs;
 using Mimedor.Templates;
 using Mimedor.Utils;
 using IOutputCache = Mimedor.Engine.IOutputCache;
+using Logging = Mimedor.Utils.Logging;
 
 namespace Mimedor.SoftwareFactory.Engine.Runtime
 {

@@ -67,9 +67,9 @@ namespace Mimedor.BralaVo.Packaging.Services.ApplicationTemplates
                     .Skip((pagingCriteria.PageNumber - 1) * pagingCriteria.PageSize)
                     .Take(pagingCriteria.PageSize)
                     .Select(x => new ApplicationTemplateSearchResult(
-                        id: x.Metadata.Id,
+                        identifier: x.Metadata.Id,
                         version: x.Metadata.Version,
-                        displayName: x.Metadata.DisplayName,
+                        name: x.Metadata.DisplayName,
                         coverImageUrl: x.Metadata.CoverImageUrl?.Src,
                         shortDescription: x.Metadata.ShortDescription,
                         icon: new Icon()

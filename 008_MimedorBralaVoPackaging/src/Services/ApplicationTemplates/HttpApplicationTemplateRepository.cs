@@ -42,9 +42,9 @@ namespace Mimedor.BralaVo.Packaging.Services.ApplicationTemplates
             ApiTemplateType? apiTemplateType = searchCriteria.TemplateType switch
             {
                 null => null,
-                TemplateType.Module => ApiTemplateType.MODULE,
-                TemplateType.Generator => ApiTemplateType.GENERATOR,
-                TemplateType.Application => ApiTemplateType.APPLICATION,
+                TemplateType.ModuleBuilding => ApiTemplateType.ModuleBuilding,
+                TemplateType.SampleSolution => ApiTemplateType.SampleSolution,
+                TemplateType.ApplicationTemplate => ApiTemplateType.ApplicationTemplate,
                 _ => throw new InvalidOperationException($"Unknown template type: {searchCriteria.TemplateType}")
             };
             // The client's own version is sent so the server can apply the compatibility filter.
@@ -54,9 +54,9 @@ namespace Mimedor.BralaVo.Packaging.Services.ApplicationTemplates
                         pageNumber: pagingCriteria.PageNumber,
                         pageSize: pagingCriteria.PageSize),
                     filterCriteria: ApplicationTemplatesFilterCriteriaDto.Create(
-                        searchTerms: searchCriteria.SearchString,
+                        searchString: searchCriteria.SearchString,
                         type: apiTemplateType,
-                        clientVersions: ClientVersion.Version,
+                        clientVersion: ClientVersion.Version,
                         includePrerelease: searchCriteria.IncludePrerelease,
                         includeIncompatible: searchCriteria.IncludeIncompatible)),
                 cancellationToken: cancellationToken);
@@ -70,11 +70,11 @@ namespace Mimedor.BralaVo.Packaging.Services.ApplicationTemplates
                 PageSize = innerResult.PageSize,
                 TotalCount = innerResult.TotalCount,
                 Data = innerResult.Data
-                    .Where(x => !searchCriteria.TemplateType.HasValue || (x.Type == 0 ? ApiTemplateType.MODULE : x.Type) == apiTemplateType)
+                    .Where(x => !searchCriteria.TemplateType.HasValue || (x.Type == 0 ? ApiTemplateType.ModuleBuilding : x.Type) == apiTemplateType)
                     .Select(x => new ApplicationTemplateSearchResult(
-                        id: x.Identifier,
+                        identifier: x.Identifier,
                         version: x.Version,
-                        displayName: x.DisplayName,
+                        name: x.DisplayName,
                         coverImageUrl: x.CoverImageUrl,
                         shortDescription: x.ShortDescription,
                         icon: Icon.FromIconUrl(x.IconUrl),
@@ -112,24 +112,24 @@ namespace Mimedor.BralaVo.Packaging.Services.ApplicationTemplates
             var result = new ApplicationTemplateDetails(
                 type: item.Type switch
                 {
-                    ApiTemplateType.MODULE => TemplateType.Module,
-                    ApiTemplateType.GENERATOR => TemplateType.Generator,
-                    ApiTemplateType.APPLICATION => TemplateType.Application,
+                    ApiTemplateType.ModuleBuilding => TemplateType.ModuleBuilding,
+                    ApiTemplateType.SampleSolution => TemplateType.SampleSolution,
+                    ApiTemplateType.ApplicationTemplate => TemplateType.ApplicationTemplate,
                     _ => throw new ArgumentOutOfRangeException()
                 },
                 identifier: item.Identifier,
                 version: item.Version,
                 displayName: item.DisplayName,
                 coverImageUrl: item.CoverImageUrl,
-                additionalImageUrls: item.AdditionalImageUrls,
+                additionalImages: item.AdditionalImageUrls,
                 longDescription: item.LongDescription,
                 allowRenameApplication: item.AllowRenameApplication,
-                includesSourceCode: item.IncludesSourceCode,
+                includeSourceCode: item.IncludesSourceCode,
                 icon: Icon.FromIconUrl(item.IconUrl),
                 defaults: new ApplicationTemplateDefaults("NewApplication", "${application.name}", false, true, true, true),
                 componentGroups: new List<ApplicationTemplateDetails_ComponentGroup>(),
                 additionalSettings: new List<SettingsGroupPersistable>(),
-                modules: new List<ApplicationTemplateDetails_Module>());
+                minimumDependencyVersions: new List<ApplicationTemplateDetails_Module>());
 
             // When the full archive is included, its defaults, component groups, settings and
             // minimum dependency versions replace the placeholders.

@@ -15,6 +15,7 @@ using Mimedor.BralaVo.Packaging.Services.Common;
 using Mimedor.Utils;
 using Newtonsoft.Json;
 using Path = Mimedor.BralaVo.CrossPlatform.IO.Path;
+using Logging = Mimedor.Utils.Logging;
 
 namespace Mimedor.BralaVo.Packaging.Services.MetadataInstallation
 {
@@ -49,7 +50,7 @@ namespace Mimedor.BralaVo.Packaging.Services.MetadataInstallation
                 .Where(entry => entry.FullName.StartsWith("content/", StringComparison.InvariantCultureIgnoreCase)
                                 && (entry.FullName.EndsWith(".installation.settings", StringComparison.InvariantCultureIgnoreCase)
                                     || entry.FullName.EndsWith(".installation.config", StringComparison.InvariantCultureIgnoreCase)))
-                .Select(entry => ( FileName: entry.FullName.Substring("content/".Length), Settings: Utils.ExtractText(entry) ));
+                .Select(entry => ( FileName: entry.FullName.Substring("content/".Length), Settings: Common.Utils.ExtractText(entry) ));
 
             await Install(application, packageSettings, fieldDictionary, logInfo);
         }
@@ -115,7 +116,7 @@ namespace Mimedor.BralaVo.Packaging.Services.MetadataInstallation
                 .Select(source =>
                 {
                     var fileName = source.FileName;
-                    var settings = Utils.ApplySubstitution(source.Settings, $"File contents: '{fileName}'", fieldDictionary, guidDictionary);
+                    var settings = Common.Utils.ApplySubstitution(source.Settings, $"File contents: '{fileName}'", fieldDictionary, guidDictionary);
                     var metadata = XmlSerializationHelper.LoadFromString<MetadataInstallationSetting>(settings, fileName);
                     // SingleOrDefault throws if the application has two designers with the same
                     // id.

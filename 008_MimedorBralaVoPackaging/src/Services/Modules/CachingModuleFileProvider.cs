@@ -12,10 +12,6 @@ using Mimedor.BralaVo.Agent.Services.Api;
 using Mimedor.BralaVo.Agent.Services.Events;
 using Mimedor.BralaVo.Common.Publishing;
 using Mimedor.BralaVo.Packaging.Api;
-using Mimedor.BralaVo.Packaging.Services.Api;
-using Mimedor.Modelers.Common.Setup;
-using Mimedor.Modelers.Warehouse;
-using Mimedor.Modules.Common;
 using Mimedor.Utils;
 using Mimedor.Utils.Logging;
 
@@ -152,8 +148,8 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                 var moduleKeyName = $"{moduleId}.{version}";
                 var errors = new List<(string, Exception)>();
                 LocalResourceUtils.DeleteDirectoryTree(
-                    directoryPath: Path.Combine(_solutionContext.ModulesRepositoryPath, moduleKeyName),
-                    failures: errors);
+                    folderPath: Path.Combine(_solutionContext.ModulesRepositoryPath, moduleKeyName),
+                    failedDeletes: errors);
 
                 // A failed delete is retried after a short pause; the default of 1 gives two
                 // attempts in total, and with 0 the first failure throws.
@@ -241,9 +237,11 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                     return null;
                 }
 
-                var designers = config.Metadata
-                    .Where(x => x.Src.EndsWith(".designer.config"))
-                    .Select(x => $"designer/{Path.GetFileName(x.Src)}")
+                // The packager records where it placed each designer in the spec's index, for
+                // example "designer/Domain.designer.config" (named after the designer).
+                var designers = config.IndexEntries
+                    .Where(x => x.Type == ModuleIndexEntryType.Designer)
+                    .Select(x => x.Location.Replace('\\', '/'))
                     .ToArray();
 
                 // Only cached content is read here when force-reinstall is off; otherwise designer

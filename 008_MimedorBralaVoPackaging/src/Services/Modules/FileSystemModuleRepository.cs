@@ -113,7 +113,7 @@ public class FileSystemModuleRepository : IModuleRepository
 
         var moduleConfiguration = targetVersion.ModuleConfiguration;
         // The file's local last-write time stands in for a publish date.
-        return Task.FromResult(new ModuleVersionDetails(moduleConfiguration.Id, moduleConfiguration.Version, moduleConfiguration.Description, moduleConfiguration.IconUrl, File.GetLastWriteTime(targetVersion.Path), moduleConfiguration.Authors, moduleConfiguration.ProjectUrl, moduleConfiguration.Tags, moduleConfiguration.ReleaseNotes, moduleConfiguration.SupportedClientVersions, moduleConfiguration.Dependencies.Select(x => new ModuleDependency(x.ModuleId, x.VersionSpec)).ToList(), LocalModuleMinimumLicenseRequired));
+        return Task.FromResult(new ModuleVersionDetails(moduleConfiguration.Id, moduleConfiguration.Version, moduleConfiguration.Description, moduleConfiguration.IconUrl, File.GetLastWriteTime(targetVersion.Path), moduleConfiguration.Authors, moduleConfiguration.ProjectUrl, moduleConfiguration.Tags, moduleConfiguration.ReleaseNotes, moduleConfiguration.SupportedClientVersions, moduleConfiguration.Dependencies.Select(x => new Api.ModuleDependency(x.ModuleId, x.VersionSpec)).ToList(), LocalModuleMinimumLicenseRequired));
     }
 
     public Task<IList<ModuleVersion>> GetModuleVersions(string moduleId, bool includePreRelease, bool includeIncompatible, string clientVersion, CancellationToken cancellationToken = default)

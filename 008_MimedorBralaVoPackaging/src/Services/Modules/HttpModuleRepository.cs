@@ -87,17 +87,17 @@ public class HttpModuleRepository : IModuleRepository
 
         // Unlike the folder repository, the publish date and licence tier come from the server.
         return new ModuleVersionDetails(
-            moduleId: result.Identifier,
+            identifier: result.Identifier,
             version: result.Version,
             description: result.Description,
             iconUrl: result.IconUrl,
-            published: result.PublishedDate,
+            publishedDate: result.PublishedDate,
             authors: result.Authors,
             projectUrl: result.ProjectUrl,
             tags: result.Tags,
             releaseNotes: result.ReleaseNotes,
             supportedClientVersions: result.SupportedClientVersions,
-            dependencies: result.Dependencies.Select(x => new ModuleDependency(x.ModuleIdentifier, x.VersionSpec)).ToList(),
+            dependencies: result.Dependencies.Select(x => new Api.ModuleDependency(x.ModuleIdentifier, x.VersionSpec)).ToList(),
             minimumLicenseRequired: result.MinimumLicenseRequired
         );
     }

@@ -33,7 +33,7 @@ internal static class ModuleDependencySolver
         var moduleMap = baseDependencies
             .ToDictionary(
                 module => module.ModuleId,
-                module => new ModuleToInstall(new ModuleInstallationRequest(module.ModuleId, module.Version, module.Settings), null));
+                module => new ModuleToInstall(new ModuleInstallationRequest(module.ModuleId, module.Version, module.Settings, new BaseRequestSource()), null));
 
         foreach (var module in alreadyInstalled)
         {
@@ -42,7 +42,7 @@ internal static class ModuleDependencySolver
                 continue;
             }
 
-            var config = moduleDataProvider.GetConfiguration(module.Id, module.Version);
+            var config = moduleDataProvider.GetConfiguration(module.Id, module.Version, () => { });
             if (config is not null)
             {
                 interopModuleLookup.Add(config);

@@ -88,12 +88,12 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                 var results = new Dictionary<string, List<ModuleVersionChange>>();
 
                 var fileProvider = new CachingModuleFileProvider(
-                    repositoryProvider: _moduleRepositoryProvider,
+                    moduleRepositoryProvider: _moduleRepositoryProvider,
                     preferredRepository: preferredRepository,
-                    modules: applications.SelectMany(x => x.Modules.Values.Select(y => y.Id)),
+                    topLevelModuleIds: applications.SelectMany(x => x.Modules.Values.Select(y => y.Id)),
                     solutionContext: _solutionContext,
                     forceReinstall: forceReinstallCache,
-                    moduleInstallationLogger: _logger);
+                    logger: _logger);
 
                 var alreadyReinstalled = new HashSet<(string Id, string Version)>();
 
@@ -131,9 +131,9 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                             if (applications.Count > 1)
                             {
                                 await _logger.TrackTask(
-                                    message: $"Updating modules for {applicationPersistable.Name} ({index + 1} of {orderedApplications.Length})",
-                                    successMessage: $"Modules updated for {applicationPersistable.Name} ({index + 1} of {orderedApplications.Length})",
-                                    method: UpdateApplicationModules);
+                                    inProgressMessage: $"Updating modules for {applicationPersistable.Name} ({index + 1} of {orderedApplications.Length})",
+                                    onCompletedMessage: $"Modules updated for {applicationPersistable.Name} ({index + 1} of {orderedApplications.Length})",
+                                    action: UpdateApplicationModules);
                             }
                             else
                             {
@@ -150,10 +150,10 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                                                 app.Modules.Values.First().Version == firstAppModule.Version))
                     {
                         await _logger.TrackTask(
-                            message: $"Reinstalling module {firstAppModule.Id} {firstAppModule.Version}",
-                            successMessage: $"Reinstalled module {firstAppModule.Id} {firstAppModule.Version}",
-                            method: UpdateAllModules,
-                            count: applications.Count > 1 ? applications.Count : null);
+                            inProgressMessage: $"Reinstalling module {firstAppModule.Id} {firstAppModule.Version}",
+                            onCompletedMessage: $"Reinstalled module {firstAppModule.Id} {firstAppModule.Version}",
+                            action: UpdateAllModules,
+                            subTaskCount: applications.Count > 1 ? applications.Count : null);
                     }
                     else
                     {
@@ -206,28 +206,28 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                     application.SaveAllChanges(false);
 
                     await _logger.TrackTask(
-                        message: "Running module downgrade migrations",
-                        successMessage: "Module downgrade migrations completed",
-                        method: async () => { await _moduleMigrationService.RunVersionChangeMigrations(application.Id, modules); });
+                        inProgressMessage: "Running module downgrade migrations",
+                        onCompletedMessage: "Module downgrade migrations completed",
+                        action: async () => { await _moduleMigrationService.RunVersionChangeMigrations(application.Id, modules); });
 
                     application = ApplicationPersistable.Reload(application);
                 }
             }
 
             var dependencySolution = _logger.TrackTask(
-                message: "Determining required dependencies and downloading modules",
-                successMessage: "Dependency resolution and modules downloads complete",
-                method: () =>
+                inProgressMessage: "Determining required dependencies and downloading modules",
+                onCompletedMessage: "Dependency resolution and modules downloads complete",
+                action: () =>
                 {
                     var minimumDependencyVersions = minimumDependencyModuleVersions?
                         .Where(x => !install.Modules.ContainsKey(x.Key))
                         .ToDictionary(x => x.Key, x => NuGetVersion.Parse(x.Value), StringComparer.OrdinalIgnoreCase);
 
                     var solution = ModuleDependencySolver.GetSolutionFor(
-                        repositoryProvider: fileProvider,
-                        minimumDependencyVersions: minimumDependencyVersions,
+                        moduleDataProvider: fileProvider,
+                        minimumDependencyModuleVersions: minimumDependencyVersions,
                         alreadyInstalled: isForNewApplication ? ImmutableArray<ModuleInstallationRequest>.Empty : alreadyInstalled,
-                        toInstall: toInstall);
+                        required: toInstall);
                     
                     Log.Info(solution.GenerateReport());
 
@@ -274,7 +274,7 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
 
                             if (!alreadyCached)
                             {
-                                var moduleFile = fileProvider.GetFile(module.Id, moduleVersion);
+                                var moduleFile = fileProvider.GetFile(module.Id, moduleVersion, null);
 
                                 if (moduleFile != null)
                                 {
@@ -284,7 +284,7 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                                 alreadyReinstalled.Add((module.Id, moduleVersion));
                             }
 
-                            var moduleConfiguration = fileProvider.GetConfiguration(module.Id, moduleVersion);
+                            var moduleConfiguration = fileProvider.GetConfiguration(module.Id, moduleVersion, null);
 
                             if (moduleConfiguration == null)
                             {
@@ -321,9 +321,9 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
             if (filteredChanges.Count > 0)
             {
                 _logger.TrackTask(
-                    message: "Configuring modules",
-                    successMessage: "Configured modules",
-                    method: () => ConfigureModules(application, filteredChanges));
+                    inProgressMessage: "Configuring modules",
+                    onCompletedMessage: "Configured modules",
+                    action: () => ConfigureModules(application, filteredChanges));
 
                 await InstallDesignerMetadata(isForNewApplication, filteredChanges, application);
             }
@@ -344,9 +344,9 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                 application.SaveAllChanges(false);
 
                 await _logger.TrackTask(
-                    message: "Running module on-install migrations",
-                    successMessage: "Module on-install migrations completed",
-                    method: async () => { await _moduleMigrationService.RunOnInstallMigrations(application.Id, moduleIds); });
+                    inProgressMessage: "Running module on-install migrations",
+                    onCompletedMessage: "Module on-install migrations completed",
+                    action: async () => { await _moduleMigrationService.RunOnInstallMigrations(application.Id, moduleIds); });
                 application = ApplicationPersistable.Reload(application);
             }
 
@@ -363,9 +363,9 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                     application.SaveAllChanges(false);
 
                     await _logger.TrackTask(
-                        message: "Running module upgrade migrations",
-                        successMessage: "Module downgrade upgrade completed",
-                        method: async () => { await _moduleMigrationService.RunVersionChangeMigrations(application.Id, modules); });
+                        inProgressMessage: "Running module upgrade migrations",
+                        onCompletedMessage: "Module downgrade upgrade completed",
+                        action: async () => { await _moduleMigrationService.RunVersionChangeMigrations(application.Id, modules); });
                     application = ApplicationPersistable.Reload(application);
                 }
             }
@@ -402,8 +402,8 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                     await _metadataInstaller.InstallFromFolder(
                         application: application,
                         folder: Path.Join(module.Configuration!.DirectoryPath, "content"),
-                        settings: application.GetCreationSettings(_solutionContext.Solution),
-                        onMessage: _ => Task.CompletedTask);
+                        fieldDictionary: application.GetCreationSettings(_solutionContext.Solution),
+                        logInfo: _ => Task.CompletedTask);
                 }
             });
         }
@@ -424,9 +424,9 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                     var template = GetApplicationTemplate(preferredRepository, application.ApplicationTemplate.Id, application.ApplicationTemplate.Version!);
                     await _metadataInstaller.InstallFromArchive(
                         application: application,
-                        @package: template.Contents,
-                        settings: application.GetCreationSettings(_solutionContext.Solution),
-                        onMessage: async message => { await DomainPublisher.Instance.Publish(ApplicationInstallationInfoEvent.Create(message)); });
+                        zipArchive: template.Contents,
+                        fieldDictionary: application.GetCreationSettings(_solutionContext.Solution),
+                        logInfo: async message => { await DomainPublisher.Instance.Publish(ApplicationInstallationInfoEvent.Create(message)); });
                 }
                 catch (Exception ex)
                 {

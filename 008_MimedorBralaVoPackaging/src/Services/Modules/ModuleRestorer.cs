@@ -150,7 +150,7 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                         {
                             Log(Level.Warn, "Review previous log entries for more details");
                         }
-                    }, completedMessage: "Module restoration process complete");
+                    }, onCompletionMessage: "Module restoration process complete");
                 // Reads the counters after startTask returns, which assumes the task runs
                 // synchronously.
                 return missingCount == 0 && incompatibleCount == 0;
@@ -276,7 +276,7 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
         private static void Log(Level level, string message)
         {
             // Falls back to the console when no logger has been configured.
-            if (Mimedor.Utils.Logging.Log == null)
+            if (Mimedor.Utils.Logging.Log.Tracing == null)
             {
                 Console.WriteLine($"{level} - {nameof(ModuleRestorer)}: {message}");
                 return;

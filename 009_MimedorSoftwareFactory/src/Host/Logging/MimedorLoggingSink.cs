@@ -14,12 +14,12 @@ namespace Mimedor.SoftwareFactory.Host.Logging
         }
 
         /// <summary>
-        /// Drops events until Utils.Logging.Log is set, so anything logged earlier is lost. Verbose
+        /// Drops events until Utils.Logging.Log.Tracing is set, so anything logged earlier is lost. Verbose
         /// maps to Debug, and both Error and Fatal map to Failure.
         /// </summary>
         public void Emit(LogEvent logEvent)
         {
-            if (Utils.Logging.Log == null)
+            if (Utils.Logging.Log.Tracing == null)
             {
                 return;
             }

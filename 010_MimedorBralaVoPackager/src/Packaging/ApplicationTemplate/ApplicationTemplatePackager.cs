@@ -8,6 +8,7 @@ using Mimedor.BralaVo.Agent.Persistence.Model.ApplicationTemplate;
 using Mimedor.BralaVo.Agent.Persistence.Serialization;
 using Mimedor.BralaVo.CrossCutting;
 using Mimedor.BralaVo.CrossPlatform.IO;
+using Path = Mimedor.BralaVo.CrossPlatform.IO.Path;
 using Mimedor.BralaVo.Packager.Utils;
 
 namespace Mimedor.BralaVo.Packager.Packaging.ApplicationTemplate;

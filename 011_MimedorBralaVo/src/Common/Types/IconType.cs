@@ -8,6 +8,10 @@ namespace Mimedor.BralaVo.Common.Types
         UrlImagePath,
         RelativeImagePath,
         FontAwesome,
-        CharacterBox
+        CharacterBox,
+        Url,
+        Fluent,
+        File,
+        TypeFile
     }
 }

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using Mimedor.BralaVo.Agent.Contracts.LocalPackageManagerService;
 using Mimedor.BralaVo.Agent.Persistence.Model;
 using Mimedor.BralaVo.Common.Types;
-using Mimedor.BralaVo.Packaging.Contracts;
 
 namespace Mimedor.BralaVo.Agent.Contracts.ApplicationService
     {

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using Mimedor.SoftwareFactory.Contracts;
 using Mimedor.Templates.Interfaces;
 
 namespace Mimedor.BralaVo.Agent.Contracts.IdeIntegrationService

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using Mimedor.SoftwareFactory.Contracts;
 
 namespace Mimedor.BralaVo.Agent.Contracts.IdeIntegrationService
 {

@@ -1,6 +1,4 @@
 using System.Runtime.Serialization;
-using Mimedor.RoslynWeaver.Attributes;
-using Mimedor.BralaVo.Agent.Contracts.ApplicationPackages;
 using Mimedor.BralaVo.Agent.Persistence.Model;
 using Mimedor.BralaVo.Agent.Persistence.Model.Common;
 

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using Mimedor.RoslynWeaver.Attributes;
 using Mimedor.BralaVo.Agent.Contracts.CommonPackages;
 
 namespace Mimedor.BralaVo.Agent.Contracts.LocalSamplesService

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Mimedor.RoslynWeaver.Attributes;
 
 namespace Mimedor.BralaVo.Agent.Contracts.LocalSamplesService
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Mimedor.RoslynWeaver.Attributes;
 using Mimedor.BralaVo.Agent.Contracts.CommonPackages;
 using Mimedor.BralaVo.Agent.Persistence.Model;
 using Mimedor.BralaVo.Agent.Persistence.Model.ApplicationTemplate;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Mimedor.RoslynWeaver.Attributes;
 using Mimedor.BralaVo.Agent.Contracts.CommonPackages;
 
 namespace Mimedor.BralaVo.Agent.Contracts.LocalSamplesService

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Mimedor.RoslynWeaver.Attributes;
 using Mimedor.Templates.Interfaces;
 
 namespace Mimedor.BralaVo.Agent.Contracts.ModelerManagementService

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Mimedor.RoslynWeaver.Attributes;
 
 namespace Mimedor.BralaVo.Agent.Contracts.ModelerManagementService
 {

@@ -6,7 +6,6 @@ using Mimedor.BralaVo.Agent.Persistence;
 using Mimedor.BralaVo.Agent.Persistence.Model;
 using Mimedor.BralaVo.Agent.Persistence.Output;
 using Mimedor.BralaVo.Agent.Services.Api;
-using Mimedor.BralaVo.Agent.Tasks.Commands;
 using Mimedor.BralaVo.Agent.Utils;
 using Mimedor.BralaVo.CrossPlatform.IO;
 using Mimedor.BralaVo.Packaging.Application.Contracts;

@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Mimedor.BralaVo.Agent.Persistence.Model;
-using Mimedor.BralaVo.Agent.Tasks.Commands;
 using Mimedor.BralaVo.CrossPlatform.IO;
 using Mimedor.BralaVo.Common.Types;
 

@@ -7,7 +7,6 @@ using Mimedor.BralaVo.Agent.Contracts.ApplicationService;
 using Mimedor.BralaVo.Agent.Persistence.Api;
 using Mimedor.BralaVo.Agent.Persistence.Model.Module;
 using Mimedor.BralaVo.Agent.Services.Api;
-using Mimedor.BralaVo.Agent.Tasks.Commands;
 using Newtonsoft.Json.Serialization;
 using Mimedor.BralaVo.Common.IO;
 using Mimedor.BralaVo.Common.Types;

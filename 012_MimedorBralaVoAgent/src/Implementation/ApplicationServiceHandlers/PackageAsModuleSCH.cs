@@ -7,11 +7,9 @@ using System.Threading.Tasks;
 using Mimedor.BralaVo.Agent.Contracts.ApplicationService;
 using Mimedor.BralaVo.Agent.Persistence.Model.Module;
 using Mimedor.BralaVo.Agent.Services.Api;
-using Mimedor.BralaVo.Agent.Tasks.Commands;
 using Mimedor.BralaVo.Common.Types;
 using Mimedor.BralaVo.CrossCutting;
 using Mimedor.BralaVo.Packager.Packaging.Module;
-using Mimedor.SoftwareFactory.ProgressReporting;
 using Mimedor.Utils.Logging;
 using Mimedor.BralaVo.Common.NuGet.Versioning;
 
@@ -120,6 +118,6 @@ public class PackageAsModuleSCH
         // The spec is written beside the application under its name before packaging, so later
         // spec lookups find it.
         modulePackageConfig.Save(Path.Combine(application.DirectoryPath, $"{application.Name}.imodspec"));
-        ModulePackager.CreatePackage(modulePackageConfig, dto.SaveToPath, Log);
+        ModulePackager.CreatePackage(modulePackageConfig, dto.SaveToPath, (ILog)Log.Tracing);
     }
 }

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Mimedor.BralaVo.Agent.Contracts.ApplicationService;
 using Mimedor.BralaVo.Agent.Persistence.Model;
 using Mimedor.BralaVo.Agent.Services.Api;
-using Mimedor.BralaVo.Agent.Tasks.Commands;
 
 namespace Mimedor.BralaVo.Agent.Implementation.ApplicationServiceHandlers;
 

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Mimedor.BralaVo.Agent.Contracts.FileWatcherService;
-using Mimedor.BralaVo.Agent.Crosscutting;
 using Mimedor.BralaVo.Agent.FileWatching;
 using Mimedor.BralaVo.Agent.Services.Api;
 using Mimedor.BralaVo.Agent.Services.FileWatching;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Mimedor.ArchitectAgentSchema.Payloads.LocalPackageManagerService;
 using Mimedor.BralaVo.Agent.Contracts;
 using Mimedor.BralaVo.Agent.Persistence.Model;
 using Mimedor.BralaVo.Agent.Services.Api;

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Mimedor.ArchitectAgentSchema.Payloads.LocalPackageManagerService;
 using Mimedor.BralaVo.Agent.Persistence.Model.Common;
 using Mimedor.BralaVo.Agent.Persistence.Model.Module;
 using Mimedor.BralaVo.Agent.Services.Api;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Mimedor.ArchitectAgentSchema.Payloads.LocalPackageManagerService;
 using Mimedor.BralaVo.Agent.Contracts.LocalPackageManagerService;
 using Mimedor.BralaVo.Agent.Persistence.Model.Module;
 using Mimedor.BralaVo.Agent.Services.Api;

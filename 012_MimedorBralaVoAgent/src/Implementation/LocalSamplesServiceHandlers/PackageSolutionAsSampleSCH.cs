@@ -16,6 +16,7 @@ using Mimedor.BralaVo.Common.NuGet.Versioning;
 using Mimedor.BralaVo.Packaging.Application.Contracts;
 using Mimedor.SoftwareFactory.SharedMessaging;
 using Mimedor.Utils;
+using Logging = Mimedor.Utils.Logging;
 
 namespace Mimedor.BralaVo.Agent.Implementation.LocalSamplesServiceHandlers;
 
@@ -102,7 +103,7 @@ public class PackageSolutionAsSampleSCH
             ApplicationTemplatePackager.Pack(
                 applicationTemplatePath: file.AbsolutePath,
                 outputDir: Path.GetDirectoryName(dto.SaveToPath)!,
-                log: Logging.Log);
+                log: (ILog)Logging.Log.Tracing);
         }
         else if (dto.ModuleRepository != null)
         {
@@ -111,7 +112,7 @@ public class PackageSolutionAsSampleSCH
             ApplicationTemplatePackager.Pack(
                 applicationTemplatePath: file.AbsolutePath,
                 outputStream: stream,
-                log: Logging.Log);
+                log: (ILog)Logging.Log.Tracing);
             // The stream is rewound so the upload reads the packed bytes from the start.
             stream.Position = 0;
             await repo.UploadFile(false, dto.OrganizationId, stream, cancellationToken);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Mimedor.BralaVo.Agent.NodeIpcProxies;
-using Mimedor.BralaVo.Agent.Proxies;
 using Mimedor.BralaVo.Agent.Services.Api;
 using Mimedor.BralaVo.Agent.Utils;
 using Mimedor.BralaVo.Common;

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Mimedor.BralaVo.Agent.FileWatching;
 using Mimedor.BralaVo.Agent.NodeIpcProxies;
-using Mimedor.BralaVo.Agent.Proxies;
 using Mimedor.BralaVo.Agent.Services.Api;
 using Mimedor.BralaVo.Agent.Utils;
 using Mimedor.BralaVo.Common;

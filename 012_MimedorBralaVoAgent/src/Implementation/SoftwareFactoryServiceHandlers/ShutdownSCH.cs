@@ -1,6 +1,5 @@
 using System.Threading;
 using System.Threading.Tasks;
-using Mimedor.BralaVo.Agent.Proxies;
 
 namespace Mimedor.BralaVo.Agent.Implementation.SoftwareFactoryServiceHandlers
 {

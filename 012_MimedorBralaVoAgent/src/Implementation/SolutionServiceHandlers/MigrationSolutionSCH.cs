@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Mimedor.BralaVo.Agent.Migrations;
-using Mimedor.BralaVo.Agent.Migrations.SolutionMigrations;
 using Mimedor.BralaVo.Agent.Persistence.Model;
 using Mimedor.BralaVo.Agent.Services.Api;
 using Mimedor.BralaVo.Common.NuGet.Versioning;
@@ -71,7 +70,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.SolutionServiceHandlers
 
                     _taskTracker.StartSubTask($"Migrating solution from {version} to {migration.ToVersion}",
                         () => migration.Run(solution),
-                        successMessage: $"Migrated solution from {version} to {migration.ToVersion}");
+                        onCompletionMessage: $"Migrated solution from {version} to {migration.ToVersion}");
 
                     // The version is advanced after each step, so the next step's log message
                     // starts from the version just reached.
@@ -82,7 +81,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.SolutionServiceHandlers
                 // Saved once at the end. If a migration throws partway, the earlier in-memory
                 // version changes are not saved here.
                 solution.Save();
-            }, successMessage: $"Migration completed ({SolutionPersistable.CurrentVersion})");
+            }, onCompletionMessage: $"Migration completed ({SolutionPersistable.CurrentVersion})");
         }
     }
 }

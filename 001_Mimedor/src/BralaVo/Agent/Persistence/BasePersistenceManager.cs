@@ -109,7 +109,7 @@ public abstract class BasePersistenceManager
     {
         var directory = Path.GetDirectoryName(filename);
         CreateDirectoryIfMissing(directory);
-        var content = XmlSerializationHelper.Serialize(obj, SerializationOptions.Indented);
+        var content = XmlSerializationHelper.Serialize(obj, SerializationOptions.None);
         if (!IsSameAsFile(content, filename))
         {
             FileSystem.WriteAllText(filename, content);

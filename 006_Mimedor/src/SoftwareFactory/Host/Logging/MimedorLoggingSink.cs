@@ -21,7 +21,7 @@ public class MimedorLoggingSink : ILogEventSink
     {
         // Events are dropped silently while the tool's logger is not set, so early startup
         // failures may go unrecorded.
-        var log = Mimedor.Utils.Logging.Log;
+        var log = Mimedor.Utils.Logging.Log.Tracing;
         if (log == null)
         {
             return;

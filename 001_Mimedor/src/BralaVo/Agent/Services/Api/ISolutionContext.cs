@@ -138,5 +138,5 @@ public interface ISolutionContext
     /// through the task tracker.
     /// </summary>
     void RenameUnderlyingFilesForApplication(string applicationId, string previousName, string newName,
-        Mimedor.Engine.ITaskTracker taskTracker);
+        ITaskTracker taskTracker);
 }

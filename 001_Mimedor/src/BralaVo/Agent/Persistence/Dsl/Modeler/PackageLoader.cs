@@ -6,7 +6,6 @@ using System.Text;
 using Mimedor.BralaVo.Agent.Persistence.Model;
 using Mimedor.BralaVo.Agent.Persistence.Model.Common;
 using Mimedor.Metadata.Models;
-using Mimedor.Metadata.Models.ModelExtensions;
 using Mimedor.Exceptions;
 
 namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler

@@ -1,0 +1,8 @@
+namespace Mimedor.Persistence;
+
+/// <summary>
+/// A module installed in an application.
+/// </summary>
+public interface IInstalledModule
+{
+}

@@ -1,0 +1,5 @@
+namespace Mimedor.Compatibility;
+
+public interface ISoftwareFactorySdkCompatibilityChecker
+{
+}

@@ -1,0 +1,5 @@
+namespace Mimedor.Engine;
+
+public interface IApplication
+{
+}

@@ -1,0 +1,5 @@
+namespace Mimedor.Eventing;
+
+public interface IApplicationEventDispatcher
+{
+}

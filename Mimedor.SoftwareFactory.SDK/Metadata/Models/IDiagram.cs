@@ -1,0 +1,8 @@
+namespace Mimedor.Metadata.Models;
+
+/// <summary>
+/// The diagram held by an element.
+/// </summary>
+public interface IDiagram
+{
+}

@@ -1,0 +1,5 @@
+namespace Mimedor.Plugins.FactoryExtensions;
+
+public interface ITransformOutput
+{
+}

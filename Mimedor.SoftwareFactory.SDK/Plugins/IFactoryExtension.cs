@@ -1,0 +1,5 @@
+namespace Mimedor.Plugins;
+
+public interface IFactoryExtension
+{
+}

@@ -1,0 +1,5 @@
+namespace Mimedor.Registrations;
+
+public interface IRegistration
+{
+}

@@ -1,0 +1,5 @@
+namespace Mimedor.Templates;
+
+public interface IConfigurableTemplate
+{
+}
