@@ -1,3 +1,4 @@
+using System;
 using Mimedor.BralaVo.Common.Publishing;
 using Mimedor.BralaVo.Common.Publishing.Handlers;
 using Unity;

@@ -1,3 +1,4 @@
+using System;
 using Mimedor.SoftwareFactory.Engine.ChangeManagement;
 
 namespace Mimedor.SoftwareFactory;

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Mimedor.Configuration;
 using Mimedor.Engine;
-using Mimedor.BralaVo.Agent.Persistence.Input;
 using Mimedor.BralaVo.Agent.Persistence.Output;
 using Mimedor.BralaVo.Agent.Services.Api;
 using Mimedor.BralaVo.CrossCutting;
@@ -18,9 +17,7 @@ using Mimedor.SoftwareFactory.Engine;
 using Mimedor.SoftwareFactory.Engine.ChangeManagement;
 using Mimedor.SoftwareFactory.Engine.Output;
 using Mimedor.SoftwareFactory.Engine.Runtime;
-using Mimedor.SoftwareFactory.Extensions;
 using Mimedor.SoftwareFactory.SharedMessaging;
-using Mimedor.BralaVo.Agent.Services.TaskTracking;
 using Mimedor.SoftwareFactory.SharedMessaging.ModuleTasks;
 using Mimedor.SoftwareFactory.Templates;
 using Mimedor.BralaVo.Common.NuGet.Versioning;
@@ -143,7 +140,7 @@ public class ModuleTaskProcessor
         {
             var applicationId = message.ApplicationId;
             var outputCache = ApplicationOutputCachePersistable.Load(_solutionManager.GetApplicationConfig(applicationId).DirectoryPath);
-            var application = _solutionManager.CreateApplicationManager(message.ApplicationId, outputCache);
+            var application = _solutionManager.CreateApplicationManager(message.ApplicationId, outputCache, []);
             var applicationConfig = application.GetApplicationConfig();
 
             // Ties tracked progress to the caller's context so the host can associate it with this
@@ -215,7 +212,7 @@ public class ModuleTaskProcessor
             var publishResult = TaskTracker.StartTask("Preparing Changes", o =>
             {
                 // Three progress units per output file are allotted for publishing.
-                return _outputManager.Publish(o, applicationConfig, outputFiles, []);
+                return _outputManager.Publish(o, applicationConfig, outputFiles, [], null);
             }, outputFiles.Length * 3);
 
             var confirmations = TaskTracker.StartTask("Staging Changes", s =>
@@ -463,25 +460,24 @@ public class ModuleTaskProcessor
         {
             try
             {
-                // Names are matched with ==, which is ordinal and case-sensitive, even though the
-                // dictionary itself ignores case. Migrations run in dictionary enumeration order,
-                // not message order.
+                // The module id is matched with ==, which is ordinal and case-sensitive, even though
+                // the dictionary itself ignores case.
                 var onInstallMigrations = _onInstallMigrations
-                    .Where(x => message.Modules.Any(m => m.Name == x.Key))
+                    .Where(x => x.Key == message.ModuleId)
                     .Select(x => x.Value)
                     .ToList();
 
                 if (onInstallMigrations.Count == 0)
                 {
-                    // "Unknown" is only the label used when no module names are listed; completion
-                    // is still sent afterwards.
-                    TaskTracker.StartTask($"No migrations found for Modules: [{(message.Modules != null && message.Modules.Any() ? string.Join(",", message.Modules.Select(x => x.Name)) : "Unknown")}]", task =>
+                    // "Unknown" is only the label used when no module id is given; completion is still
+                    // sent afterwards.
+                    TaskTracker.StartTask($"No migrations found for Modules: [{message.ModuleId ?? "Unknown"}]", task =>
                     {
                     });
                 }
                 else
                 {
-                    TaskTracker.StartTask($"Executing migrations for Modules: [{(message.Modules != null && message.Modules.Any() ? string.Join(",", message.Modules.Select(x => x.Name)) : "Unknown")}]", task =>
+                    TaskTracker.StartTask($"Executing migrations for Modules: [{message.ModuleId ?? "Unknown"}]", task =>
                     {
                         foreach (var migration in onInstallMigrations)
                         {
@@ -514,22 +510,21 @@ public class ModuleTaskProcessor
         {
             try
             {
-                // Same matching rule as the install path: exact, case-sensitive names, in
-                // dictionary enumeration order.
+                // Same matching rule as the install path: the exact, case-sensitive module id.
                 var onUninstallMigrations = _onUninstallMigrations
-                    .Where(x => message.Modules.Any(m => m.Name == x.Key))
+                    .Where(x => x.Key == message.ModuleId)
                     .Select(x => x.Value)
                     .ToList();
 
                 if (onUninstallMigrations.Count == 0)
                 {
-                    TaskTracker.StartTask($"No migrations found for Modules: [{(message.Modules != null && message.Modules.Any() ? string.Join(",", message.Modules.Select(x => x.Name)) : "Unknown")}]", task =>
+                    TaskTracker.StartTask($"No migrations found for Modules: [{message.ModuleId ?? "Unknown"}]", task =>
                     {
                     });
                 }
                 else
                 {
-                    TaskTracker.StartTask($"Executing migrations for Modules: [{(message.Modules != null && message.Modules.Any() ? string.Join(",", message.Modules.Select(x => x.Name)) : "Unknown")}]", () =>
+                    TaskTracker.StartTask($"Executing migrations for Modules: [{message.ModuleId ?? "Unknown"}]", () =>
                     {
                         foreach (var migration in onUninstallMigrations)
                         {

@@ -60,7 +60,7 @@ namespace Mimedor.SoftwareFactory
                 }
 
                 var persistable = SolutionPersistable.Load(executionContextData.IslnFile);
-                FactoryContext.Set(new FactoryContext(client, persistable.GetApplicationPath(executionContextData.ApplicationId), executionContextData.IslnFile, "userDisplayName", "userAccountName", null, executionContextData.ContextId, !isCli));
+                FactoryContext.Set(new FactoryContext(client, persistable.GetApplicationPath(executionContextData.ApplicationId), executionContextData.IslnFile, "userDisplayName", "userAccountName", null, executionContextData.ContextId, isCli));
             }
             catch (Exception e)
             {

@@ -59,7 +59,7 @@ namespace Mimedor.SoftwareFactory
             _previousFilesByRelativePath.Clear();
             _previousFilesByCorrelationId.Clear();
 
-            var legacyOutput = LegacyOutputLogPersistable.TryLoad(_application.AbsolutePath, generateEmpty: true);
+            var legacyOutput = LegacyOutputLogPersistable.TryLoad(_application.AbsolutePath);
             if (legacyOutput != null)
             {
                 foreach (var file in legacyOutput.Files)
@@ -68,7 +68,7 @@ namespace Mimedor.SoftwareFactory
                 }
             }
 
-            var currentOutput = OutputLogPersistable.TryLoad(_application.AbsolutePath, generateEmpty: true, readOnly: true);
+            var currentOutput = OutputLogPersistable.TryLoad(_application.AbsolutePath);
             if (currentOutput != null)
             {
                 foreach (var file in currentOutput.Files)
@@ -80,7 +80,7 @@ namespace Mimedor.SoftwareFactory
             // The config file holds no correlation ids. It only flags entries already loaded,
             // matched by relative path, or adds a bare entry that can later be found by path
             // alone.
-            var ignoresAndDefines = OutputConfigPersistable.TryLoad(_application.AbsolutePath, generateEmpty: true, readOnly: true);
+            var ignoresAndDefines = OutputConfigPersistable.TryLoad(_application.AbsolutePath);
             if (ignoresAndDefines != null)
             {
                 foreach (var file in ignoresAndDefines.Files)

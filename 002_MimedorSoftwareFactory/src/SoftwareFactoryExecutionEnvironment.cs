@@ -1,11 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Mimedor.Engine;
 using Mimedor.BralaVo.Agent.Persistence;
-using Mimedor.BralaVo.Agent.Persistence.Factories.XmlFactory;
 using Mimedor.BralaVo.Agent.Persistence.Model;
-using Mimedor.BralaVo.Agent.Persistence.Model.Identifiers;
 using Mimedor.BralaVo.Common;
 using Mimedor.SoftwareFactory.Configuration;
-using Mimedor.SoftwareFactory.Interfaces;
 using Mimedor.SoftwareFactory.Modules;
 using Mimedor.SoftwareFactory.SharedMessaging;
 using Mimedor.Utils.Logging;
@@ -74,7 +74,7 @@ namespace Mimedor.SoftwareFactory
                     _executionContext.LicenseDetails.UserAccountName,
                     _executionContext.LicenseDetails,
                     null,
-                    !isCli));
+                    isCli));
             }
             catch (Exception ex)
             {
@@ -171,14 +171,14 @@ namespace Mimedor.SoftwareFactory
                     ModuleConfigManager = new ModuleConfigManager(solutionContext);
                     return ModuleConfigManager.GetModuleInfo(executionContext.ApplicationId);
                 }).Select(x => new PluginConfiguration(
-                        id: x.Id,
-                        version: x.Version,
-                        libFolder: BralaVo.CrossPlatform.IO.Path.Combine(mimedorSolution.ModulesCacheAbsolutePath, $"{x.Id}.{x.Version}", "lib"),
-                        inspectPluginFileNames: x.Files
+                        packageId: x.Id,
+                        packageVersion: x.Version,
+                        dllFolderPath: BralaVo.CrossPlatform.IO.Path.Combine(mimedorSolution.ModulesCacheAbsolutePath, $"{x.Id}.{x.Version}", "lib"),
+                        dllsToInspect: x.Files
                             .Where(f => f.Inspect)
                             .Select(a => new PluginConfigurationAssembly(
-                                FileName: BralaVo.CrossPlatform.IO.Path.GetFileName(a.Src),
-                                TypeFilters: a.TypeFilters
+                                dllName: BralaVo.CrossPlatform.IO.Path.GetFileName(a.Src),
+                                typeFilters: a.TypeFilters
                             )).ToList()
                     )).ToList();
 

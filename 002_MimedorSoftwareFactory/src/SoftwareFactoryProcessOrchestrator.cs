@@ -12,10 +12,8 @@ using Mimedor.Engine;
 using Mimedor.Eventing;
 using Mimedor.BralaVo.Agent.Persistence.Output;
 using Mimedor.BralaVo.Agent.Services.Api;
-using Mimedor.BralaVo.Agent.Services.Api.Execution;
 using Mimedor.BralaVo.CrossCutting;
 using Mimedor.BralaVo.CrossPlatform.IO;
-using Mimedor.Packager;
 using Mimedor.Plugins;
 using Mimedor.Plugins.FactoryExtensions;
 using Mimedor.Registrations;
@@ -109,7 +107,7 @@ namespace Mimedor.SoftwareFactory
             task.StartSubTask($"Registering Output Target: {outputTarget}", () =>
             {
                 outputTarget.Register(application, application);
-            }, cancellationToken: ct);
+            }, ct: ct);
         }
 
         public static void RegisterTemplate(TrackedTask task, ITemplateRegistration templateRegistration, IApplicationManager application, CancellationToken ct = default)
@@ -128,7 +126,7 @@ namespace Mimedor.SoftwareFactory
                         supportsConfiguration.Configure(config.GetSettings());
                     }
                     templateRegistration.DoRegistration(application, application);
-                }, cancellationToken: ct);
+                }, ct: ct);
             }
             else
             {
@@ -150,7 +148,7 @@ namespace Mimedor.SoftwareFactory
                         supportsConfiguration.Configure(config.GetSettings());
                     }
                     templateRegistration.DoRegistration(application, application);
-                }, cancellationToken: ct);
+                }, ct: ct);
             }
             else
             {
@@ -170,7 +168,7 @@ namespace Mimedor.SoftwareFactory
                     supportsConfiguration.Configure(config.GetSettings());
                 }
                 decoratorRegistration.DoRegistration(application, application);
-            }, cancellationToken: ct);
+            }, ct: ct);
         }
 
         /// <summary>
@@ -219,7 +217,7 @@ namespace Mimedor.SoftwareFactory
                     task.StartSubTask($"Loading Factory Extension : {fe.Id}.", () =>
                     {
                         enabledExtensions.Add(fe);
-                    }, cancellationToken: ct);
+                    }, ct: ct);
                 }
 
                 // Re-sorted by Order and Id only. Ties are then left in their existing order,
@@ -325,7 +323,7 @@ namespace Mimedor.SoftwareFactory
                         }
                         return result;
                     }, 
-                    cancellationToken: ct);
+                    ct: ct);
 
                 // These handlers stay subscribed after this method returns. They are removed only
                 // by Abort or Dispose.
@@ -366,7 +364,7 @@ namespace Mimedor.SoftwareFactory
                 _timer.Start();
 
                 return result;
-            }, cancellationToken: ct);
+            }, ct: ct);
 
             // A null result means the user gave no confirmation. The run still reports success,
             // but nothing is committed and no later lifecycle steps run.
@@ -382,7 +380,7 @@ namespace Mimedor.SoftwareFactory
                         ExecutionTimeMilliseconds = _timer.ElapsedMilliseconds,
                         IsSuccessful = true
                     });
-                }, cancellationToken: ct);
+                }, ct: ct);
                 return Task.CompletedTask;
             }
 
@@ -410,7 +408,7 @@ namespace Mimedor.SoftwareFactory
                 }
 
                 return invalidLicense;
-            }, cancellationToken: ct);
+            }, ct: ct);
 
             // A license failure has already sent an unsuccessful completion message, so return
             // without committing anything.
@@ -456,7 +454,7 @@ namespace Mimedor.SoftwareFactory
                 // Saved again after the After Commit Changes step, so any cache changes made
                 // during that step are persisted too.
                 cachedData.Save();
-            }, cancellationToken: ct);
+            }, ct: ct);
 
             TaskTracker.StartTask("Execution Completed", () =>
             {
@@ -466,7 +464,7 @@ namespace Mimedor.SoftwareFactory
                     ExecutionTimeMilliseconds = _timer.ElapsedMilliseconds,
                     IsSuccessful = true
                 });
-            }, cancellationToken: ct);
+            }, ct: ct);
 
             return Task.CompletedTask;
         }

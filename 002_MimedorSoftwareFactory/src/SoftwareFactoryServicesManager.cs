@@ -29,7 +29,6 @@ using Mimedor.SoftwareFactory.Engine.Output;
 using Mimedor.SoftwareFactory.Engine.Plugins;
 using Mimedor.SoftwareFactory.Engine.Runtime;
 using Mimedor.SoftwareFactory.Helpers;
-using Mimedor.SoftwareFactory.Identity;
 using Mimedor.SoftwareFactory.Modules;
 using Mimedor.Utils;
 using Unity;

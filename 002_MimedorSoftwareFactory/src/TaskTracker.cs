@@ -25,9 +25,8 @@ namespace Mimedor.SoftwareFactory
 
         public static void SetContextId(string contextId)
         {
-            // The context id tags every message, so changing it mid-process would split reports
-            // across contexts.
-            if (_contextId != null) throw new Exception("ContextId is being set twice.");
+            // The context id tags every message; a module task host sets it again for each command
+            // it runs.
             _contextId = contextId;
         }
 

@@ -257,20 +257,20 @@ namespace Mimedor.BralaVo.Agent.FastSearch
                 {
                     stats.NoOfElements++;
                     AddOrUpdateType(new RegisteredElement(
-                        applicationId: application.Id,
-                        applicationName: application.Name,
-                        designerId: "application-settings",
-                        designerName: "Application Settings",
-                        packageId: null, // no package
-                        packageName: "Application Settings",
-                        elementId: setting.Id,
-                        elementName: setting.Title,
-                        display: setting.Title,
-                        specializationTypeId: applicationSettingsGroup.Id,
-                        specializationType: applicationSettingsGroup.Title,
-                        referencedTypes: Array.Empty<string>(),
-                        iconPersistable: applicationSettingsGroup.Icon,
-                        designerIcon: new IconModelPersistable
+                        ApplicationId: application.Id,
+                        ApplicationName: application.Name,
+                        DesignerId: "application-settings",
+                        DesignerName: "Application Settings",
+                        PackageId: null, // no package
+                        Location: "Application Settings",
+                        ElementId: setting.Id,
+                        ElementName: setting.Title,
+                        ElementDisplay: setting.Title,
+                        SpecializationTypeId: applicationSettingsGroup.Id,
+                        SpecializationType: applicationSettingsGroup.Title,
+                        TypesReferenced: Array.Empty<string>(),
+                        Icon: applicationSettingsGroup.Icon,
+                        DesignerIcon: new IconModelPersistable
                         {
                             Type = Common.Types.IconType.File,
                             Source = "./img/icons/shell/Configuration_256x.png"
@@ -290,20 +290,20 @@ namespace Mimedor.BralaVo.Agent.FastSearch
                         stats.NoOfElements++;
 
                         AddOrUpdateType(new RegisteredElement(
-                            applicationId: application.Id,
-                            applicationName: application.Name,
-                            designerId: designer.Id,
-                            designerName: designer.Name,
-                            packageId: package.Id,
-                            packageName: package.Name,
-                            elementId: element.Id,
-                            elementName: element.Name,
-                            display: element.Display,
-                            specializationTypeId: element.SpecializationTypeId,
-                            specializationType: element.SpecializationType,
-                            referencedTypes: GetReferencedTypes(element),
-                            iconPersistable: designerSettings.GetElementSettings(element.SpecializationTypeId)?.Icon,
-                            designerIcon: designer.Icon));
+                            ApplicationId: application.Id,
+                            ApplicationName: application.Name,
+                            DesignerId: designer.Id,
+                            DesignerName: designer.Name,
+                            PackageId: package.Id,
+                            Location: package.Name,
+                            ElementId: element.Id,
+                            ElementName: element.Name,
+                            ElementDisplay: element.Display,
+                            SpecializationTypeId: element.SpecializationTypeId,
+                            SpecializationType: element.SpecializationType,
+                            TypesReferenced: GetReferencedTypes(element),
+                            Icon: designerSettings.GetElementSettings(element.SpecializationTypeId)?.Icon,
+                            DesignerIcon: designer.Icon));
                     }
 
                     // Associations count toward NoOfAssociations, not NoOfElements. The target end
@@ -333,45 +333,45 @@ namespace Mimedor.BralaVo.Agent.FastSearch
                                               Type = Common.Types.IconType.File,
                                           };
                         AddOrUpdateType(new RegisteredElement(
-                            applicationId: applicationId,
-                            applicationName: applicationName,
-                            designerId: designerId,
-                            designerName: designerName,
-                            packageId: packageId,
-                            packageName: packageName,
-                            elementId: elementId,
-                            elementName: elementName,
-                            display: elementDisplay,
-                            specializationTypeId: elementSpecializationTypeId,
-                            specializationType: elementSpecializationType,
-                            referencedTypes: elementReferencedTypes,
+                            ApplicationId: applicationId,
+                            ApplicationName: applicationName,
+                            DesignerId: designerId,
+                            DesignerName: designerName,
+                            PackageId: packageId,
+                            Location: packageName,
+                            ElementId: elementId,
+                            ElementName: elementName,
+                            ElementDisplay: elementDisplay,
+                            SpecializationTypeId: elementSpecializationTypeId,
+                            SpecializationType: elementSpecializationType,
+                            TypesReferenced: elementReferencedTypes,
                             elementIcon,
-                            designerIcon: designer.Icon));
+                            DesignerIcon: designer.Icon));
 
                         // The source end is indexed only when it is navigable. It carries no
                         // referenced types of its own.
                         if (association.SourceEnd.TypeReference.IsNavigable)
                         {
                             AddOrUpdateType(new RegisteredElement(
-                                applicationId: application.Id,
-                                applicationName: application.Name,
-                                designerId: designer.Id,
-                                designerName: designer.Name,
-                                packageId: package.Id,
-                                packageName: package.Name,
-                                elementId: association.SourceEnd.Id,
-                                elementName: association.SourceEnd.Name,
-                                display: association.SourceEnd.Display,
-                                specializationTypeId: association.SourceEnd.SpecializationTypeId,
-                                specializationType: association.SourceEnd.SpecializationType,
-                                referencedTypes: Array.Empty<string>(),
-                                iconPersistable: designerSettings.GetAssociationSettings(association.AssociationTypeId)?.SourceEnd.Icon ??
+                                ApplicationId: application.Id,
+                                ApplicationName: application.Name,
+                                DesignerId: designer.Id,
+                                DesignerName: designer.Name,
+                                PackageId: package.Id,
+                                Location: package.Name,
+                                ElementId: association.SourceEnd.Id,
+                                ElementName: association.SourceEnd.Name,
+                                ElementDisplay: association.SourceEnd.Display,
+                                SpecializationTypeId: association.SourceEnd.SpecializationTypeId,
+                                SpecializationType: association.SourceEnd.SpecializationType,
+                                TypesReferenced: Array.Empty<string>(),
+                                Icon: designerSettings.GetAssociationSettings(association.AssociationTypeId)?.SourceEnd.Icon ??
                                                  new IconModelPersistable
                                                  {
                                                      Source = "./img/icons/uml/Association_Source.png",
                                                      Type = Common.Types.IconType.File,
                                                  },
-                                designerIcon: designer.Icon));
+                                DesignerIcon: designer.Icon));
                         }
                     }
 
@@ -384,20 +384,20 @@ namespace Mimedor.BralaVo.Agent.FastSearch
                         stats.NoOfElements++;
 
                         AddOrUpdateType(new RegisteredElement(
-                            applicationId: application.Id,
-                            applicationName: application.Name,
-                            designerId: designer.Id,
-                            designerName: designer.Name,
-                            packageId: package.Id,
-                            packageName: package.Name,
-                            elementId: stereotypeDefinition.Id,
-                            elementName: stereotypeDefinition.Name,
-                            display: stereotypeDefinition.Name + " [" + string.Join(", ", stereotypeDefinition.TargetTypes.Select(x => x.Name)) + "]",
-                            specializationTypeId: "Stereotype Definition",
-                            specializationType: "Stereotype Definition",
-                            referencedTypes: stereotypeDefinition.TargetTypes.Select(x => x.Id).ToArray(),
-                            iconPersistable: stereotypeDefinition.Icon,
-                            designerIcon: designer.Icon));
+                            ApplicationId: application.Id,
+                            ApplicationName: application.Name,
+                            DesignerId: designer.Id,
+                            DesignerName: designer.Name,
+                            PackageId: package.Id,
+                            Location: package.Name,
+                            ElementId: stereotypeDefinition.Id,
+                            ElementName: stereotypeDefinition.Name,
+                            ElementDisplay: stereotypeDefinition.Name + " [" + string.Join(", ", stereotypeDefinition.TargetTypes.Select(x => x.Name)) + "]",
+                            SpecializationTypeId: "Stereotype Definition",
+                            SpecializationType: "Stereotype Definition",
+                            TypesReferenced: stereotypeDefinition.TargetTypes.Select(x => x.Id).ToArray(),
+                            Icon: stereotypeDefinition.Icon,
+                            DesignerIcon: designer.Icon));
                     }
                 }
             }

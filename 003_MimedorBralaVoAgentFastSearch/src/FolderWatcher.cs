@@ -33,8 +33,8 @@ public class FolderWatcher : FileWatcher
             id,
             WatchCriteria.Directory(
                 folderPath,
-                includeSubfolders: true,
-                fileExtensionPatterns: PersistenceMetadata.PackageFileExtensionPatterns,
+                includeSubFolders: true,
+                matchPatterns: PersistenceMetadata.PackageFileExtensionPatterns,
                 notifyFilters: NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite)));
     }
 

@@ -50,6 +50,6 @@ namespace Mimedor.BralaVo.Agent
         /// <summary>
         /// Relates metadata to the output files generated from it for the application.
         /// </summary>
-        Task<ModelerManagementService.MetadataFileCorrelationsDto> GetMetadataOutputFileCorrelations(string applicationId, CancellationToken cancellationToken = default);
+        Task<Contracts.ModelerManagementService.MetadataFileCorrelationsDto> GetMetadataOutputFileCorrelations(string applicationId, CancellationToken cancellationToken = default);
     }
 }

@@ -12,7 +12,6 @@ using Mimedor.SoftwareFactory.SharedMessaging;
 using Mimedor.SoftwareFactory.SharedMessaging.ModuleTasks;
 using Mimedor.SoftwareFactory.Helpers;
 using Mimedor.BralaVo.Common.Exceptions;
-using Debugger = Mimedor.SoftwareFactory.Helpers.Debugger;
 
 namespace Mimedor.BralaVo.Agent;
 
@@ -417,73 +416,73 @@ public partial class ModuleTaskAgentManager : ProcessManager, IDisposable
     {
         _eventAggregator.Publish(new IpcEvents.SoftwareFactoryFileSystemChange(
             new Events.SoftwareFactoryPromptChangeMessage_FileChange(
-                CorrelationId: message.Change.CorrelationId,
-                Id: message.Change.Id,
-                FileName: message.Change.FileName,
-                RelativePath: message.Change.RelativePath,
-                PreviousRelativePath: message.Change.PreviousRelativePath,
-                ChangeType: message.Change.ChangeType,
-                IsIgnored: message.Change.IsIgnored,
-                IsIgnoredNotes: message.Change.IsIgnoredNotes,
-                IsSameAsPreviousRun: message.Change.IsSameAsPreviousRun,
-                Insertions: message.Change.Insertions,
-                Deletions: message.Change.Deletions,
-                DiffPathLeft: message.Change.DiffPathLeft,
-                DiffPathRight: message.Change.DiffPathRight,
-                HasDestructiveChanges: message.Change.HasDestructiveChanges),
+                correlationId: message.Change.CorrelationId,
+                id: message.Change.Id,
+                fileName: message.Change.FileName,
+                relativePath: message.Change.RelativePath,
+                previousRelativePath: message.Change.PreviousRelativePath,
+                changeType: message.Change.ChangeType,
+                isIgnored: message.Change.IsIgnored,
+                isIgnoredNotes: message.Change.IsIgnoredNotes,
+                isSameAsPreviousRun: message.Change.IsSameAsPreviousRun,
+                insertions: message.Change.Insertions,
+                deletions: message.Change.Deletions,
+                diffPathLeft: message.Change.DiffPathLeft,
+                diffPathRight: message.Change.DiffPathRight,
+                hasDestructiveChanges: message.Change.HasDestructiveChanges),
             new Events.SoftwareFactoryPromptChangeMessage_FileDeviation(
-                CorrelationId: message.Deviation.CorrelationId,
-                FileName: message.Deviation.FileName,
-                RelativePath: message.Deviation.RelativePath,
-                Count: message.Deviation.Count,
-                DiffPathLeft: message.Deviation.DiffPathLeft,
-                DiffPathRight: message.Deviation.DiffPathRight,
-                ApprovedByAccountName: message.Deviation.ApprovedByAccountName,
-                ApprovedByDisplayName: message.Deviation.ApprovedByDisplayName,
-                ApprovedAt: message.Deviation.ApprovedAt,
-                UpdatedByAccountName: message.Deviation.UpdatedByAccountName,
-                UpdatedByDisplayName: message.Deviation.UpdatedByDisplayName,
-                UpdatedAt: message.Deviation.UpdatedAt,
-                Notes: message.Deviation.Notes)));
+                correlationId: message.Deviation.CorrelationId,
+                fileName: message.Deviation.FileName,
+                relativePath: message.Deviation.RelativePath,
+                count: message.Deviation.Count,
+                diffPathLeft: message.Deviation.DiffPathLeft,
+                diffPathRight: message.Deviation.DiffPathRight,
+                approvedByAccountName: message.Deviation.ApprovedByAccountName,
+                approvedByDisplayName: message.Deviation.ApprovedByDisplayName,
+                approvedAt: message.Deviation.ApprovedAt,
+                updatedByAccountName: message.Deviation.UpdatedByAccountName,
+                updatedByDisplayName: message.Deviation.UpdatedByDisplayName,
+                updatedAt: message.Deviation.UpdatedAt,
+                notes: message.Deviation.Notes)));
     }
 
     private void HandleDynamic(PromptFileChangesMessage message)
     {
         _eventAggregator.Publish(new Events.SoftwareFactoryPromptChangeMessage(
-            OutputLocationPath: message.OutputLocationPath,
-            TotalManagedFiles: message.TotalManagedFiles,
-            TotalManagedLines: message.TotalManagedLines,
-            TotalManagedCharacters: message.TotalManagedCharacters,
-            ExecutionDurationMs: message.ExecutionDurationMs,
-            FileChanges: message.Changes.Select(x => new Events.SoftwareFactoryPromptChangeMessage_FileChange(
-                CorrelationId: x.CorrelationId,
-                Id: x.Id,
-                FileName: x.FileName,
-                RelativePath: x.RelativePath,
-                PreviousRelativePath: x.PreviousRelativePath,
-                ChangeType: x.ChangeType,
-                IsIgnored: x.IsIgnored,
-                IsIgnoredNotes: x.IsIgnoredNotes,
-                IsSameAsPreviousRun: x.IsSameAsPreviousRun,
-                Insertions: x.Insertions,
-                Deletions: x.Deletions,
-                DiffPathLeft: x.DiffPathLeft,
-                DiffPathRight: x.DiffPathRight,
-                HasDestructiveChanges: x.HasDestructiveChanges)).ToList(),
-            FileDeviations: message.Deviations.Select(x => new Events.SoftwareFactoryPromptChangeMessage_FileDeviation(
-                    CorrelationId: x.CorrelationId,
-                    FileName: x.FileName,
-                    RelativePath: x.RelativePath,
-                    Count: x.Count,
-                    DiffPathLeft: x.DiffPathLeft,
-                    DiffPathRight: x.DiffPathRight,
-                    ApprovedByAccountName: x.ApprovedByAccountName,
-                    ApprovedByDisplayName: x.ApprovedByDisplayName,
-                    ApprovedAt: x.ApprovedAt,
-                    UpdatedByAccountName: x.UpdatedByAccountName,
-                    UpdatedByDisplayName: x.UpdatedByDisplayName,
-                    UpdatedAt: x.UpdatedAt,
-                    Notes: x.Notes)
+            outputLocationPath: message.OutputLocationPath,
+            totalManagedFiles: message.TotalManagedFiles,
+            totalManagedLines: message.TotalManagedLines,
+            totalManagedCharacters: message.TotalManagedCharacters,
+            executionDurationMs: message.ExecutionDurationMs,
+            changes: message.Changes.Select(x => new Events.SoftwareFactoryPromptChangeMessage_FileChange(
+                correlationId: x.CorrelationId,
+                id: x.Id,
+                fileName: x.FileName,
+                relativePath: x.RelativePath,
+                previousRelativePath: x.PreviousRelativePath,
+                changeType: x.ChangeType,
+                isIgnored: x.IsIgnored,
+                isIgnoredNotes: x.IsIgnoredNotes,
+                isSameAsPreviousRun: x.IsSameAsPreviousRun,
+                insertions: x.Insertions,
+                deletions: x.Deletions,
+                diffPathLeft: x.DiffPathLeft,
+                diffPathRight: x.DiffPathRight,
+                hasDestructiveChanges: x.HasDestructiveChanges)).ToList(),
+            deviations: message.Deviations.Select(x => new Events.SoftwareFactoryPromptChangeMessage_FileDeviation(
+                    correlationId: x.CorrelationId,
+                    fileName: x.FileName,
+                    relativePath: x.RelativePath,
+                    count: x.Count,
+                    diffPathLeft: x.DiffPathLeft,
+                    diffPathRight: x.DiffPathRight,
+                    approvedByAccountName: x.ApprovedByAccountName,
+                    approvedByDisplayName: x.ApprovedByDisplayName,
+                    approvedAt: x.ApprovedAt,
+                    updatedByAccountName: x.UpdatedByAccountName,
+                    updatedByDisplayName: x.UpdatedByDisplayName,
+                    updatedAt: x.UpdatedAt,
+                    notes: x.Notes)
             ).ToList()
         ));
     }
@@ -509,21 +508,21 @@ public partial class ModuleTaskAgentManager : ProcessManager, IDisposable
         Console.WriteLine($"Task Started: {message.Id} ({message.Message})");
         // The event is always marked to bubble up to the primary thread.
         _eventAggregator.Publish(new Events.TaskStartedMessage(
-            Id: message.Id,
-            Message: message.Message,
-            ParentId: message.ParentId,
-            TaskCount: message.TaskCount,
-            ShouldBubbleUpToPrimaryThread: true));
+            id: message.Id,
+            message: message.Message,
+            taskId: message.ParentId,
+            taskCount: message.TaskCount,
+            allowSubTasks: true));
     }
 
     private void HandleDynamic(TaskCompletedMessage message)
     {
         Console.WriteLine($"Task Completed: {message.Id}");
         _eventAggregator.Publish(new Events.TaskCompletedMessage(
-            Id: message.Id,
-            Message: message.Message,
-            ElapsedMilliseconds: message.ElapsedMilliseconds,
-            IncrementsParentTaskCount: message.IncrementsParentTaskCount));
+            id: message.Id,
+            message: message.Message,
+            elapsedMilliseconds: message.ElapsedMilliseconds,
+            incrementsParentTaskCount: message.IncrementsParentTaskCount));
     }
 
     private void HandleDynamic(TaskSkippedMessage message)
@@ -537,36 +536,36 @@ public partial class ModuleTaskAgentManager : ProcessManager, IDisposable
     {
         Console.WriteLine($"Element Error Message: {message.Message}");
         _eventAggregator.Publish(new Events.ElementErrorMessage(
-            ApplicationId: message.ApplicationId,
-            DesignerId: message.DesignerId,
-            ElementId: message.ElementId,
-            ElementDisplayText: message.ElementDisplayText,
-            Message: message.Message,
-            StackTrace: message.StackTrace));
+            applicationId: message.ApplicationId,
+            designerId: message.DesignerId,
+            elementId: message.ElementId,
+            elementDisplayText: message.ElementDisplayText,
+            message: message.Message,
+            stackTrace: message.StackTrace));
     }
 
     private void HandleDynamic(WarningMessage message)
     {
         Console.WriteLine($"Server Warning: {message.Message}");
-        _eventAggregator.Publish(new IpcEvents.ConsoleOutputMessage(MessageType: "Warning", Message: message.Message));
+        _eventAggregator.Publish(new IpcEvents.ConsoleOutputMessage(category: "Warning", message: message.Message));
     }
 
     private void HandleDynamic(DebugMessage message)
     {
         Console.WriteLine($"Server Debug: {message.Message}");
-        _eventAggregator.Publish(new IpcEvents.ConsoleOutputMessage(MessageType: "Debug", Message: message.Message));
+        _eventAggregator.Publish(new IpcEvents.ConsoleOutputMessage(category: "Debug", message: message.Message));
     }
 
     private void HandleDynamic(InformationMessage message)
     {
         Console.WriteLine($"Server Info: {message.Message}");
-        _eventAggregator.Publish(new IpcEvents.ConsoleOutputMessage(MessageType: "Information", Message: message.Message));
+        _eventAggregator.Publish(new IpcEvents.ConsoleOutputMessage(category: "Information", message: message.Message));
     }
 
     private void HandleDynamic(ErrorMessage message)
     {
         Console.WriteLine($"Server Error: {message.Message}");
-        _eventAggregator.Publish(new IpcEvents.ConsoleOutputMessage(MessageType: "Error", Message: message.Message));
+        _eventAggregator.Publish(new IpcEvents.ConsoleOutputMessage(category: "Error", message: message.Message));
     }
 
     private void HandleDynamic(FriendlyErrorMessage message)
@@ -574,7 +573,7 @@ public partial class ModuleTaskAgentManager : ProcessManager, IDisposable
         Console.WriteLine($"Server Error: {message.Message}");
         // Friendly errors keep their parent task id and flag the application as needing attention.
         // Plain ErrorMessage does neither.
-        _eventAggregator.Publish(new IpcEvents.ConsoleOutputMessage(MessageType: "Error", Message: message.Message, ParentId: message.ParentId, ApplicationWarrantsAttention: true));
+        _eventAggregator.Publish(new IpcEvents.ConsoleOutputMessage(category: "Error", message: message.Message, taskId: message.ParentId, hasMarkdown: true));
     }
 
     public override void HandleDynamic(ClientErrorMessage message)

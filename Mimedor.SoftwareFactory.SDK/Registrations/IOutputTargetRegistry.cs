@@ -1,5 +1,8 @@
+using Mimedor.Configuration;
+
 namespace Mimedor.Registrations;
 
 public interface IOutputTargetRegistry
 {
+    void RegisterOutputTarget(IOutputTargetConfig outputTarget);
 }

@@ -1,5 +1,9 @@
 namespace Mimedor.Templates;
 
+/// <summary>
+/// A template whose file content is bytes.
+/// </summary>
 public interface IBinaryTemplate
 {
+    byte[] RunBinaryTemplate();
 }

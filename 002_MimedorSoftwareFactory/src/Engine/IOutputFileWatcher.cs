@@ -12,7 +12,7 @@ namespace Mimedor.SoftwareFactory.Engine
         /// <summary>
         /// The two callbacks separate changes to the existing file from changes to its staged copy.
         /// </summary>
-        void WatchFile(IOutputFile outputFile, IChangeManager changeManager, Action<IOutputFile, string> onExistingChanged, Action<IOutputFile, string> onStagedChanged);
+        void WatchFile(IOutputFile outputFile, IChangeManager changeManager, Action<IOutputFile, string> onTemplateChanged, Action<IOutputFile, string> onStagedFileChanged);
         void WatchFolder(string folderPath);
         /// <summary>
         /// Pairs with ReenableFileWatcher around writes the engine makes itself.

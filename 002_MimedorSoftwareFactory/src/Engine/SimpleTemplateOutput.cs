@@ -17,9 +17,9 @@ internal partial class SimpleTemplateOutput : ITemplateOutput
             _content = content;
             _fileMetadata = new FileMetadata(
                 overwriteBehaviour: OverwriteBehaviour.Always,
-                customMetadata: "Basic",
-                fileOutputDirectory: Path.GetDirectoryName(filename),
-                fileOutputPath: "",
+                codeGenType: "Basic",
+                rootLocation: Path.GetDirectoryName(filename),
+                locationInProject: "",
                 fileName: Path.GetFileNameWithoutExtension(filename),
                 fileExtension: Path.GetExtension(filename).TrimStart('.')
             );

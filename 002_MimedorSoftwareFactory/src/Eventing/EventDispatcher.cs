@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Mimedor.Eventing;
-using Mimedor.Utils.Serialization;
 
 namespace Mimedor.SoftwareFactory.Eventing
 {

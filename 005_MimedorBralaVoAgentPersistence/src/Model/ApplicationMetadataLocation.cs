@@ -3,6 +3,7 @@ using Mimedor.BralaVo.Common.Types;
 using Mimedor.Persistence;
 using System.Xml.Serialization;
 using Mimedor.BralaVo.CrossPlatform.IO;
+using IconType = Mimedor.BralaVo.Common.Types.IconType;
 
 namespace Mimedor.BralaVo.Agent.Persistence.Model;
 
@@ -58,7 +59,7 @@ public class ApplicationMetadataLocation : IApplicationMetadataLocationPersistab
         // returns null and a default icon is also written on save.
         get => _icon ?? (_icon = new IconModelPersistable
         {
-            Type = IconType.Icon,
+            Type = IconType.FontAwesome,
             Source = "question-circle"
         });
         set => _icon = value;

@@ -150,7 +150,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
 
         public static ApplicationPersistable Load(string filePath, bool skipCache)
         {
-            return XmlSerializationHelper.LoadFromFile<ApplicationPersistable>(filePath, skipCache);
+            return XmlSerializationHelper.LoadFromFile<ApplicationPersistable>(filePath, skipCache: skipCache);
         }
 
         public static ApplicationPersistable Reload(ApplicationPersistable application)
@@ -761,8 +761,8 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
                                             trackTask("Installing settings",
                                                 "Installed settings",
                                                 () => designer.UpstallModuleDesignerSettings(
-                                                    newModule: module.Configuration,
-                                                    previousModule: module.PreviousVersionConfiguration));
+                                                    module: module.Configuration,
+                                                    previousVersion: module.PreviousVersionConfiguration));
 
                                         }
                                         else
@@ -1056,7 +1056,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
 
             // Both logs are rewritten so the copy's records point at the new element ids; a
             // missing log is skipped.
-            OutputLogPersistable.TryLoad(GetOutputLogPath(), useCache: false, backfillMissingValues: true)?.ReplaceTargetIds(copyMap);
+            OutputLogPersistable.TryLoad(GetOutputLogPath(), skipCache: true, enrichFromLegacyFile: true)?.ReplaceTargetIds(copyMap);
 
             DeviationsLogPersistable.TryLoad(GetDeviationsLogPath())?.ReplaceTargetIds(copyMap);
         }

@@ -46,12 +46,12 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
         {
             _classVisuals = XmlSerializationHelper.LoadFromDirectory<ElementVisualPersistable>(
                 directory: Path.Combine(directoryPath, "ClassVisuals"),
-                searchPattern: "*.xml",
+                filenamePattern: "*.xml",
                 searchOption: System.IO.SearchOption.TopDirectoryOnly);
 
             _associationVisuals = XmlSerializationHelper.LoadFromDirectory<AssociationVisualPersistable>(
                 directory: Path.Combine(directoryPath, "AssociationVisuals"),
-                searchPattern: "*.xml",
+                filenamePattern: "*.xml",
                 searchOption: System.IO.SearchOption.TopDirectoryOnly);
         }
 
@@ -62,16 +62,16 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
         public bool SaveIfChanged(string directoryPath)
         {
             var changed1 = XmlSerializationHelper.SyncFolder(
-                directory: Path.Combine(directoryPath, "ClassVisuals"),
-                persistables: ClassVisuals,
-                keySelector: x => x.Id,
-                fileExtension: "xml");
+                path: Path.Combine(directoryPath, "ClassVisuals"),
+                itemsToSave: ClassVisuals,
+                itemToFileName: x => x.Id,
+                extension: "xml");
 
             var changed2 = XmlSerializationHelper.SyncFolder(
-                directory: Path.Combine(directoryPath, "AssociationVisuals"),
-                persistables: AssociationVisuals,
-                keySelector: x => x.Id,
-                fileExtension: "xml");
+                path: Path.Combine(directoryPath, "AssociationVisuals"),
+                itemsToSave: AssociationVisuals,
+                itemToFileName: x => x.Id,
+                extension: "xml");
 
             return changed1 || changed2;
         }

@@ -113,7 +113,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
         /// Under alphabetical sorting the position is derived from the name, so a stored order
         /// would be ignored.
         /// </summary>
-        public bool ShouldSerializeOrder() => Order != null && !IsChild && (SortedBy is not(Common.SortChildrenOptions.Alphabetical or Common.SortChildrenOptions.AlphabeticalDesc));
+        public bool ShouldSerializeOrder() => Order != null && !IsChild && (SortedBy is not(Common.SortChildrenOptions.SortByName or Common.SortChildrenOptions.SortByTypeAndName));
 
         [XmlElement("typeReference")]
         public TypeReferencePersistable TypeReference { get; set; }

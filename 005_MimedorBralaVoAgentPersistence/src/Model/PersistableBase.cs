@@ -42,8 +42,8 @@ public class PersistableBase<TConcrete> : IPersistable where TConcrete : Persist
         var result = new List<TConcrete>();
         foreach (var file in XmlSerializationHelper.GetFilesInDirectory(location, searchPattern, searchOption))
         {
-            // cache: false makes every call read each file from disk again.
-            result.Add(XmlSerializationHelper.LoadFromFile<TConcrete>(file, cache: false, migration: migration));
+            // skipCache makes every call read each file from disk again.
+            result.Add(XmlSerializationHelper.LoadFromFile<TConcrete>(file, skipCache: true, migration: migration));
         }
         return result;
     }

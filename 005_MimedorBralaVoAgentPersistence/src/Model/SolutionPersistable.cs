@@ -246,7 +246,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
             }
 
             ApplicationReferences.Add(new ApplicationReference(
-                applicationId: application.Id,
+                id: application.Id,
                 name: application.Name,
                 relativePath: Path.GetRelativePath(DirectoryPath, application.AbsolutePath),
                 solutionFolder: solutionFolder));

@@ -55,7 +55,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Output
         public static DeviationsLogPersistable Load(string applicationFilePath)
         {
             MigrateFromOldFileName(applicationFilePath);
-            return XmlSerializationHelper.LoadFromFile<DeviationsLogPersistable>(GetPath(applicationFilePath), logNotFound: true);
+            return XmlSerializationHelper.LoadFromFile<DeviationsLogPersistable>(GetPath(applicationFilePath));
         }
 
         public void Save()
@@ -111,8 +111,8 @@ namespace Mimedor.BralaVo.Agent.Persistence.Output
                 return;
             }
 
-            var oldLog = XmlSerializationHelper.LoadFromFile<DeviationsLogPersistable>(oldPath, logNotFound: true);
-            var newLog = XmlSerializationHelper.LoadFromFile<DeviationsLogPersistable>(path, logNotFound: true);
+            var oldLog = XmlSerializationHelper.LoadFromFile<DeviationsLogPersistable>(oldPath);
+            var newLog = XmlSerializationHelper.LoadFromFile<DeviationsLogPersistable>(path);
             // ToDictionary throws if the new log holds two entries whose correlation ids differ
             // only in case.
             var correlationIds = newLog.Files.ToDictionary(x => x.CorrelationId, StringComparer.OrdinalIgnoreCase);

@@ -28,7 +28,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Output
 
         public static LegacyMetadataOutputFileCorrelations Load(string applicationFilePath, bool skipCache = false)
         {
-            return XmlSerializationHelper.LoadFromFile<LegacyMetadataOutputFileCorrelations>(GetPath(applicationFilePath), skipCache, logNotFound: false);
+            return XmlSerializationHelper.LoadFromFile<LegacyMetadataOutputFileCorrelations>(GetPath(applicationFilePath), skipCache: skipCache);
         }
 
         private static string GetPath(string applicationFilePath)

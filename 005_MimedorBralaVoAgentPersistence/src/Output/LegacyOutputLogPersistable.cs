@@ -73,7 +73,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Output
 
         public static LegacyOutputLogPersistable Load(string applicationFilePath, bool skipCache = false)
         {
-            return XmlSerializationHelper.LoadFromFile<LegacyOutputLogPersistable>(GetPath(applicationFilePath), skipCache, logNotFound: false);
+            return XmlSerializationHelper.LoadFromFile<LegacyOutputLogPersistable>(GetPath(applicationFilePath), skipCache: skipCache);
         }
 
         /// <summary>

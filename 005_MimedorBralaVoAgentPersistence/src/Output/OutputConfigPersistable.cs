@@ -40,7 +40,7 @@ public class OutputConfigPersistable : PersistableBase<OutputConfigPersistable>
     /// </summary>
     public static OutputConfigPersistable Load(string applicationFilePath, bool skipCache = false, bool enrichFromLegacyFile = true)
     {
-        return XmlSerializationHelper.LoadFromFile<OutputConfigPersistable>(GetPath(applicationFilePath), skipCache, logNotFound: false);
+        return XmlSerializationHelper.LoadFromFile<OutputConfigPersistable>(GetPath(applicationFilePath), skipCache: skipCache);
     }
 
     public static string GetPath(string applicationFilePath)

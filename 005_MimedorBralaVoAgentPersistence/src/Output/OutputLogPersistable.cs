@@ -38,7 +38,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Output
 
         public static OutputLogPersistable Load(string applicationFilePath, bool skipCache = false, bool enrichFromLegacyFile = true)
         {
-            return XmlSerializationHelper.LoadFromFile<OutputLogPersistable>(GetPath(applicationFilePath), skipCache, logNotFound: false);
+            return XmlSerializationHelper.LoadFromFile<OutputLogPersistable>(GetPath(applicationFilePath), skipCache: skipCache);
         }
 
         public void Save()

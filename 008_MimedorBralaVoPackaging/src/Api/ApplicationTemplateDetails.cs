@@ -101,7 +101,7 @@ namespace Mimedor.BralaVo.Packaging.Api
             new Icon
             {
                 Source = entry.Metadata.Icon.Source,
-                Type = entry.Metadata.Icon.Type,
+                Type = (IconType)entry.Metadata.Icon.Type,
             };
 
         private static List<ApplicationTemplateDetails_Module> GetMinimumDependencyVersions(IFullApplicationTemplate entry) =>
@@ -124,7 +124,7 @@ namespace Mimedor.BralaVo.Packaging.Api
                         icon: new Icon
                         {
                             Source = c.Icon.Source,
-                            Type = c.Icon.Type
+                            Type = (IconType)c.Icon.Type
                         },
                         modules: c.Modules?.Select(m =>
                         {

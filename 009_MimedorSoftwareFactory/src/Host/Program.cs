@@ -31,7 +31,7 @@ public class Program
             {
                 case 0:
                     {
-                        using var factory = new SoftwareFactoryExecutionEnvironment<InteractiveConsoleChangeManager>(new ConsoleHost(), new Tracer());
+                        using var factory = new SoftwareFactoryExecutionEnvironment<InteractiveConsoleChangeManager>(new ConsoleHost(), new Tracer(), false, true);
                         SoftwareFactoryExecutionTask sfTask = factory.CreateSoftwareFactoryTask();
                         var cts = new CancellationTokenSource();
                         await sfTask.StartAsync(cts.Token);
@@ -75,7 +75,8 @@ public class Program
                         var factory = new SoftwareFactoryExecutionEnvironment<InteractiveElectronChangeManager>(
                             hostAndTracing,
                             hostAndTracing,
-                            attachDebugger);
+                            attachDebugger,
+                            false);
 
                         var cts = new CancellationTokenSource();
                         Task currentTask = null;

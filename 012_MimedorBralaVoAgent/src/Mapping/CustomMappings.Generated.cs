@@ -10,6 +10,7 @@ using Mimedor.BralaVo.Agent.Contracts;
 using Mimedor.BralaVo.Agent.Contracts.CommonPackages;
 using Mimedor.BralaVo.Agent.Contracts.CommonPackages.Diagram;
 using Mimedor.BralaVo.Agent.Contracts.ApplicationService;
+using ModuleDependency = Mimedor.BralaVo.Agent.Persistence.Model.Module.ModuleDependency;
 using Mimedor.BralaVo.Agent.Contracts.SolutionService;
 using Mimedor.BralaVo.Agent.Contracts.LocalApplicationTemplateService;
 using Mimedor.BralaVo.Agent.Contracts.LocalPackageManagerService;

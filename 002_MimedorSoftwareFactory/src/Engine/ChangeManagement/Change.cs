@@ -31,8 +31,8 @@ namespace Mimedor.SoftwareFactory.Engine.ChangeManagement
             string context,
             string changeType,
             HasDestructiveChanges? hasDestructiveChanges,
-            Action<Change>? updatePreviousTemplateOutput,
-            Action<Change> performChange)
+            Action<Change>? updatePreviousMethod,
+            Action<Change> performChangeMethod)
         {
             CorrelationId = correlationId;
             Id = Guid.NewGuid().ToString();
@@ -45,8 +45,8 @@ namespace Mimedor.SoftwareFactory.Engine.ChangeManagement
             Context = context;
             ChangeType = changeType;
             HasDestructiveChanges = hasDestructiveChanges;
-            _updatePreviousTemplateOutput = updatePreviousTemplateOutput;
-            _performChange = performChange;
+            _updatePreviousTemplateOutput = updatePreviousMethod;
+            _performChange = performChangeMethod;
         }
 
         public string CorrelationId { get; }
@@ -93,7 +93,7 @@ namespace Mimedor.SoftwareFactory.Engine.ChangeManagement
             lock (_lock)
             {
                 // Existence is checked once and cached for the life of this change.
-                return (_previousFilePathExists ??= FileSystem.Exists(PreviousFilePath)).Value;
+                return _previousFilePathExists ??= FileSystem.Exists(PreviousFilePath);
             }
         }
 

@@ -222,13 +222,13 @@ public abstract partial class ChangeManagerBase : IChangeManager, IChanges
                         // With no previous-output file the hash stays null, so the change cannot
                         // be marked as the same as the previous run.
                         var filePreviousRunHash = FileSystem.Exists(path)
-                            ? FileSystem.ReadAllText(path).InsecureHash()
+                            ? HashingHelper.InsecureHash(FileSystem.ReadAllText(path))
                             : null;
                         // True only when both the previous output and this run's template output
                         // exist and hash the same.
                         var isSameAsPreviousRun = filePreviousRunHash is {} &&
                                                   change.TemplateOutput is {} &&
-                                                  filePreviousRunHash == change.TemplateOutput.InsecureHash();
+                                                  filePreviousRunHash == HashingHelper.InsecureHash(change.TemplateOutput);
 
                         // Ignore state is looked up by the previous path when there is one, so a
                         // rename or delete is matched under the path it had before.
@@ -302,21 +302,21 @@ public abstract partial class ChangeManagerBase : IChangeManager, IChanges
             id: change.Id,
             correlationId: change.CorrelationId,
             fileName: Path.GetFullPath(change.FilePath),
-            shortFileName: Path.GetRelativePath(_outputLocationPath, change.FilePath),
-            oldShortFileName: change.PreviousFilePath != null ? Path.GetRelativePath(_outputLocationPath, change.PreviousFilePath) : null,
-            changeTypes: change.ChangeType,
+            relativePath: Path.GetRelativePath(_outputLocationPath, change.FilePath),
+            previousRelativePath: change.PreviousFilePath != null ? Path.GetRelativePath(_outputLocationPath, change.PreviousFilePath) : null,
+            changeType: change.ChangeType,
             isIgnored: isIgnored,
             isIgnoredNotes: isIgnoredNotes,
             isSameAsPreviousRun: isSameAsPreviousRun,
             insertions: change.Insertions,
             deletions: change.Deletions,
-            stagedFilePath: stagedFilePath,
-            previousStagedFilePath: stagedPreviousFilePath,
+            diffPathLeft: stagedFilePath,
+            diffPathRight: stagedPreviousFilePath,
             hasDestructiveChanges: change.HasDestructiveChanges switch
             {
-                Mimedor.Engine.HasDestructiveChanges.HasDestructiveChanges => SharedMessaging.HasDestructiveChanges.HasDestructiveChanges,
-                Mimedor.Engine.HasDestructiveChanges.NoDestructiveChanges => SharedMessaging.HasDestructiveChanges.NoDestructiveChanges,
-                Mimedor.Engine.HasDestructiveChanges.CanNotDetermine => SharedMessaging.HasDestructiveChanges.CanNotDetermine,
+                Mimedor.Engine.HasDestructiveChanges.HasDestructiveChanges => SharedMessaging.HasDestructiveChanges.True,
+                Mimedor.Engine.HasDestructiveChanges.NoDestructiveChanges => SharedMessaging.HasDestructiveChanges.False,
+                Mimedor.Engine.HasDestructiveChanges.CanNotDetermine => SharedMessaging.HasDestructiveChanges.Inconclusive,
                 null => null,
                 _ => throw new InvalidOperationException($"Unhandled case: {change.HasDestructiveChanges}")
             });

@@ -29,9 +29,8 @@ namespace Mimedor.SoftwareFactory.Engine.Codebase
             // into relative paths.
             _basePath = IOPath.GetFullPath(IOPath.Combine(applicationConfig.DirectoryPath, applicationConfig.OutputLocation));
 
-            // Checksums are not verified and load errors are suppressed; a missing or unreadable
-            // log leaves the map empty.
-            var generatedFiles = OutputLogPersistable.TryLoad(filePath: applicationConfig.FilePath, verifyChecksums: false, suppressErrors: true);
+            // A missing log leaves the map empty.
+            var generatedFiles = OutputLogPersistable.TryLoad(applicationConfig.FilePath);
 
             if (generatedFiles is null)
             {

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using Mimedor.Engine;
 using Mimedor.Eventing;
-using Mimedor.Eventing.Payloads;
 using Mimedor.BralaVo.Agent.Persistence;
 using Mimedor.BralaVo.Agent.Services.Api;
 using Mimedor.BralaVo.CrossCutting;

@@ -241,7 +241,7 @@ internal class OutputManager : IOutputManager, IDisposable
                     {
                         ["CorrelationId"] = filesToBeRemoved.CorrelationId,
                         ["FullFileName"] = filesToBeRemoved.FullPath,
-                        ["HasDestructiveChanges"] = HasDestructiveChanges.True
+                        ["HasDestructiveChanges"] = Mimedor.Engine.HasDestructiveChanges.HasDestructiveChanges
                     }));
                 }
 
@@ -521,7 +521,7 @@ internal class OutputManager : IOutputManager, IDisposable
         {
             ["OutputTargetId"] = projectId,
             ["Path"] = absolutePath,
-            ["HasDestructiveChanges"] = HasDestructiveChanges.True
+            ["HasDestructiveChanges"] = Mimedor.Engine.HasDestructiveChanges.HasDestructiveChanges
         });
         _eventDispatcher.Publish(dotNetCommand);
     }

@@ -9,11 +9,11 @@ namespace Mimedor.SoftwareFactory.Engine.Output
     /// </summary>
     public class PublishResult
     {
-        public PublishResult(IReadOnlyCollection<(IOutputFile, FileDeviationPersistable)> deviations)
+        public PublishResult(IReadOnlyCollection<(IOutputFile OutputFile, FileDeviationPersistable Deviation)> deviations)
         {
             Deviations = deviations;
         }
 
-        public IReadOnlyCollection<(IOutputFile, FileDeviationPersistable)> Deviations { get; }
+        public IReadOnlyCollection<(IOutputFile OutputFile, FileDeviationPersistable Deviation)> Deviations { get; }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mimedor.Engine;
-using Mimedor.BralaVo.Agent.Services.Model;
 
 namespace Mimedor.SoftwareFactory.Engine.Runtime
 {

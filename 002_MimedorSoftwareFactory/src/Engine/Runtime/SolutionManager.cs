@@ -48,11 +48,11 @@ namespace Mimedor.SoftwareFactory.Engine.Runtime
             // The application config and package manager are looked up by id here, so an unknown
             // id fails at creation rather than later during generation.
             return new ApplicationManager(
-                appConfig: _solutionConfig.GetApplicationConfig(applicationId: applicationId),
+                application: _solutionConfig.GetApplicationConfig(applicationId: applicationId),
                 solutionManager: this,
                 changeManager: _changeManager,
                 metadataManager: _metadataManager,
-                packageManager: _moduleConfigManager.GetApplicationPackageManager(applicationId),
+                moduleConfigManager: _moduleConfigManager.GetApplicationPackageManager(applicationId),
                 outputCache: outputCache,
                 mimedorModuleResolver: _mimedorModuleResolver,
                 applicationConfigurationProvider: _applicationConfigurationProvider,

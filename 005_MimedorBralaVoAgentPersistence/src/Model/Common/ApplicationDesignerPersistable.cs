@@ -46,10 +46,10 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
         [XmlElement("icon")]
         public IconModelPersistable Icon
         {
-            // Missing icons default to a universal "question-circle".
+            // Missing icons default to the Font Awesome "question-circle".
             get => _icon ??= new IconModelPersistable
             {
-                Type = IconType.Universal,
+                Type = IconType.FontAwesome,
                 Source = "question-circle"
             };
             set => _icon = value;
@@ -691,7 +691,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
                             specializationType: templateOutputSettings.SpecializationType,
                             specializationTypeId: templateOutputSettings.SpecializationTypeId,
                             name: template.Id,
-                            parentFolderId: defaultPackage.Id);
+                            parentId: defaultPackage.Id);
                         unassignedTemplate.ExternalReference = module.Id;
                         unassignedTemplate.AddMetadata("status", "unassigned");
                     }
@@ -749,7 +749,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
                         specializationType: templateOutputSettings.SpecializationType,
                         specializationTypeId: templateOutputSettings.SpecializationTypeId,
                         name: template.Id,
-                        parentFolderId: ((IElementPersistable)parent)?.Id ?? existingRole.ParentFolderId);
+                        parentId: ((IElementPersistable)parent)?.Id ?? existingRole.ParentFolderId);
                     
                     templateElement.ExternalReference = module.Id;
                     templateElement.AddMetadata("status", "assigned");

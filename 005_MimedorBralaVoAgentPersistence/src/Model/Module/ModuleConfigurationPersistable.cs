@@ -166,7 +166,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Module
                 Summary = application.Description,
                 Description = application.Description,
                 Authors = "Unknown",
-                IconUrl = application.IconType == IconType.Bytes
+                IconUrl = application.IconType == IconType.Url
                     ? application.Icon
                     : null,
                 AbsolutePath = application.AbsolutePath,

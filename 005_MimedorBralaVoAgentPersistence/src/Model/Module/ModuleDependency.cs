@@ -31,11 +31,11 @@ public class ModuleDependency
         ModuleId = id;
         VersionSpec = version;
         IncludeAssets = IncludeAssetsHelper.GetIncludeAssetsString(
-            includeApplicationSettings: installApplicationSettings,
-            includeDesignerMetadata: installDesignerMetadata,
-            includeDesigners: installDesigners,
-            includeFactoryExtensions: enableFactoryExtensions,
-            includeTemplateOutputs: installTemplateOutputs);
+            installApplicationSettings: installApplicationSettings,
+            installDesignerMetadata: installDesignerMetadata,
+            installDesigners: installDesigners,
+            enableFactoryExtensions: enableFactoryExtensions,
+            installTemplateOutputs: installTemplateOutputs);
     }
 #pragma warning restore CS0618 // Type or member is obsolete
 

@@ -16,9 +16,9 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Module
         public string Src
         {
             get => _src;
-            // Applied on every assignment, including loading, so the stored value is always
-            // relative and uses forward slashes.
-            set => _src = value.EnsureUsesForwardSlashPathSeparator(makeRelative: true);
+            // Applied on every assignment, including loading, so the stored value always uses
+            // forward slashes.
+            set => _src = value.EnsureUsesForwardSlashPathSeparator();
         }
 
         public IEnumerable<ModuleIncludeTarget> GetTargets()

@@ -75,7 +75,7 @@ namespace Mimedor.BralaVo.Packaging.Services.ApplicationTemplates
                         icon: new Icon()
                         {
                             Source = x.Metadata.Icon.Source,
-                            Type = x.Metadata.Icon.Type,
+                            Type = (Mimedor.Metadata.Models.IconType)x.Metadata.Icon.Type,
                         },
                         priority: x.Metadata.Priority,
                         defaults: x.Metadata.Defaults == null

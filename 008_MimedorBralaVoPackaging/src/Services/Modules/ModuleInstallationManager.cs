@@ -1048,14 +1048,14 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                 var allModuleSettings = GetAllApplicationSettings(application);
 
                 application.ModuleSettingGroups = allModuleSettings
-                    .Where(x => x.Type == SettingGroupPersistableType.Setting)
+                    .Where(x => x.Type == SettingGroupPersistableType.ApplicationSettings)
                     .OrderBy(x => x.Title)
                     .ToList();
 
                 var applicationUser = UserSettingsPersistable.LoadFromAppData();
 
                 applicationUser.AddOrUpdatedModuleSettings(allModuleSettings
-                    .Where(x => x.Type == SettingGroupPersistableType.Preference)
+                    .Where(x => x.Type == SettingGroupPersistableType.UserSettings)
                     .OrderBy(x => x.Title)
                     .ToList());
             });

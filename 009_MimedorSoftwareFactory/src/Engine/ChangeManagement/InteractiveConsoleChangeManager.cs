@@ -48,19 +48,19 @@ namespace Mimedor.SoftwareFactory.Engine.ChangeManagement
                 switch (response)
                 {
                     case "y":
-                        userResponse.Confirmations.Add(new ChangeConfirmation(changeItem.FileName, true));
+                        userResponse.Confirmations.Add(new ChangeConfirmation(changeItem.FileName, true, false));
                         break;
                     case "n":
-                        userResponse.Confirmations.Add(new ChangeConfirmation(changeItem.FileName, false));
+                        userResponse.Confirmations.Add(new ChangeConfirmation(changeItem.FileName, false, false));
                         break;
                     case "a":
-                        userResponse.Confirmations.Add(new ChangeConfirmation(changeItem.FileName, true));
+                        userResponse.Confirmations.Add(new ChangeConfirmation(changeItem.FileName, true, false));
                         // Rewriting "a" to "y" lets later items take the plain yes branch.
                         response = "y";
                         askUser = false;
                         break;
                     case "c":
-                        userResponse.Confirmations.Add(new ChangeConfirmation(changeItem.FileName, false));
+                        userResponse.Confirmations.Add(new ChangeConfirmation(changeItem.FileName, false, false));
                         // "c" is treated as declining this and all later changes. It does not stop
                         // the loop, so every file still receives a confirmation.
                         response = "n";

@@ -48,9 +48,8 @@ public class CopyApplicationSCH
                 return;
             }
 
-            // Only static tracked files are copied. With no tracked-file log, the copy ends after
-            // the application files.
-            var trackedFile = OutputLogPersistable.TryLoad(applicationToCopy.AbsolutePath, false, staticFilesOnly: true);
+            // With no tracked-file log, the copy ends after the application files.
+            var trackedFile = OutputLogPersistable.TryLoad(applicationToCopy.AbsolutePath, false);
             if (trackedFile == null)
             {
                 Log.Info("No files have been tracked for this application.");

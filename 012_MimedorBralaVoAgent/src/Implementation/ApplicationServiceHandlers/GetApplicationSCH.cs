@@ -5,7 +5,6 @@ using Mimedor.BralaVo.Agent.Contracts.ApplicationService;
 using Mimedor.BralaVo.Agent.Mapping;
 using Mimedor.BralaVo.Agent.Persistence.Model;
 using Mimedor.BralaVo.Agent.Services.Api;
-using Mimedor.BralaVo.Common.Succinct;
 
 namespace Mimedor.BralaVo.Agent.Implementation.ApplicationServiceHandlers;
 

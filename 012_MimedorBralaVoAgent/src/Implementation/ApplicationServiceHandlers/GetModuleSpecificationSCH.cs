@@ -8,7 +8,6 @@ using Mimedor.BralaVo.Agent.Persistence.Api;
 using Mimedor.BralaVo.Agent.Persistence.Model.Module;
 using Mimedor.BralaVo.Agent.Services.Api;
 using Newtonsoft.Json.Serialization;
-using Mimedor.BralaVo.Common.IO;
 using Mimedor.BralaVo.Common.Types;
 
 namespace Mimedor.BralaVo.Agent.Implementation.ApplicationServiceHandlers;

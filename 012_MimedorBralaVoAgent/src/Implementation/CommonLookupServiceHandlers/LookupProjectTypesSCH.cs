@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using Mimedor.BralaVo.Agent.Contracts.CommonLookupService;
 
 namespace Mimedor.BralaVo.Agent.Implementation.CommonLookupServiceHandlers;
@@ -12,5 +15,14 @@ public class LookupProjectTypesSCH
     /// </summary>
     public LookupProjectTypesSCH()
     {
+    }
+
+    /// <summary>
+    /// No catalogue of numbered project types ships with the agent (project types are defined per
+    /// designer by modules), so the lookup is empty.
+    /// </summary>
+    public async Task<List<ProjectTypeLookupDTO>> Handle(CancellationToken cancellationToken = default)
+    {
+        return new List<ProjectTypeLookupDTO>();
     }
 }

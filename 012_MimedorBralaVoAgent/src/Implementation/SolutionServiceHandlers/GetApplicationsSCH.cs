@@ -42,7 +42,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.SolutionServiceHandlers
                         absolutePath: application.AbsolutePath,
                         isCompatibleWithClientVersion: application.IsCompatibleWithClientVersion,
                         minClientVersion: application.MinClientVersion,
-                        applicationTemplateId: application.ApplicationTemplate?.Id,
+                        templateId: application.ApplicationTemplate?.Id,
                         metadataLocations: application.MetadataLocations.MapToDTO<ApplicationMetadataLocation, ApplicationMetadataDTO>());
                 })
                 .ToList();

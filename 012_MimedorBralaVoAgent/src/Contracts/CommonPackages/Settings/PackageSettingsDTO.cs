@@ -28,7 +28,7 @@ namespace Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings
         /// The list arguments are stored by reference. A null sortChildren leaves SortChildren
         /// unset, which is a different state from any enum value.
         /// </summary>
-        public static Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.PackageSettingsDTO Create(string specializationType, string specializationTypeId, string comment, string defaultName, Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.IconDTO icon, Mimedor.BralaVo.Agent.Persistence.Model.Common.SortChildrenOptions? sortChildren, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.TypeOrderDTO> acceptedChildren, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.ContextMenu.ContextMenuOptionDTO> contextMenuOptions, List<string> requiredPackages, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.ElementMacroDTO> macros, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.ElementSettingsDTO> childElementSettings)
+        public static Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.PackageSettingsDTO Create(string specializationType, string specializationTypeId, string comment, string defaultName, Mimedor.BralaVo.Agent.Contracts.CommonPackages.IconDTO icon, Mimedor.BralaVo.Agent.Persistence.Model.Common.SortChildrenOptions? sortChildren, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.TypeOrderDTO> acceptedChildren, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.ContextMenu.ContextMenuOptionDTO> contextMenuOptions, List<string> requiredPackages, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.ElementMacroDTO> macros, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.ElementSettingsDTO> childElementSettings)
         {
             return new Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.PackageSettingsDTO()
             {
@@ -59,7 +59,7 @@ namespace Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings
         public string DefaultName { get; set; }
 
         [DataMember]
-        public Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.IconDTO Icon { get; set; }
+        public Mimedor.BralaVo.Agent.Contracts.CommonPackages.IconDTO Icon { get; set; }
 
         /// <summary>
         /// Nullable, so a missing value stays distinguishable from the enum's zero member.

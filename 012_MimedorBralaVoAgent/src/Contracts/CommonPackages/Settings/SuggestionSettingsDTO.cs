@@ -33,7 +33,7 @@ namespace Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings
         public string Name { get; set; }
 
         [DataMember]
-        public Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.IconDTO Icon { get; set; }
+        public Mimedor.BralaVo.Agent.Contracts.CommonPackages.IconDTO Icon { get; set; }
 
         [DataMember]
         public string FilterFunction { get; set; }
@@ -64,7 +64,7 @@ namespace Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings
         /// Fills all eleven members. The lists and the referenced objects are shared with the
         /// caller.
         /// </summary>
-        public static Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.SuggestionSettingsDTO Create(string specializationType, string specializationTypeId, List<string> locations, string name, Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.IconDTO icon, string filterFunction, string displayFunction, int orderPriority, Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.TargetReferenceDTO scriptReference, string script, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.TargetReferenceDTO> dependencies)
+        public static Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.SuggestionSettingsDTO Create(string specializationType, string specializationTypeId, List<string> locations, string name, Mimedor.BralaVo.Agent.Contracts.CommonPackages.IconDTO icon, string filterFunction, string displayFunction, int orderPriority, Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.TargetReferenceDTO scriptReference, string script, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.TargetReferenceDTO> dependencies)
         {
             return new Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.SuggestionSettingsDTO()
             {

@@ -58,7 +58,7 @@ namespace Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.Mapping
         public string SyncStereotypePropertyId { get; set; }
 
         [DataMember]
-        public Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.IconDTO IconOverride { get; set; }
+        public Mimedor.BralaVo.Agent.Contracts.CommonPackages.IconDTO IconOverride { get; set; }
 
         [DataMember]
         public string FilterFunction { get; set; }
@@ -132,7 +132,7 @@ namespace Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.Mapping
         /// arguments so that neighbouring function strings are not swapped. The lists are stored by
         /// reference.
         /// </summary>
-        public static Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.Mapping.AdvancedMappingElementSettingDTO Create(string version, string id, string name, string specializationType, string specializationTypeId, string represents, string displayFunction, string syncWith, string syncStereotypeId, string syncStereotypePropertyId, Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.IconDTO iconOverride, string filterFunction, string isRequiredFunction, bool? allowMultipleMappings, string isMappableFunction, bool isTraversable, string getTraversableTypeFunction, string overrideTypeReferenceFunction, List<string> traversableTypes, string createNameFunction, bool? canBeModified, bool? canModifyChildren, string useChildSettingsFrom, string overrideMapToParentFunction, string onMappingsChangedScript, List<string> validateFunctions, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.ContextMenu.RunScriptOptionDTO> scriptOptions, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.Mapping.AdvancedMappingElementSettingDTO> childSettings, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.Mapping.AdvancedMappingElementSettingDTO> staticMappableSettings)
+        public static Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.Mapping.AdvancedMappingElementSettingDTO Create(string version, string id, string name, string specializationType, string specializationTypeId, string represents, string displayFunction, string syncWith, string syncStereotypeId, string syncStereotypePropertyId, Mimedor.BralaVo.Agent.Contracts.CommonPackages.IconDTO iconOverride, string filterFunction, string isRequiredFunction, bool? allowMultipleMappings, string isMappableFunction, bool isTraversable, string getTraversableTypeFunction, string overrideTypeReferenceFunction, List<string> traversableTypes, string createNameFunction, bool? canBeModified, bool? canModifyChildren, string useChildSettingsFrom, string overrideMapToParentFunction, string onMappingsChangedScript, List<string> validateFunctions, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.ContextMenu.RunScriptOptionDTO> scriptOptions, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.Mapping.AdvancedMappingElementSettingDTO> childSettings, List<Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.Mapping.AdvancedMappingElementSettingDTO> staticMappableSettings)
         {
             return new Mimedor.BralaVo.Agent.Contracts.CommonPackages.Settings.Mapping.AdvancedMappingElementSettingDTO()
             {
