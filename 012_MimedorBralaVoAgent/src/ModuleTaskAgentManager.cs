@@ -506,7 +506,7 @@ public partial class ModuleTaskAgentManager : ProcessManager, IDisposable
     private void HandleDynamic(TaskStartedMessage message)
     {
         Console.WriteLine($"Task Started: {message.Id} ({message.Message})");
-        // The event is always marked to bubble up to the primary thread.
+        // Tasks from the module task host always allow sub-tasks.
         _eventAggregator.Publish(new Events.TaskStartedMessage(
             id: message.Id,
             message: message.Message,
@@ -571,8 +571,8 @@ public partial class ModuleTaskAgentManager : ProcessManager, IDisposable
     private void HandleDynamic(FriendlyErrorMessage message)
     {
         Console.WriteLine($"Server Error: {message.Message}");
-        // Friendly errors keep their parent task id and flag the application as needing attention.
-        // Plain ErrorMessage does neither.
+        // Friendly errors keep their parent task id and are flagged as markdown, as in
+        // SoftwareFactoryProcessManager. Plain ErrorMessage does neither.
         _eventAggregator.Publish(new IpcEvents.ConsoleOutputMessage(category: "Error", message: message.Message, taskId: message.ParentId, hasMarkdown: true));
     }
 

@@ -358,8 +358,8 @@ public class SoftwareFactoryProcessManager : ProcessManager, IDisposable
     public void HandleDynamic(TaskStartedMessage message)
     {
         Console.WriteLine($"Task Started: {message.Id} ({message.Message})");
-        // attachToHost is always true for tasks that come from this process.
-        _eventAggregator.Publish(new Events.TaskStartedMessage(message.Id, message.Message, message.ParentId, message.TaskCount, attachToHost: true));
+        // Tasks that come from this process always allow sub-tasks.
+        _eventAggregator.Publish(new Events.TaskStartedMessage(message.Id, message.Message, message.ParentId, message.TaskCount, allowSubTasks: true));
     }
 
     public void HandleDynamic(TaskCompletedMessage message)

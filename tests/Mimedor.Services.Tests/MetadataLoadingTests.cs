@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Mimedor.BralaVo.Agent.Persistence;
 using Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler;

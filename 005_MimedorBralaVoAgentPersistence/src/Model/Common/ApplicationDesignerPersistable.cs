@@ -964,7 +964,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
 
         Mimedor.Persistence.IPackageModelPersistable Mimedor.Persistence.IApplicationDesignerPersistable.GetPackage(string packageId) => this.GetPackage(packageId);
 
-        public Mimedor.Persistence.IApplicationDesignerPersistable SaveCopy(string path) => this.SaveCopy(path);
+        public Mimedor.Persistence.IApplicationDesignerPersistable SaveCopy(string path) => this.SaveCopy(path, Application, out _);
 
         IEnumerable<Mimedor.Persistence.IPackageModelPersistable> Mimedor.Persistence.IApplicationDesignerPersistable.LoadPackages(bool includeExternal, bool packageFileOnly) => this.LoadPackages(includeExternal, packageFileOnly);
 

@@ -105,13 +105,13 @@ public class PackageAsModuleSCH
 
                 modulePackageConfig.Dependencies.Add(
                     new ModuleDependency(
-                        moduleId: module.ModuleId,
+                        id: module.ModuleId,
                         version: module.Version,
-                        isExternal: false,
-                        isProtected: false,
-                        privateAssets: false,
-                        includeAssets: false,
-                        excludeAssets: false));
+                        enableFactoryExtensions: false,
+                        installDesigners: false,
+                        installTemplateOutputs: false,
+                        installDesignerMetadata: false,
+                        installApplicationSettings: false));
             }
         }
 

@@ -63,10 +63,10 @@ public class AssetRepositoryFileWatcher : FileWatcher, IAssetRepositoryFileWatch
                 if (applications.Any())
                 {
                     _eventAggregator.Publish(new AssetRepositoryModuleUpdatedEventMessage(
-                        modulePackageApplicationIds: applications.Select(x => x.Id).ToArray(),
+                        applicationIds: applications.Select(x => x.Id).ToArray(),
                         moduleId: moduleId,
                         moduleVersion: version,
-                        assetRepositoryPath: assetRepositoryFolderWatchSubscription.Repository));
+                        repository: assetRepositoryFolderWatchSubscription.Repository));
                 }
             }
         }

@@ -13,7 +13,7 @@ public class AssetRepositoryFolderWatchSubscription : FileWatchSubscription
     public string Repository { get; }
 
     public AssetRepositoryFolderWatchSubscription(string repository)
-        : base(repository, new[] { WatchCriteria.Directory(repository, includeSubDirectories: false, ImodPattern, NotifyFilters.LastWrite) })
+        : base(repository, new[] { WatchCriteria.Directory(repository, includeSubFolders: false, ImodPattern, NotifyFilters.LastWrite) })
     {
         Repository = repository;
     }

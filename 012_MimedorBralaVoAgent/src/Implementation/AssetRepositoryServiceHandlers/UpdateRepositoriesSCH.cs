@@ -13,11 +13,11 @@ namespace Mimedor.BralaVo.Agent.Implementation.AssetRepositoryServiceHandlers;
 /// </summary>
 public class UpdateRepositoriesSCH
 {
-    private readonly IAssetRepositoryService _assetRepositoryService;
+    private readonly Mimedor.BralaVo.Packaging.Services.IAssetRepositoryService _assetRepositoryService;
     /// <summary>
     /// Initializes a new instance of <see cref="UpdateRepositoriesSCH>"/>
     /// </summary>
-    public UpdateRepositoriesSCH(IAssetRepositoryService assetRepositoryService)
+    public UpdateRepositoriesSCH(Mimedor.BralaVo.Packaging.Services.IAssetRepositoryService assetRepositoryService)
     {
         _assetRepositoryService = assetRepositoryService;
     }

@@ -16,11 +16,11 @@ public class WatchRepositoriesSCH
 {
     readonly IAssetRepositoryFileWatcher _assetRepositoryFileWatcher;
     private readonly ITaskTracker _taskTracker;
-    private readonly IAssetRepositoryService _assetRepositoryService;
+    private readonly Mimedor.BralaVo.Packaging.Services.IAssetRepositoryService _assetRepositoryService;
     /// <summary>
     /// Initializes a new instance of <see cref="WatchRepositoriesSCH>"/>
     /// </summary>
-    public WatchRepositoriesSCH(IAssetRepositoryFileWatcher assetRepositoryFileWatcher, IAssetRepositoryService assetRepositoryService, ITaskTracker taskTracker)
+    public WatchRepositoriesSCH(IAssetRepositoryFileWatcher assetRepositoryFileWatcher, Mimedor.BralaVo.Packaging.Services.IAssetRepositoryService assetRepositoryService, ITaskTracker taskTracker)
     {
         _assetRepositoryFileWatcher = assetRepositoryFileWatcher;
         _taskTracker = taskTracker;
@@ -35,9 +35,9 @@ public class WatchRepositoriesSCH
         // The watchers are set up as a tracked background task, so Handle returns before
         // subscription ends.
         _taskTracker.StartTask(
-            taskName: "Setting up Module watchers",
-            shortDescription: "Set up Module watchers",
-            mustRunProcess: Subscribe);
+            name: "Setting up Module watchers",
+            onCompletionMessage: "Set up Module watchers",
+            action: Subscribe);
     }
 
     /// <summary>
