@@ -172,9 +172,10 @@ public class Program
                         // Start first run
                         currentTask = await StartNewAsync(cts.Token).ConfigureAwait(false);
 
-                        // The process stays alive while message handlers drive restarts, until
-                        // Enter is pressed.
-                        Console.ReadLine();
+                        // The process stays alive while message handlers drive restarts. It ends
+                        // on ExitProcessMessage, or when the parent or its pipe goes away, and does
+                        // not depend on the standard input it inherited.
+                        await Task.Delay(Timeout.Infinite).ConfigureAwait(false);
                         break;
                     }
 
