@@ -615,7 +615,7 @@ namespace Mimedor.SoftwareFactory
         {
             // When no earlier file is found, the output is built with a null previous file and
             // treated as new.
-            if (!_outputLog.TryGetPreviousFile(templateOutput.CorrelationId, templateOutput.FileMetadata.GetFullLocationPath(), out var previousOutputFile))
+            if (!_outputLog.TryGetPreviousFile(templateOutput.CorrelationId, templateOutput.FileMetadata.GetFullLocationPathWithFileName(), out var previousOutputFile))
             {
                 previousOutputFile = null;
             }

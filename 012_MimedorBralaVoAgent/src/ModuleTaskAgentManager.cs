@@ -510,7 +510,7 @@ public partial class ModuleTaskAgentManager : ProcessManager, IDisposable
         _eventAggregator.Publish(new Events.TaskStartedMessage(
             id: message.Id,
             message: message.Message,
-            taskId: message.ParentId,
+            parentId: message.ParentId,
             taskCount: message.TaskCount,
             allowSubTasks: true));
     }

@@ -54,9 +54,10 @@ public class EchoTask : IModuleTask
 }
 
 /// <summary>
-/// Up writes migrated.txt beside the application file; Down removes it.
+/// Up writes migrated.txt beside the application file and Down removes it; OnInstall writes
+/// installed.txt.
 /// </summary>
-public class Migration110(IApplicationConfig application) : IModuleMigration
+public class Migration110(IApplicationConfig application) : IModuleMigration, IModuleOnInstallMigration
 {
     private string MarkerPath => Path.Combine(application.DirectoryPath, "migrated.txt");
 
@@ -64,4 +65,5 @@ public class Migration110(IApplicationConfig application) : IModuleMigration
     public string ModuleVersion => "1.1.0";
     public void Up() => File.WriteAllText(MarkerPath, ModuleVersion);
     public void Down() => File.Delete(MarkerPath);
+    public void OnInstall() => File.WriteAllText(Path.Combine(application.DirectoryPath, "installed.txt"), ModuleId);
 }

@@ -13,6 +13,10 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
         [Obsolete()]
         Domain,
         [Obsolete()]
-        DataContracts
+        DataContracts,
+        /// <summary>
+        /// Metadata found through an application's metadata locations rather than by kind.
+        /// </summary>
+        ByLocation
     }
 }

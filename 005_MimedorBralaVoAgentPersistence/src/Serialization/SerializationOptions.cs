@@ -23,6 +23,11 @@ namespace Mimedor.BralaVo.Agent.Persistence.Serialization
         /// Keeps every part of the object inside the one serialized document, as the packager needs
         /// for the spec it hashes and stores; this serializer writes no part to a separate file.
         /// </summary>
-        SuppressOutOfBandFileExtraction = 1 << 1
+        SuppressOutOfBandFileExtraction = 1 << 1,
+
+        /// <summary>
+        /// Leaves out the leading XML declaration, for XML text that is embedded rather than saved.
+        /// </summary>
+        OmitXmlDeclaration = 1 << 2
     }
 }

@@ -50,7 +50,9 @@ namespace Mimedor.BralaVo.Agent.Persistence.Serialization
             var xmlSerializer = SerializerCache.GetOrAdd(typeof(T), type => new XmlSerializer(type));
 
             using var stringWriter = new Utf8StringWriter();
-            using var xmlWriter = XmlWriter.Create(stringWriter, XmlWriterSettings);
+            var settings = XmlWriterSettings.Clone();
+            settings.OmitXmlDeclaration = (options & SerializationOptions.OmitXmlDeclaration) != 0;
+            using var xmlWriter = XmlWriter.Create(stringWriter, settings);
 
             try
             {

@@ -198,22 +198,19 @@ namespace Mimedor.BralaVo.Agent.Migrations
                 {
                     _moduleInstallationManager.UpdateModuleAndDependencies(application.Id, "Mimedor.VisualStudio.Projects",
                         "3.0.0",
-                        new ModuleInstallationSettings(localDevelopment: true, skipOverrideConfirmation: true,
-                            installDependencies: true), true, modules);
+                        new ModuleInstallationSettings(true, true, true, false, true), true, modules);
                 }
 
                 if (modules.Any(x => x.Id == "Mimedor.ModuleBuilder"))
                 {
                     _moduleInstallationManager.UpdateModuleAndDependencies(application.Id, "Mimedor.ModuleBuilder",
-                        "3.0.0", new ModuleInstallationSettings(localDevelopment: true, skipOverrideConfirmation: true,
-                            installDependencies: true), true, modules);
+                        "3.0.0", new ModuleInstallationSettings(true, true, true, false, true), true, modules);
                 }
                 
                 if (modules.Any(x => x.Id == "Mimedor.ModuleBuilder.CSharp"))
                 {
                     _moduleInstallationManager.UpdateModuleAndDependencies(application.Id, "Mimedor.ModuleBuilder.CSharp",
-                        "3.0.0", new ModuleInstallationSettings(localDevelopment: true, skipOverrideConfirmation: true,
-                            installDependencies: true), true, modules);
+                        "3.0.0", new ModuleInstallationSettings(true, true, true, false, true), true, modules);
                 }
                 
                 // Project configuration conversion only happens for applications that carried the
@@ -230,8 +227,7 @@ namespace Mimedor.BralaVo.Agent.Migrations
                     {
                         _moduleInstallationManager.UpdateModuleAndDependencies(application.Id, "Mimedor.VisualStudio.Projects",
                             "3.0.0",
-                            new ModuleInstallationSettings(localDevelopment: true, skipOverrideConfirmation: true,
-                                installDependencies: true), true, modules);
+                            new ModuleInstallationSettings(true, true, true, false, true), true, modules);
                     }
 
                     var designer = appPersistable.GetDesigner("0701433c-36c0-4569-b1f4-9204986b587d");

@@ -138,7 +138,7 @@ namespace Mimedor.BralaVo.Agent.Migrations
                                         moduleId: module.Id,
                                         version: "3.1.0",
                                         settings: new ModuleInstallationSettings(true, true, true, false, true),
-                                        loadInstalledModulesIfNull: true,
+                                        forceReinstall: true,
                                         installedModules);
                                 });
                         }

@@ -82,7 +82,7 @@ namespace Mimedor.BralaVo.Agent.Migrations
                                         moduleId: module.Id,
                                         version: "3.3.0",
                                         settings: new ModuleInstallationSettings(true, true, true, false, true),
-                                        loadInstalledModulesIfNull: true,
+                                        forceReinstall: true,
                                         installedModules);
                                 });
                         }

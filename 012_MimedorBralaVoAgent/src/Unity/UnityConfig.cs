@@ -105,7 +105,7 @@ public class UnityConfig
         container.RegisterType<IHttpClientService, HttpClientService>(new ContainerControlledLifetimeManager());
         container.RegisterType<IModuleServerHelper, ModuleServerHelper>(new ContainerControlledLifetimeManager());
         container.RegisterType<IAnalyticsService, AnalyticsManagerWebApiClientProxy>();
-        container.RegisterType<IDocumentationService, DocumentationServiceHttpClientProxy>();
+        container.RegisterType<Mimedor.BralaVo.Packaging.Application.Contracts.IDocumentationService, DocumentationServiceHttpClientProxy>();
 
         // The factory returns the process-wide FileSystem instance rather than letting the
         // container build one.
@@ -158,8 +158,6 @@ public class UnityConfig
         container.RegisterType<IApplicationService, Mimedor.BralaVo.Agent.Implementation.ApplicationService>();
         container.RegisterType<IAssetRepositoryService, Mimedor.BralaVo.Agent.Implementation.AssetRepositoryService>();
         container.RegisterType<ICommonLookupService, Mimedor.BralaVo.Agent.Implementation.CommonLookupService>();
-        // This mapping is overridden by the HTTP client proxy registered in LoadCustom, which runs
-        // afterwards.
         container.RegisterType<IDocumentationService, Mimedor.BralaVo.Agent.Implementation.DocumentationService>();
         container.RegisterType<IFileWatcherService, Mimedor.BralaVo.Agent.Implementation.FileWatcherService>();
         container.RegisterType<IIdeIntegrationService, Mimedor.BralaVo.Agent.Implementation.IdeIntegrationService>();

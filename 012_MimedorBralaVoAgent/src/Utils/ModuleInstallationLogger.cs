@@ -65,7 +65,7 @@ namespace Mimedor.BralaVo.Agent.Utils
                     result = action();
                 }
                 finally { countableTaskStack.Pop(); }
-            }, subTaskCount, onCompletedMessage, countCompletedInParent: countableTaskStack.TryPeek(out var isCountable) && isCountable);
+            }, subTaskCount, onCompletedMessage, incrementsParentTaskCount: countableTaskStack.TryPeek(out var isCountable) && isCountable);
 
             return result;
         }
@@ -81,7 +81,7 @@ namespace Mimedor.BralaVo.Agent.Utils
                     result = await action();
                 }
                 finally { countableTaskStack.Pop(); }
-            }, subTaskCount, onCompletedMessage, countCompletedInParent: countableTaskStack.TryPeek(out var isCountable) && isCountable, isNonBlocking: true);
+            }, subTaskCount, onCompletedMessage, incrementsParentTaskCount: countableTaskStack.TryPeek(out var isCountable) && isCountable);
 
             return result;
         }

@@ -16,11 +16,11 @@ namespace Mimedor.BralaVo.Agent.Implementation.DocumentationServiceHandlers;
 /// </summary>
 public class SearchAllTopicsSCH
 {
-    private readonly IDocumentationService _documentationService;
+    private readonly Mimedor.BralaVo.Packaging.Application.Contracts.IDocumentationService _documentationService;
     /// <summary>
     /// Initializes a new instance of <see cref="SearchAllTopicsSCH>"/>
     /// </summary>
-    public SearchAllTopicsSCH(IDocumentationService documentationService)
+    public SearchAllTopicsSCH(Mimedor.BralaVo.Packaging.Application.Contracts.IDocumentationService documentationService)
     {
         _documentationService = documentationService;
     }
@@ -43,7 +43,7 @@ public class SearchAllTopicsSCH
         // Priority is not part of the online result, so those topics are created without one,
         // unlike topics read from modules.
         return topicsSearchResultDtos
-            .Select(x => DocumentationTopicDto.Create(x.Title, x.Description, x.IconUrl, x.Href, x.Tags, ContextIds: x.ContextIds))
+            .Select(x => DocumentationTopicDto.Create(x.Title, x.Description, x.IconUrl, x.Href, x.Tags, priority: null, contextIds: x.ContextIds))
             .ToList();
     }
 }

@@ -40,15 +40,15 @@ public class CreateApplicationWithTemplateSCH
                 description: dto.Description,
                 icon: dto.Icon.Source,
                 iconType: dto.Icon.Type,
-                filePath: dto.SolutionFilePath,
-                metadataBasePath: "Mimedor.Metadata",
-                modulesFolder: ".mimedor/modules");
+                solutionFileAbsolutePath: dto.SolutionFilePath,
+                metadataRelativePath: "Mimedor.Metadata",
+                modulesCacheRelativePath: ".mimedor/modules");
 
         var application = ApplicationPersistable.Create(
-            filePath: dto.ApplicationFilePath,
+            absolutePath: dto.ApplicationFilePath,
             name: dto.ApplicationName,
             description: dto.Description,
-            relativeOutputLocation: dto.RelativeOutputLocation ?? "",
+            relativeLocation: dto.RelativeOutputLocation ?? "",
             icon: dto.Icon.Source,
             iconType: dto.Icon.Type);
 
@@ -106,7 +106,7 @@ public class CreateApplicationWithTemplateSCH
                 continue;
             }
 
-            modules.Modules.Add(new InstalledModule(module.Id, module.Version, module.InstallationSettings.EnableFactoryExtensions, module.InstallationSettings.InstallDesigners, module.InstallationSettings.InstallTemplateOutputs, module.InstallationSettings.InstallDesignerMetadata, module.InstallationSettings.InstallApplicationSettings));
+            modules.Modules.Add(new InstalledModule(module.Id, module.Version, module.InstallationSettings.EnableFactoryExtensions, module.InstallationSettings.InstallDesigners, module.InstallationSettings.InstallTemplateOutputs, module.InstallationSettings.InstallDesignerMetadata, module.InstallationSettings.InstallApplicationSettings, null));
         }
 
         modules.Save();
@@ -116,7 +116,7 @@ public class CreateApplicationWithTemplateSCH
             name: application.Name,
             applicationFilePath: application.AbsolutePath,
             solutionFilePath: solution.AbsolutePath,
-            assetRepositoryAddress: dto.ApplicationTemplateAssetRepositoryAddress,
-            versioningUpdates: dto.MinimumDependencyVersions);
+            preferredRepository: dto.ApplicationTemplateAssetRepositoryAddress,
+            minimumDependencyVersions: dto.MinimumDependencyVersions);
     }
 }

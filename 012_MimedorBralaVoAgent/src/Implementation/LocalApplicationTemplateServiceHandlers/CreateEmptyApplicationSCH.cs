@@ -40,9 +40,9 @@ public class CreateEmptyApplicationSCH
                 description: dto.Description,
                 icon: dto.Icon.Source,
                 iconType: dto.Icon.Type,
-                filePath: dto.SolutionFilePath,
-                metadataBasePath: "Mimedor.Metadata",
-                modulesFolder: ".mimedor/modules");
+                solutionFileAbsolutePath: dto.SolutionFilePath,
+                metadataRelativePath: "Mimedor.Metadata",
+                modulesCacheRelativePath: ".mimedor/modules");
             // A new solution is saved at once so it exists on disk before the application is
             // added.
             solution.Save();
@@ -58,10 +58,10 @@ public class CreateEmptyApplicationSCH
         }
 
         var application = ApplicationPersistable.Create(
-            filePath: dto.ApplicationFilePath,
+            absolutePath: dto.ApplicationFilePath,
             name: dto.Name,
             description: dto.Description,
-            relativeOutputLocation: dto.RelativeOutputLocation,
+            relativeLocation: dto.RelativeOutputLocation,
             icon: dto.Icon.Source,
             iconType: dto.Icon.Type);
         // Saved before being referenced, so the solution never names a missing application file.
@@ -83,6 +83,8 @@ public class CreateEmptyApplicationSCH
             id: application.Id,
             name: application.Name,
             applicationFilePath: application.AbsolutePath,
-            solutionFilePath: solution.AbsolutePath);
+            solutionFilePath: solution.AbsolutePath,
+            preferredRepository: null,
+            minimumDependencyVersions: null);
     }
 }

@@ -25,6 +25,6 @@ public class GetApplicationTemplateDetailsSCH
     public async Task<ApplicationTemplateDetailsDTO> Handle(string assetRepositoryAddress, string applicationTemplateId, string? applicationTemplateVersion, CancellationToken cancellationToken = default)
     {
         var details = await _applicationTemplateRepositoryProvider.Resolve(assetRepositoryAddress).GetDetails(applicationTemplateId, applicationTemplateVersion, cancellationToken);
-        return details.MapToDTOExplicit();
+        return details.MapToDTOExplicit<ApplicationTemplateDetails, ApplicationTemplateDetailsDTO>();
     }
 }

@@ -43,11 +43,11 @@ public class SearchApplicationTemplatesSCH
         // are still returned.
         var result = await _applicationTemplateRepositoryProvider.Resolve(assetRepositoryAddress).Search(
             new ApplicationTemplateSearchCriteria(
-                SearchString: searchString,
-                TemplateType: default,
-                ClientVersion: ClientVersion.Version,
-                IncludePrerelease: includePrerelease,
-                IncludeIncompatible: includeIncompatible
+                searchString: searchString,
+                templateType: default,
+                clientVersion: ClientVersion.Version,
+                includePrerelease: includePrerelease,
+                includeIncompatible: includeIncompatible
             ),
             new PagedSearchCriteria
             {

@@ -49,7 +49,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
                 .GroupBy(x => x.m.Id)
                 .ToDictionary(x => x.Key, x => x.OrderByDescending(m => NuGetVersion.Parse(m.m.Version)));
             // The newest install in each group supplies the top-level entry, while
-            // applicationsDependOn lists every install in the group, each with its own application
+            // installedInApplications lists every install in the group, each with its own application
             // id and version. The final list is ordered by module id.
             return dependingModules
                   .Select(x => x.Value.First().m)
@@ -63,8 +63,9 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
                       version: x.Version,
                       isCompatible: ClientVersion.IsCompatible(x.SupportedClientVersions),
                       supportedClientVersions: x.SupportedClientVersions,
-                      missingLocalPackage: x.LocalPackageNotFound,
-                      applicationsDependOn: dependingModules[x.Id]
+                      localPackageNotFound: x.LocalPackageNotFound,
+                      minimumLicenseRequired: null,
+                      installedInApplications: dependingModules[x.Id]
                       .Select(m => ApplicationInstalledModuleDTO.Create(
                                           id: m.m.Id,
                                           applicationId: m.applicationId,
@@ -75,7 +76,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
                                           version: m.m.Version,
                                           isCompatible: ClientVersion.IsCompatible(m.m.SupportedClientVersions),
                                           supportedClientVersions: m.m.SupportedClientVersions,
-                                          missingLocalPackage: m.m.LocalPackageNotFound,
+                                          localPackageNotFound: m.m.LocalPackageNotFound,
                                           installationSettings: InstalledModuleInstallationSettingsDTO.Create(
                                               enableFactoryExtensions: m.m.InstallationSettings.EnableFactoryExtensions,
                                               installApplicationSettings: m.m.InstallationSettings.InstallApplicationSettings,

@@ -32,8 +32,8 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
                 .Where(x => x is not null)
                 .Select(
                     result => PackageVersionDetailsDTO.Create(
-                        packageIdentifier: result.Identifier,
-                        packageVersion: result.Version,
+                        identifier: result.Identifier,
+                        version: result.Version,
                         description: result.Description,
                         iconUrl: result.IconUrl,
                         publishedDate: result.PublishedDate,
@@ -43,8 +43,8 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
                         releaseNotes: result.ReleaseNotes,
                         supportedClientVersions: result.SupportedClientVersions,
                         dependencies: result.Dependencies.Select(x => PackageVersionDetailsDependencyDTO.Create(
-                            packageIdentifier: x.ModuleIdentifier,
-                            packageVersions: x.VersionSpec)).ToList(),
+                            identifier: x.ModuleIdentifier,
+                            version: x.VersionSpec)).ToList(),
                         isCompatible: result.IsCompatible,
                         minimumLicenseRequired: result.MinimumLicenseRequired))
                 .ToList();

@@ -29,8 +29,8 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
             // returns null fails here when its fields are read.
             var result = await packageRepository.GetModuleVersionDetails(identifier, version, cancellationToken);
             return (PackageVersionDetailsDTO.Create(
-                                packageIdentifier: result.Identifier,
-                                packageVersion: result.Version,
+                                identifier: result.Identifier,
+                                version: result.Version,
                                 description: result.Description,
                                 iconUrl: result.IconUrl,
                                 publishedDate: result.PublishedDate,
@@ -40,8 +40,8 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
                                 releaseNotes: result.ReleaseNotes,
                                 supportedClientVersions: result.SupportedClientVersions,
                                 dependencies: result.Dependencies.Select(x => PackageVersionDetailsDependencyDTO.Create(
-                                        packageIdentifier: x.ModuleIdentifier,
-                                        packageVersions: x.VersionSpec)).ToList(),
+                                        identifier: x.ModuleIdentifier,
+                                        version: x.VersionSpec)).ToList(),
                                 isCompatible: result.IsCompatible,
                                 minimumLicenseRequired: result.MinimumLicenseRequired));
         }

@@ -72,7 +72,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
                     true,
                     preferredRepository,
                     true);
-            }, completedMessage: $"Installed all Modules for application: {applicationName}");
+            }, onCompletionMessage: $"Installed all Modules for application: {applicationName}");
         }
     }
 }

@@ -50,30 +50,30 @@ public class InstallPackageSCH
         {
             var application = _solutionContext.GetApplication(applicationId);
             return await _taskTracker.StartSubTaskAsync(
-                description: $"Installing {packageFile.PackageId} {packageFile.Version} into {application.Name}",
-                work: async () =>
+                name: $"Installing {packageFile.PackageId} {packageFile.Version} into {application.Name}",
+                func: async () =>
                 {
                     // The installed modules are read inside the lock, so they reflect any install
                     // that finished just before this one.
                     var updates = await _moduleInstallationManager.UpdateModuleAndDependencies(
                         applicationId: applicationId,
                         moduleId: packageFile.PackageId,
-                        specificVersion: packageFile.Version,
-                        moduleSettings: new (
+                        version: packageFile.Version,
+                        settings: new (
                             packageFile.InstallationSettings.EnableFactoryExtensions,
                             packageFile.InstallationSettings.InstallDesigners,
                             packageFile.InstallationSettings.InstallTemplateOutputs,
                             packageFile.InstallationSettings.InstallDesignerMetadata,
                             packageFile.InstallationSettings.InstallApplicationSettings),
-                        writeNewLocations: true,
-                        installedModules: _solutionContext.GetInstalledModules(applicationId),
-                        preferredRepositoryUrl: packageFile.Repository);
+                        forceReinstall: true,
+                        alreadyInstalledModules: _solutionContext.GetInstalledModules(applicationId),
+                        preferredRepository: packageFile.Repository);
 
                     // Each change is reported as the module Id with its version before and after
                     // the install.
                     return updates.Select(x => ModuleVersionChangedDTO.Create(x.Id, x.FromVersion, x.ToVersion)).ToList();
                 },
-                completedMessageFactory: () => $"Installed '{packageFile.PackageId}.{packageFile.Version}' into {application.Name}");
+                onCompletionMessage: () => $"Installed '{packageFile.PackageId}.{packageFile.Version}' into {application.Name}");
 
         }
         finally

@@ -44,7 +44,7 @@ public class RestoreAllSCH
             // same group Id, DistinctBy keeps the first one found.
             var modifiedPackages = _solutionContext.GetApplications()
                 .SelectMany(application => _moduleInstallationManager.GetAllApplicationSettings(application))
-                .Where(x => x.Type == SettingGroupPersistableType.User)
+                .Where(x => x.Type == SettingGroupPersistableType.UserSettings)
                 .DistinctBy(x => x.Id);
             // Groups are ordered by Title before being merged into the user settings held in app
             // data.

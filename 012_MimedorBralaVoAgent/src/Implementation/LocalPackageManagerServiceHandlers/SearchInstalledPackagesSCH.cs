@@ -54,20 +54,21 @@ public class SearchInstalledPackagesSCH
 
                 return InstalledModuleSearchResultDTO.Create(
                     id: module.Module.Id,
-                    description: module.Module.Summary,
-                    longDescription: module.Module.Description,
+                    summary: module.Module.Summary,
+                    description: module.Module.Description,
                     authors: module.Module.Authors,
                     iconUrl: module.Module.IconUrl,
                     version: module.Module.Version,
                     isCompatible: ClientVersion.IsCompatible(module.Module.SupportedClientVersions),
                     supportedClientVersions: module.Module.SupportedClientVersions,
                     localPackageNotFound: module.Module.LocalPackageNotFound,
-                    installedApplications: packages[x.Key]
+                    minimumLicenseRequired: null,
+                    installedInApplications: packages[x.Key]
                         .Select(m => ApplicationInstalledModuleDTO.Create(
                             applicationId: m.ApplicationId,
                             id: m.Module.Id,
-                            description: m.Module.Summary,
-                            longDescription: m.Module.Description,
+                            summary: m.Module.Summary,
+                            description: m.Module.Description,
                             authors: m.Module.Authors,
                             iconUrl: m.Module.IconUrl,
                             version: m.Module.Version,

@@ -35,9 +35,9 @@ public class SearchPackagesSCH
         var result = await _moduleRepositoryProvider
             .Resolve(packageRepositoryFullAddress)
             .SearchModules(
-                searchCriteria: new ModuleSearchCriteria(
-                    searchText: searchString,
-                    version: ClientVersion.Version,
+                criteria: new ModuleSearchCriteria(
+                    searchString: searchString,
+                    clientVersion: ClientVersion.Version,
                     includePrerelease: includePrerelease,
                     includeIncompatible: includeIncompatible
                 ),
@@ -61,7 +61,7 @@ public class SearchPackagesSCH
                     authors: x.Authors,
                     version: x.Version,
                     iconUrl: x.IconUrl,
-                    isCompatibleWithCurrentVersion: ClientVersion.IsCompatible(x.SupportedClientVersions),
+                    isCompatible: ClientVersion.IsCompatible(x.SupportedClientVersions),
                     supportedClientVersions: x.SupportedClientVersions,
                     minimumLicenseRequired: x.MinimumLicenseRequired))
                 .ToList());

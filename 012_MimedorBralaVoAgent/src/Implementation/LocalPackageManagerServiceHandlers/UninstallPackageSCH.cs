@@ -49,7 +49,7 @@ public class UninstallPackageSCH
             foreach (var moduleId in orderToUninstall)
             {
                 var result = await _taskTracker.StartSubTaskAsync(name: $"Uninstalling {moduleId} from {application.Name}",
-                    runAsync: async () =>
+                    func: async () =>
                     {
                         var uninstalledModules = await _moduleInstallationManager.UninstallModule(applicationId, moduleId, details.RemoveDependencies, details.ForceUninstall);
                         // Watching is switched back on after each module, not only at the end; the
@@ -57,7 +57,7 @@ public class UninstallPackageSCH
                         _fileWatcher.Enable();
                         return uninstalledModules.Select(x => ModuleIdentifierDTO.Create(x.Id, x.Version)).ToList();
                     },
-                    successMessage: () => $"Uninstalled {moduleId} from {application.Name}");
+                    onCompletionMessage: () => $"Uninstalled {moduleId} from {application.Name}");
 
                 // Results can hold more than the requested module when dependencies are removed
                 // too.

@@ -65,10 +65,10 @@ public class UpdatePackagesSCH
 
             // No specific module versions are requested beyond those in each application's list.
             var updateResult = await _moduleInstallationManager.UpdateModulesAndDependencies(
-                applicationPackageUpdates: applicationPackageUpdates,
-                requestedModuleVersions: default,
-                forceReinstall: forceReinstallCache,
-                disable: false,
+                applications: applicationPackageUpdates,
+                minimumDependencyVersions: default,
+                forceReinstallCache: forceReinstallCache,
+                forceReinstallMetadata: false,
                 preferredRepository: preferredRepository);
 
             // The result is keyed by application id, so each entry maps back to one requested

@@ -120,14 +120,14 @@ public class CreateSampleSCH
             return CreateSampleResponseDTO.Create(
                 id: solution.Id,
                 name: solution.Name,
-                absoluteLocation: solution.AbsolutePath,
-                assetRepositoryAddress: dto.AssetRepositoryAddress,
-                applications: createdApps
+                solutionFilePath: solution.AbsolutePath,
+                preferredRepository: dto.AssetRepositoryAddress,
+                createdApplications: createdApps
                     .Select(x => CreateSampleResponse_ApplicationDTO.Create(
                         id: x.Id,
                         name: x.Name,
-                        absoluteLocation: x.AbsolutePath,
-                        modules: [])
+                        applicationFilePath: x.AbsolutePath,
+                        minimumDependencyVersions: [])
                     )
                     .ToList()
             );

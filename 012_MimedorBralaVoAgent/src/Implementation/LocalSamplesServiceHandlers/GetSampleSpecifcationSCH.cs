@@ -35,10 +35,10 @@ public class GetSampleSpecifcationSCH
         {
             var src = ApplicationTemplatePersistable.Load(specFile);
             var result = SampleSpecificationDTO.Create(
-                id: src.Id,
+                identifier: src.Id,
                 version: src.Version,
                 supportedClientVersions: src.SupportedClientVersions,
-                additionalImageUrls: src.AdditionalImages.Select(x => x.Src).ToList(),
+                additionalImages: src.AdditionalImages.Select(x => x.Src).ToList(),
                 coverImageUrl: src.CoverImageUrl?.Src,
                 displayName: src.DisplayName,
                 icon: src.Icon.MapToDTOExplicit<IconModelPersistable, IconDTO>(),

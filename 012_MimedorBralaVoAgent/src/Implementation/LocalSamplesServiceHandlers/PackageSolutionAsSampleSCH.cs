@@ -61,7 +61,7 @@ public class PackageSolutionAsSampleSCH
         // here.
         var file = new ApplicationTemplatePersistable
         {
-            TemplateType = TemplateType.Sample,
+            TemplateType = TemplateType.SampleSolution,
             Id = dto.Identifier,
             Version = dto.Version,
             SupportedClientVersions = new VersionRange(minRange?.MinVersion, minRange?.IsMinInclusive ?? false, maxRange?.MaxVersion, maxRange?.IsMaxInclusive ?? false).ToString(),
@@ -101,8 +101,8 @@ public class PackageSolutionAsSampleSCH
         if (dto.SaveToPath != null)
         {
             ApplicationTemplatePackager.Pack(
-                applicationTemplatePath: file.AbsolutePath,
-                outputDir: Path.GetDirectoryName(dto.SaveToPath)!,
+                iatspecPath: file.AbsolutePath,
+                destinationFolder: Path.GetDirectoryName(dto.SaveToPath)!,
                 log: (ILog)Logging.Log.Tracing);
         }
         else if (dto.ModuleRepository != null)
@@ -110,8 +110,8 @@ public class PackageSolutionAsSampleSCH
             var repo = _applicationTemplateRepositoryProvider.Resolve(dto.ModuleRepository);
             using var stream = new MemoryStream();
             ApplicationTemplatePackager.Pack(
-                applicationTemplatePath: file.AbsolutePath,
-                outputStream: stream,
+                iatspecPath: file.AbsolutePath,
+                destinationStream: stream,
                 log: (ILog)Logging.Log.Tracing);
             // The stream is rewound so the upload reads the packed bytes from the start.
             stream.Position = 0;

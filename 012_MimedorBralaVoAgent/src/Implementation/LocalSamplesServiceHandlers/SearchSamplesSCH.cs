@@ -34,8 +34,8 @@ public class SearchSamplesSCH
             templateType: categoryFilter switch
             {
                 "application-template" => TemplateType.ApplicationTemplate,
-                "sample-solution" => TemplateType.Sample,
-                "module-building" => TemplateType.ModuleTemplate,
+                "sample-solution" => TemplateType.SampleSolution,
+                "module-building" => TemplateType.ModuleBuilding,
                 "*" => null,
                 _ => throw new InvalidOperationException($"Unknown template type: {categoryFilter}")
             },
@@ -50,17 +50,17 @@ public class SearchSamplesSCH
 
         // Paging figures are taken from the repository's result, not from the request.
         return new PagedResultDTO<SampleSearchResultDTO>(
-            totalItemCount: sampleResult.TotalCount,
-            totalNumberOfPages: sampleResult.PageCount,
+            totalCount: sampleResult.TotalCount,
+            pageCount: sampleResult.PageCount,
             pageSize: sampleResult.PageSize,
-            pageNumber: sampleResult.Page,
+            page: sampleResult.Page,
             data: sampleResult.Data.Select(x => SampleSearchResultDTO.Create(
                 identifier: x.Identifier,
                 version: x.Version,
                 name: x.Name,
                 shortDescription: x.ShortDescription,
-                coverImageUrl: x.CoverImageUrl ??  x.Icon.Source,
-                isLocal: false
+                imageUrl: x.CoverImageUrl ??  x.Icon.Source,
+                priority: x.Priority
             )).ToList()
         );
     }

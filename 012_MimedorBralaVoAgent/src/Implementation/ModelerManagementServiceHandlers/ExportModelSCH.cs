@@ -109,23 +109,22 @@ namespace Mimedor.BralaVo.Agent.Implementation.ModelerManagementServiceHandlers
                 childElements.Insert(childElement.Order ?? childElements.Count, childElement);
             }
 
-            // Only ByType and ByName reorder children; for the other options the merged order
-            // above is what gets exported.
+            // Only SortByTypeAndName and SortByName reorder children; for the other options the
+            // merged order above is what gets exported.
             switch (element.SortChildren)
             {
                 case null:
-                case SortChildrenOptions.None:
                 case SortChildrenOptions.Manually:
                     // Not set
                     break;
-                case SortChildrenOptions.ByType:
+                case SortChildrenOptions.SortByTypeAndName:
                     childElements = childElements
                         .OrderBy(x => x.SpecializationType)
                         .ThenBy(x => x.Name)
                         .ThenBy(x => x.TypeReference)
                         .ToList();
                     break;
-                case SortChildrenOptions.ByName:
+                case SortChildrenOptions.SortByName:
                     childElements = childElements
                         .OrderBy(x => x.Name)
                         .ThenBy(x => x.TypeReference)

@@ -11,7 +11,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.ModelerManagementServiceHandlers
 {
     /// <summary>
     /// Lists the package type definitions that installed modules offer for one designer, as
-    /// modifiable package identifiers.
+    /// external package identifiers.
     /// </summary>
     public class GetDefaultPackageDependenciesSCH
     {
@@ -39,12 +39,12 @@ namespace Mimedor.BralaVo.Agent.Implementation.ModelerManagementServiceHandlers
                 // A target matches by designer id, by designer name, or by the wildcard "*".
                 // designer.Name is read in this filter, so a designer id that GetDesigner does not
                 // resolve fails here, and the packageTypeId argument is not used in it.
-                packages.AddRange(module.IndexEntries.Where(x => x.Type == ModuleIndexEntryType.PackageTypeDefinition && x.Targets.Any(t => t.Id == designerId || t.Name == designer.Name || t.Name == "*"))
+                packages.AddRange(module.IndexEntries.Where(x => x.Type == ModuleIndexEntryType.Package && x.Targets.Any(t => t.Id == designerId || t.Name == designer.Name || t.Name == "*"))
                     .Select(x => PackageIdentifierModelDTO.Create(x.Id,
                         x.Name,
                         module.GetPackage(x.Id).ExternalReference,
                         Mimedor.BralaVo.CrossPlatform.IO.Path.Combine(module.DirectoryPath, x.Location),
-                        isModifiable: true,
+                        isExternal: true,
                         module.Id,
                         false)));
             }

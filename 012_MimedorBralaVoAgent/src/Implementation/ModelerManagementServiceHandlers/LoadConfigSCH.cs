@@ -43,7 +43,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.ModelerManagementServiceHandlers
                 absolutePath: designer.AbsolutePath,
                 loadStartPage: designer.LoadStartPage,
                 settings: designer.Settings.MapToDTOExplicit<DesignerSettingsPersistable, ModelerSettingsDTO>(),
-                packageFilePaths: designer.PackageReferences.Select(x => x.AbsolutePath).ToList(),
+                packageReferences: designer.PackageReferences.Select(x => x.AbsolutePath).ToList(),
                 designerReferences: designer.DesignerReferences.MapToDTO<DesignerSettingsReference, DesignerSettingsReferenceDTO>()
             );
         }

@@ -36,7 +36,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.ModelerManagementServiceHandlers
                 name: designer.Name,
                 absolutePath: designer.AbsolutePath,
                 settings: designer.Settings.MapToDTOExplicit<DesignerSettingsPersistable, ModelerSettingsDTO>(),
-                packageIdentifiers: designer.PackageReferences.MapToDTO<PackageReferenceModel, PackageIdentifierModelDTO>()
+                packageReferences: designer.PackageReferences.MapToDTO<PackageReferenceModel, PackageIdentifierModelDTO>()
             );
         }
     }

@@ -75,16 +75,16 @@ namespace Mimedor.BralaVo.Agent.Implementation.ModelerManagementServiceHandlers
                 packages.AddRange(packagePaths.Select(x => PackageModelPersistable.Load(x, true))
                     .Distinct()
                     .Select(x => PackageLookupDTO.Create(
-                        id: x.Id,
-                        specializationType: x.SpecializationType,
+                        packageId: x.Id,
+                        packageType: x.SpecializationType,
                         name: x.Name,
                         icon: x.Icon.MapToDTOExplicit<IconModelPersistable, IconDTO>(),
                         externalReference: x.ExternalReference,
                         absolutePath: x.AbsolutePath,
-                        isBuiltIn: true,
+                        isExternal: true,
                         false,
-                        moduleName: application.Name,
-                        moduleIcon: IconDTO.Create(application.IconType.Value, application.Icon))));
+                        source: application.Name,
+                        sourceIcon: IconDTO.Create(application.IconType.Value, application.Icon))));
             }
 
             // The sort mixes module and local packages into a single alphabetical list.

@@ -127,7 +127,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.ModelerManagementServiceHandlers
                                                 var updatedPackages = 0;
                                                 _taskTracker.StartSubTask($"Searching packages in application: {application.Name}", () =>
                                                 {
-                                                    var packages = application.GetDesigners().SelectMany(d => d.GetPackages(includeExternal: true, includeModules: true));
+                                                    var packages = application.GetDesigners().SelectMany(d => d.GetPackages(includeExternal: true));
                                                     foreach (var package in packages)
                                                     {
                                                         // Unlike the case-insensitive checks above, this

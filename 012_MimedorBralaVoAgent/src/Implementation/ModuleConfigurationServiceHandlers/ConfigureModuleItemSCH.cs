@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Mimedor.BralaVo.Agent.Contracts.ModuleConfigurationService;
 using Mimedor.BralaVo.Agent.Persistence.Api;
+using Mimedor.BralaVo.Agent.Persistence.Model.Module;
 using Mimedor.BralaVo.Agent.Services.Api;
 
 namespace Mimedor.BralaVo.Agent.Implementation.ModuleConfigurationServiceHandlers
@@ -42,11 +43,11 @@ namespace Mimedor.BralaVo.Agent.Implementation.ModuleConfigurationServiceHandler
             // redundant one.
             if (item.Enabled == dto.IsEnabled)
             {
-                item2.RemoveOverride(nameof(item2.IsEnabled));
+                item2.RemoveOverride("IsEnabled");
             }
             else
             {
-                item2.SetOverride(nameof(item2.IsEnabled), dto.IsEnabled.ToString());
+                item2.SetOverride("IsEnabled", dto.IsEnabled.ToString());
             }
             var configValues = item.GetConfigurableValues();
             // Each key from the user must exist exactly once in the item's configurable values.

@@ -52,9 +52,9 @@ namespace Mimedor.BralaVo.Agent.Implementation.SoftwareFactoryServiceHandlers
                     NuGetVersion.TryParse(commonPackage.Version, out var commonVersion) &&
                     commonVersion >= NuGetVersion.Parse("3.9.1-pre.0"))
                 {
-                    // Does not block while the process runs, so the handler returns as soon as the
-                    // restart is requested and never rebuilds the start info.
-                    processManager.Restart(blockWhileRunning: false);
+                    // The restart is only requested of the running process, so the handler returns
+                    // at once and never rebuilds the start info.
+                    processManager.Restart(attachDebugger: false);
                     return;
                 }
 
@@ -77,23 +77,23 @@ namespace Mimedor.BralaVo.Agent.Implementation.SoftwareFactoryServiceHandlers
             // agent's process id in invariant culture. Every argument is wrapped in double quotes,
             // so a path with spaces stays one argument.
             var appRunProcess = new SoftwareFactoryProcessManager(
-                fileName: fileName,
-                processArguments: processArguments,
-                taskId: taskId,
+                filePath: fileName,
+                workingDirectory: processArguments,
+                contextId: taskId,
                 args.Append(attachDebugger.ToString())
                 .Append(Environment.ProcessId.ToString(CultureInfo.InvariantCulture))
                 .Select(x => $"\"{x}\""),
                 eventAggregator: _eventAggregator,
-                executionDetails: response);
+                executionContextResponse: response);
 
             // Each statistics message goes to analytics. A value in AppliedFiles marks the run
-            // Complete; a null marks it Detected.
+            // Applied; a null marks it Staged.
             appRunProcess.OnStatisticsReceived += (sender, message) =>
             {
                 // The push task is not awaited, so the event handler never waits on the analytics
                 // call or sees its failures.
                 _analyticsClient.PushSFExecutionStatsAsync(SoftwareFactoryExecutionStatisticsDTO.Create(
-                    statisticType: message.AppliedFiles.HasValue ? SoftwareFactoryExecutionStatisticType.Complete : SoftwareFactoryExecutionStatisticType.Detected,
+                    type: message.AppliedFiles.HasValue ? SoftwareFactoryExecutionStatisticType.Applied : SoftwareFactoryExecutionStatisticType.Staged,
                     solutionId: message.SolutionId,
                     solutionName: message.SolutionName,
                     applicationId: message.ApplicationId,
@@ -117,7 +117,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.SoftwareFactoryServiceHandlers
                     clientVersion: ClientVersion.Version,
                     executionDurationMs: message.ExecutionDurationMs,
                     modules: message.Modules?.Select(x => SoftwareFactoryExecutionStatisticsModuleIdentifierDTO.Create(
-                        id: x.ModuleId,
+                        moduleId: x.ModuleId,
                         version: x.Version)).ToList()), cancellationToken);
             };
             // Starts the process only after the statistics handler is attached, so the first

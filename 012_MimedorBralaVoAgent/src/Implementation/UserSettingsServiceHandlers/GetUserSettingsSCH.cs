@@ -50,9 +50,10 @@ namespace Mimedor.BralaVo.Agent.Implementation.UserSettingsServiceHandlers
                 DefaultApplicationLocation = result.DefaultApplicationLocation ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "source", "repos"),
                 Repositories = repositories.Entries.Select(x => Contracts.AssetRepositoryService.AssetRepositoryDTO.Create(
                     name: x.Name,
-                    remoteAddress: x.Address,
-                    localAddress: x.Address,
-                    isBuiltIn: x.IsBuiltIn))
+                    address: x.Address,
+                    fullAddress: x.Address,
+                    isBuiltIn: x.IsBuiltIn,
+                    context: x.Context))
                     .ToList(),
                 DiffToolExecutable = result.DiffToolExecutable,
                 DiffToolArguments = result.DiffToolArguments,

@@ -30,7 +30,7 @@ public class LookupMetadataSCH
                 MetadataLookupDTO.Create(
                     applicationId: application.Id,
                     applicationName: application.Name,
-                    metadataName: metadata.Name,
+                    metadataId: metadata.Id,
                     metadataType: MetadataType.ByLocation))
                 .ToList();
     }
