@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.SignalR.Client;
+using Mimedor.BralaVo.Agent.IPC;
+using Mimedor.BralaVo.Agent.IPC.Middleware;
+using Xunit;
+
+namespace Mimedor.Agent.Tests;
+
+/// <summary>
+/// One agent for every job test: the real host, controller and Unity container, in process. The
+/// agent keeps process-wide state (operation context, client version, publisher), so the job tests
+/// share one collection and run one after another.
+/// </summary>
+public class AgentFixture : WebApplicationFactory<Program>
+{
+    public const string Secret = "job-secret";
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder) =>
+        builder.ConfigureIpcSecurity(["--mimedor-ipc-secret", Secret]);
+
+    /// <summary>
+    /// Calls a method of a proxy, each parameter sent as its own JSON string, the headers in the
+    /// body as the front end sends them.
+    /// </summary>
+    public async Task<HttpResponseMessage> Invoke(string proxy, string methodName, object[] parameters,
+        IDictionary<string, string> headers = null)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Post, "api/ipc/invoke")
+        {
+            Content = JsonContent.Create(new
+            {
+                headers = (headers ?? new Dictionary<string, string>()).Select(x => new { name = x.Key, value = x.Value }).ToArray(),
+                typeName = $"Mimedor.BralaVo.Agent.{proxy}",
+                methodName,
+                methodParameters = parameters.Select(x => JsonSerializer.Serialize(x)).ToArray()
+            })
+        };
+        request.Headers.Add("Mimedor-IPC-Secret", Secret);
+        return await CreateClient().SendAsync(request);
+    }
+
+    /// <summary>
+    /// Invokes and returns the parsed JSON answer, failing on any status but 200.
+    /// </summary>
+    public async Task<JsonElement> Call(string proxy, string methodName, object[] parameters,
+        IDictionary<string, string> headers = null)
+    {
+        var response = await Invoke(proxy, methodName, parameters, headers);
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, $"{methodName}: {(int)response.StatusCode} {text}");
+        return JsonDocument.Parse(text).RootElement;
+    }
+
+    /// <summary>
+    /// A client of the event hub over the test server's WebSockets, as the front end connects.
+    /// </summary>
+    public async Task<HubConnection> ConnectHub()
+    {
+        var connection = new HubConnectionBuilder()
+            .WithUrl(new Uri(Server.BaseAddress, $"hubs/ipc-event-aggregator?mimedorIpcSecret={Secret}"), options =>
+            {
+                options.Transports = HttpTransportType.WebSockets;
+                options.SkipNegotiation = true;
+                options.WebSocketFactory = async (context, cancellationToken) =>
+                    await Server.CreateWebSocketClient().ConnectAsync(context.Uri, cancellationToken);
+            })
+            .Build();
+        await connection.StartAsync();
+        return connection;
+    }
+
+    /// <summary>
+    /// The body headers that name the current solution and, where given, application.
+    /// </summary>
+    public static Dictionary<string, string> Context(string solutionPath, string applicationId = null)
+    {
+        var headers = new Dictionary<string, string> { ["X-Mimedor-Architect-Solution-Path"] = solutionPath };
+        if (applicationId != null)
+        {
+            headers["X-Mimedor-Architect-Application-Id"] = applicationId;
+        }
+        return headers;
+    }
+}
+
+[CollectionDefinition("Agent")]
+public class AgentCollection : ICollectionFixture<AgentFixture>
+{
+}
