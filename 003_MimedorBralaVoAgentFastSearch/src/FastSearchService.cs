@@ -426,7 +426,7 @@ namespace Mimedor.BralaVo.Agent.FastSearch
 
             var doc = new Document
             {
-                new StringField("Id", registrationKey, Field.Store.NO),
+                new StringField("Id", registrationKey, Field.Store.YES),
                 new StringField("ElementId", typeInfo.ElementId, Field.Store.NO),
                 new StringField("ApplicationId", typeInfo.ApplicationId, Field.Store.NO),
             };

@@ -214,12 +214,13 @@ public class ServedTemplate
 
     /// <summary>
     /// The numbers of the server's TemplateType (1 application template, 2 module building, 3 sample
-    /// solution), read from the XML names or the enum names; 0 when the spec names none.
+    /// solution), read from the XML names or the enum names; a spec that names none is an application
+    /// template, as the client's ApplicationTemplatePersistable reads it; 0 for a name it doesn't know.
     /// </summary>
     public int Type =>
         ServedFolder.Field(Spec, "templateType", "type")?.Replace("-", "").Trim().ToLowerInvariant() switch
         {
-            "applicationtemplate" or "1" => 1,
+            null or "applicationtemplate" or "1" => 1,
             "modulebuilding" or "2" => 2,
             "samplesolution" or "3" => 3,
             _ => 0
@@ -303,7 +304,11 @@ public class ServedTemplate
         }
     }
 
-    private static string Image(XElement image) => image == null ? null : ServedFolder.Field(image, "src") ?? image.Value;
+    /// <summary>
+    /// An image's src attribute or text; an empty element (a spec written without an image) is none.
+    /// </summary>
+    private static string Image(XElement image) =>
+        image == null ? null : ServedFolder.Field(image, "src") ?? (image.Value.Length > 0 ? image.Value : null);
 
     /// <summary>
     /// "../../src" (old default location) becomes "${application.name}/src"; blank or "../.." give

@@ -1,14 +1,21 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.Net.Sockets;
 using System.Text.Json;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.Configuration;
 using Mimedor.BralaVo.Agent.IPC;
 using Mimedor.BralaVo.Agent.IPC.Middleware;
 using Xunit;
@@ -24,8 +31,67 @@ public class AgentFixture : WebApplicationFactory<Program>
 {
     public const string Secret = "job-secret";
 
-    protected override void ConfigureWebHost(IWebHostBuilder builder) =>
+    private Process _standIn;
+
+    /// <summary>
+    /// The lines the server stand-in logs: one per request, with the Authorization it brought.
+    /// </summary>
+    public ConcurrentQueue<string> StandInLog { get; } = new();
+
+    /// <summary>
+    /// The stand-in's address, and the folder it serves (read again on every request).
+    /// </summary>
+    public string StandInAddress { get; private set; }
+    public string StandInFolder { get; private set; }
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+    {
         builder.ConfigureIpcSecurity(["--mimedor-ipc-secret", Secret]);
+        var address = StartStandIn();
+        builder.ConfigureAppConfiguration(x => x.AddInMemoryCollection([new("ApplicationSettings:ServerAddress", address)]));
+        // The user's settings (ApplicationData) go to a folder of the tests, not the user's own.
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory().FullName);
+    }
+
+    /// <summary>
+    /// Starts stubs/RepositoryServer on a free port over a copy of tests/ServerData (both copied
+    /// beside the tests), and gives its address once it answers.
+    /// </summary>
+    private string StartStandIn()
+    {
+        var folder = StandInFolder = Directory.CreateTempSubdirectory().FullName;
+        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "ServerData")))
+        {
+            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        }
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var address = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+        listener.Stop();
+        _standIn = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "RepositoryServer.dll"), "--urls", address, "--folder", folder])
+            { RedirectStandardOutput = true, WorkingDirectory = folder });
+        _standIn!.OutputDataReceived += (_, e) => StandInLog.Enqueue(e.Data);
+        _standIn.BeginOutputReadLine();
+        using var client = new HttpClient();
+        for (var tries = 0; ; tries++)
+        {
+            try
+            {
+                client.GetAsync(address + "api/health/online").Result.EnsureSuccessStatusCode();
+                return StandInAddress = address;
+            }
+            catch (Exception) when (tries < 300)
+            {
+                Thread.Sleep(100);
+            }
+        }
+    }
+
+    public override async ValueTask DisposeAsync()
+    {
+        _standIn?.Kill(true);
+        await base.DisposeAsync();
+    }
 
     /// <summary>
     /// Calls a method of a proxy, each parameter sent as its own JSON string, the headers in the

@@ -54,10 +54,26 @@ public class EchoTask : IModuleTask
 }
 
 /// <summary>
-/// Up writes migrated.txt beside the application file and Down removes it; OnInstall writes
-/// installed.txt.
+/// Registers the file named by its first argument with its second as content, for the engine to
+/// stage, confirm and write; returns the file's path.
 /// </summary>
-public class Migration110(IApplicationConfig application) : IModuleMigration, IModuleOnInstallMigration
+public class WriteFileTask(IOutputRegistry registry) : IModuleTask
+{
+    public string TaskTypeId => "Test.Factory.WriteFile";
+    public string TaskTypeName => "Write file";
+
+    public string Execute(params string[] args)
+    {
+        registry.Register(args[0], args[1]);
+        return args[0];
+    }
+}
+
+/// <summary>
+/// Up writes migrated.txt beside the application file and Down removes it; OnInstall writes
+/// installed.txt and OnUninstall uninstalled.txt.
+/// </summary>
+public class Migration110(IApplicationConfig application) : IModuleMigration, IModuleOnInstallMigration, IModuleOnUninstallMigration
 {
     private string MarkerPath => Path.Combine(application.DirectoryPath, "migrated.txt");
 
@@ -66,4 +82,5 @@ public class Migration110(IApplicationConfig application) : IModuleMigration, IM
     public void Up() => File.WriteAllText(MarkerPath, ModuleVersion);
     public void Down() => File.Delete(MarkerPath);
     public void OnInstall() => File.WriteAllText(Path.Combine(application.DirectoryPath, "installed.txt"), ModuleId);
+    public void OnUninstall() => File.WriteAllText(Path.Combine(application.DirectoryPath, "uninstalled.txt"), ModuleId);
 }

@@ -564,7 +564,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
                         }
                     }
 
-                    package.AbsolutePath = Path.Join(Path.Combine(pathSegments), package.Name + ".pkg.config");
+                    package.AbsolutePath = Path.Join(string.Join(Path.DirectorySeparatorChar, pathSegments), package.Name + ".pkg.config");
                     designerConfigRef.Name = package.Name;
                     designerConfigRef.AbsolutePath = package.AbsolutePath;
 

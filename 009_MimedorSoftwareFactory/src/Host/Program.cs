@@ -72,7 +72,9 @@ public class Program
                         // One client serves as both the host messaging channel and the tracer.
                         MessagingClient hostAndTracing = new MessagingClient(hostSenderRemoteId, hostReceiveRemoteId, parentPid);
 
-                        var factory = new SoftwareFactoryExecutionEnvironment<InteractiveElectronChangeManager>(
+                        // Disposed if the first run fails to start (as after a refused licence),
+                        // which flushes the client's queued messages before the process ends.
+                        using var factory = new SoftwareFactoryExecutionEnvironment<InteractiveElectronChangeManager>(
                             hostAndTracing,
                             hostAndTracing,
                             attachDebugger,

@@ -149,6 +149,7 @@ namespace Mimedor.BralaVo.Agent.Mapping
         public static IMappingExpression<ModuleDependency, ExtractedPackageDependencyDTO> Configure(IProfileExpression cfg, ModuleDependency sourceType, ExtractedPackageDependencyDTO destinationType)
         {
             return cfg.CreateMap<ModuleDependency, ExtractedPackageDependencyDTO>()
+                .ForMember(dest => dest.PackageId, opt => opt.MapFrom(x => x.ModuleId))
                 .ForMember(dest => dest.Version, opt => opt.MapFrom(x => x.VersionSpec));
         }
 
@@ -160,6 +161,7 @@ namespace Mimedor.BralaVo.Agent.Mapping
         public static IMappingExpression<ModuleDependency, InstalledPackageDetailsDependencyDTO> Configure(IProfileExpression cfg, ModuleDependency sourceType, InstalledPackageDetailsDependencyDTO destinationType)
         {
             return cfg.CreateMap<ModuleDependency, InstalledPackageDetailsDependencyDTO>()
+                .ForMember(dest => dest.PackageId, opt => opt.MapFrom(x => x.ModuleId))
                 .ForMember(dest => dest.Version, opt => opt.MapFrom(x => x.VersionSpec));
         }
 
@@ -170,7 +172,9 @@ namespace Mimedor.BralaVo.Agent.Mapping
 
         public static IMappingExpression<ApplicationTemplateDetails, ApplicationTemplateDetailsDTO> Configure(IProfileExpression cfg, ApplicationTemplateDetails sourceType, ApplicationTemplateDetailsDTO destinationType)
         {
-            return cfg.CreateMap<ApplicationTemplateDetails, ApplicationTemplateDetailsDTO>();
+            return cfg.CreateMap<ApplicationTemplateDetails, ApplicationTemplateDetailsDTO>()
+                .ForMember(x => x.Name, o => o.MapFrom(x => x.DisplayName))
+                .ForMember(x => x.FullDescription, o => o.MapFrom(x => x.LongDescription));
         }
 
         public static IMappingExpression<ApplicationTemplateSearchResult, ApplicationTemplateSearchResultDTO> Configure(IProfileExpression cfg, ApplicationTemplateSearchResult sourceType, ApplicationTemplateSearchResultDTO destinationType)

@@ -174,7 +174,9 @@ namespace Mimedor.BralaVo.Agent.Migrations
                     designer.Name = metadataLocationModel.Name;
                     var oldPath = designer.AbsolutePath;
                     designer.AbsolutePath = designerPath; 
-                    designer.Save();
+                    // Loaded on its own, the designer has no application to announce settings
+                    // changes for, so it is saved without the changed event.
+                    designer.Save(false);
                     // Paths are compared with forward slashes and without case so that a designer
                     // already at its new location is not deleted right after being saved.
                     if (!string.Equals(

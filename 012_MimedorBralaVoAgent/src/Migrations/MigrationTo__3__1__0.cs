@@ -67,7 +67,7 @@ namespace Mimedor.BralaVo.Agent.Migrations
                                         var pathNode = fileNode.Element("SolutionRelativeFilePath");
                                         // Example: solution at C:/s, stored "App/Gen/A.cs",
                                         // application at C:/s/App gives "Gen/A.cs".
-                                        var absoluteFile = Path.Combine(solution.AbsolutePath, pathNode.Value);
+                                        var absoluteFile = Path.Combine(solution.DirectoryPath, pathNode.Value);
                                         pathNode.SetValue(Path.GetRelativePath(application.DirectoryPath, absoluteFile));
                                         // The element is renamed after its value is set, so
                                         // readers of the new log find only application-relative

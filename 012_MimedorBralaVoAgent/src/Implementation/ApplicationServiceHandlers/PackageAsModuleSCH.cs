@@ -41,7 +41,7 @@ public class PackageAsModuleSCH
         var supportedMinVersion = supportedModuleVersions
             .Where(x => x.HasLowerBound)
             .OrderByDescending(x => x.MinVersion)
-            .ThenByDescending(x => x.IsMinInclusive ? 1 : 0)
+            .ThenBy(x => x.IsMinInclusive ? 1 : 0)
             .FirstOrDefault();
 
         // The upper bound is the lowest maximum, exclusive before inclusive when equal. With no

@@ -56,16 +56,15 @@ public class UpdateConfigurationSCH
             // skips the task.
             if (options.RenameUnderlyingFiles && previousName != dto.Name)
             {
-                // app.Name has already been updated here, so both names in this message show the
-                // new name.
-                _taskTracker.StartTask($"Renaming application from '{app.Name}' to '{dto.Name}'", () =>
+                _taskTracker.StartTask($"Renaming application from '{previousName}' to '{dto.Name}'", () =>
                 {
                     _solutionContext.RenameUnderlyingFilesForApplication(dto.Id, previousName, dto.Name, _taskTracker);
                 });
             }
 
-            // The result reports whether the file system matches the saved application.
-            return ApplicationSettingsSavedResultDTO.Create(app.IsFileSystemInSync());
+            // The result reports whether the file system matches the saved application, read
+            // again so that a rename done above is seen.
+            return ApplicationSettingsSavedResultDTO.Create(_solutionContext.GetApplication(dto.Id).IsFileSystemInSync());
         }
         finally
         {

@@ -48,6 +48,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
 
                 var x = module.MapToDTO<InstalledPackageDetailsDTO>();
                 x.ApplicationId = applicationId;
+                x.IsCompatible = Mimedor.BralaVo.Common.ClientVersion.IsCompatible(module.SupportedClientVersions);
                 // When the local package is missing, PackageOverrides is left as MapToDTO produced
                 // it and no override lookup is made.
                 if (!module.LocalPackageNotFound)

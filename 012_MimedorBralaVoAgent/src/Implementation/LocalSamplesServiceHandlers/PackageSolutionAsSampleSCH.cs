@@ -42,12 +42,12 @@ public class PackageSolutionAsSampleSCH
             .Distinct()
             .ToArray();
 
-        // The tightest lower bound wins: highest MinVersion, and at equal versions an inclusive
+        // The tightest lower bound wins: highest MinVersion, and at equal versions an exclusive
         // bound sorts first. With ranges [1.0, ) and [2.0, ), the sample gets a lower bound of
         // 2.0.
         var minRange = supportedVersionRanges
             .Where(x => x.HasLowerBound)
-            .OrderByDescending(x => x.MinVersion).ThenByDescending(x => x.IsMinInclusive ? 1 : 0)
+            .OrderByDescending(x => x.MinVersion).ThenBy(x => x.IsMinInclusive ? 1 : 0)
             .FirstOrDefault();
 
         // The tightest upper bound wins: lowest MaxVersion, and at equal versions an exclusive

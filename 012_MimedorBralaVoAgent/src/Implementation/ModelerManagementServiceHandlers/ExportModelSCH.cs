@@ -114,6 +114,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.ModelerManagementServiceHandlers
             switch (element.SortChildren)
             {
                 case null:
+                case SortChildrenOptions.SortByTypeThenManually:
                 case SortChildrenOptions.Manually:
                     // Not set
                     break;

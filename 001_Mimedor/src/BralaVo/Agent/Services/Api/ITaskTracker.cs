@@ -65,7 +65,7 @@ namespace Mimedor.BralaVo.Agent.Services.Api
         TResult StartTask<TResult>(string name, Func<TResult> func, int? subTaskCount = null, string? onCompletionMessage = null, bool incrementsParentTaskCount = false, bool throwException = false)
         {
             TResult result = default;
-            StartTask(name, () => result = func(), subTaskCount, onCompletionMessage, incrementsParentTaskCount, throwException);
+            StartTask(name, () => { result = func(); }, subTaskCount, onCompletionMessage, incrementsParentTaskCount, throwException);
             return result;
         }
         /// <summary>
@@ -74,7 +74,7 @@ namespace Mimedor.BralaVo.Agent.Services.Api
         async Task<TResult> StartTask<TResult>(string name, Func<Task<TResult>> func, int? subTaskCount = null, string onCompletionMessage = null, bool incrementsParentTaskCount = false, bool throwException = false)
         {
             TResult result = default;
-            await StartTask(name, async () => result = await func(), subTaskCount, onCompletionMessage, incrementsParentTaskCount, throwException);
+            await StartTask(name, async () => { result = await func(); }, subTaskCount, onCompletionMessage, incrementsParentTaskCount, throwException);
             return result;
         }
 
@@ -84,7 +84,7 @@ namespace Mimedor.BralaVo.Agent.Services.Api
         TResult StartSubTask<TResult>(string name, Func<TResult> func, int? subTaskCount = null, string? onCompletionMessage = null)
         {
             TResult result = default;
-            StartSubTask(name, () => result = func(), subTaskCount, onCompletionMessage);
+            StartSubTask(name, () => { result = func(); }, subTaskCount, onCompletionMessage);
             return result;
         }
 
@@ -95,7 +95,7 @@ namespace Mimedor.BralaVo.Agent.Services.Api
         TResult StartSubTask<TResult>(string name, Func<TResult> func, Func<string> onCompletionMessage)
         {
             TResult result = default;
-            StartSubTask(name, () => result = func(), onCompletionMessage);
+            StartSubTask(name, () => { result = func(); }, onCompletionMessage);
             return result;
         }
 
@@ -106,7 +106,7 @@ namespace Mimedor.BralaVo.Agent.Services.Api
         async Task<TResult> StartSubTaskAsync<TResult>(string name, Func<Task<TResult>> func, Func<string>? onCompletionMessage = null, int? subTaskCount = null)
         {
             TResult result = default;
-            await StartSubTaskAsync(name, async () => result = await func(), onCompletionMessage, subTaskCount);
+            await StartSubTaskAsync(name, async () => { result = await func(); }, onCompletionMessage, subTaskCount);
             return result;
         }
     }
