@@ -7,6 +7,8 @@ namespace Mimedor.Persistence;
 /// </summary>
 public interface ISolutionPersistable
 {
+    string Id { get; }
+    string Name { get; }
     IconType? IconType { get; set; }
     IReadOnlyCollection<IApplicationPersistable> GetApplications();
     IApplicationPersistable GetApplication(string applicationId);

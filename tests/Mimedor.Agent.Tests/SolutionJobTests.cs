@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
 using Mimedor.BralaVo.Common;
@@ -142,12 +143,12 @@ public class SolutionJobTests : IDisposable
     }
 
     /// <summary>
-    /// Packages are renamed below a folder named "mimedor", where the solution lies.
+    /// The solution lies in a folder named like the application, which keeps its name.
     /// </summary>
     [Fact]
     public async Task A_rename_moves_the_files_now_or_later_and_keeps_the_references_of_other_applications()
     {
-        var dir = Dir() + "/mimedor";
+        var dir = Dir() + "/Shop";
         var (sln, shop, _) = await NewApplication(dir, "Shop");
         var (_, client, _) = await NewApplication(dir, "Client", sln);
         Domain($"{dir}/Shop", shop, "Shop.Domain");
@@ -185,6 +186,8 @@ public class SolutionJobTests : IDisposable
     {
         var dir = Dir();
         var (sln, alpha, path) = await NewApplication(dir, "Alpha");
+        Domain($"{dir}/Alpha", alpha, "Alpha.Domain");
+        Write($"{dir}/Alpha/Mimedor.Metadata/Domain/Alpha.Domain/Elements/Customer.xml", "<class id=\"el-1\" type=\"Class\" typeId=\"class\"><name>Customer</name><parentFolderId>Alpha.Domain</parentFolderId><packageId>Alpha.Domain</packageId></class>");
         Write($"{dir}/Alpha/.mimedor/output-log.xml", "<outputLog><files><file relativePath=\"Api/Program.cs\"><models><model id=\"el-1\" locationType=\"Line\" locationValue=\"3\" /></models></file>" +
             "<file relativePath=\"Api/Gone.cs\" /></files></outputLog>");
         Write($"{dir}/out/Api/Program.cs", "class Program {}");
@@ -197,6 +200,10 @@ public class SolutionJobTests : IDisposable
         var copy = (await _agent.Call(Applications, "LookupApplication", [copyPath])).GetProperty("value");
         Assert.Equal(("Gamma", "../out2"), (copy.GetProperty("name").GetString(), copy.GetProperty("relativeLocation").GetString()));
         Assert.NotEqual(alpha, copy.GetProperty("id").GetString());
+        var copiedElement = Directory.GetFiles($"{dir}/Gamma", "*.xml", SearchOption.AllDirectories).Select(File.ReadAllText).Single(x => x.Contains("<name>Customer</name>"));
+        var copiedId = Regex.Match(copiedElement, "id=\"([^\"]+)\"").Groups[1].Value;
+        Assert.NotEqual("el-1", copiedId);
+        Assert.Contains($"id=\"{copiedId}\"", File.ReadAllText($"{dir}/Gamma/.mimedor/output-log.xml"));
         Assert.Equal("class Program {}", File.ReadAllText($"{dir}/out2/Api/Program.cs"));
         Assert.False(File.Exists($"{dir}/out2/Api/Gone.cs"));
         Assert.True(File.Exists($"{dir}/Gamma/.gitignore"));

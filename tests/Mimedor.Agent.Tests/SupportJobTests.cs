@@ -112,6 +112,8 @@ public class SupportJobTests
         var context = (await _agent.Call("UserSettingsServiceNodeIpcProxy", "GetCurrentContext", [], AgentFixture.Context(solution, appId))).GetProperty("result");
         Assert.Equal(solution, context.GetProperty("solution").GetProperty("absolutePath").GetString());
         Assert.Equal(appId, context.GetProperty("application").GetProperty("id").GetString());
+        Assert.Equal((context.GetProperty("solution").GetProperty("id").GetString(), "Demo"),
+            (context.GetProperty("application").GetProperty("solutionId").GetString(), context.GetProperty("application").GetProperty("solutionName").GetString()));
 
         var none = (await _agent.Call("UserSettingsServiceNodeIpcProxy", "GetCurrentContext", [])).GetProperty("result");
         Assert.Equal(JsonValueKind.Null, none.GetProperty("solution").ValueKind);

@@ -548,11 +548,11 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
                     }
 
                     package.PreviousAbsolutePath = package.AbsolutePath;
-                    // Only path segments from the "mimedor" segment onward are rewritten. When no
-                    // such segment exists, IndexOf returns -1, which would make the loop index
-                    // segment -1 and throw.
+                    // Only path segments from the application's own folder onward are rewritten;
+                    // the folders above it keep their names, even one named like the application.
                     var pathSegments = package.DirectoryPath.Split(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
-                    for (var index = Array.IndexOf(pathSegments, "mimedor"); index < pathSegments.Length; index++)
+                    var applicationFolderIndex = app.DirectoryPath.Split(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }).Length - 1;
+                    for (var index = applicationFolderIndex; index < pathSegments.Length; index++)
                     {
                         if (string.Equals(pathSegments[index], previousName, StringComparison.OrdinalIgnoreCase))
                         {
@@ -1056,9 +1056,9 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
 
             // Both logs are rewritten so the copy's records point at the new element ids; a
             // missing log is skipped.
-            OutputLogPersistable.TryLoad(GetOutputLogPath(), skipCache: true, enrichFromLegacyFile: true)?.ReplaceTargetIds(copyMap);
+            OutputLogPersistable.TryLoad(AbsolutePath, skipCache: true, enrichFromLegacyFile: true)?.ReplaceTargetIds(copyMap);
 
-            DeviationsLogPersistable.TryLoad(GetDeviationsLogPath())?.ReplaceTargetIds(copyMap);
+            DeviationsLogPersistable.TryLoad(AbsolutePath)?.ReplaceTargetIds(copyMap);
         }
 
         public override string ToString()

@@ -182,7 +182,7 @@ public abstract class SolutionContextBase : ISolutionContext
 
         try
         {
-            return XmlSerializationHelper.LoadFromFile<ApplicationPersistable>(path, false);
+            return Solution.GetApplication(applicationId);
         }
         catch (System.Exception e)
         {
