@@ -255,11 +255,11 @@ namespace Mimedor.SoftwareFactory
 
         public void Dispose()
         {
-            // Spins until the consumer has taken every queued message; a message taken but still
-            // being written may not have reached the pipe yet.
-            while (_channel.Reader.Count > 0)
-            {
-            };
+            // Waits until the consumer, which takes the queue in order, has written every message
+            // queued before this one. The client can still send afterwards.
+            using var written = new ManualResetEventSlim();
+            _channel.Writer.TryWrite(() => written.Set());
+            written.Wait();
             GC.SuppressFinalize(this);
         }
     }

@@ -80,8 +80,8 @@ namespace Mimedor.SoftwareFactory
             {
                 Log.Failure("Failed to set up execution environment:");
                 Log.Failure(ex);
-                // This reports a failed completion without throwing, which leaves the
-                // constructor's caller to carry on with a half-initialised object.
+                // This reports a failed completion without throwing; the caller finds
+                // FactoryContext.Instance unset and starts no run.
                 _host.Send(new FactoryExecutionCompletedMessage
                 {
                     IsSuccessful = false

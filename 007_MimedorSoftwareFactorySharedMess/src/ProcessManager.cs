@@ -178,6 +178,10 @@ public abstract class ProcessManager
     /// <param name="e">Event arguments</param>
     private void ClientProcess_Exited(object sender, EventArgs e)
     {
+        // The reader first takes the lines the process wrote before it exited, so a completion it
+        // sent is seen before its exit is judged.
+        _incomingMessageHandler?.Join(TimeSpan.FromSeconds(5));
+
         // An exit after FactoryExecutionCompletedMessage, or after Stop, is expected and produces
         // no error.
         if (!_expectingClosure)
@@ -208,6 +212,14 @@ public abstract class ProcessManager
         ((Process)sender).Exited -= ClientProcess_Exited;
         // Both Stop and this handler close the pipes, so either may run first.
         _process = null;
+        OnProcessExited();
+    }
+
+    /// <summary>
+    /// Called once the process has exited and its pipes are closed.
+    /// </summary>
+    protected virtual void OnProcessExited()
+    {
     }
 
     /// <summary>
@@ -234,10 +246,11 @@ public abstract class ProcessManager
             }
 
             var data = streamReader.ReadLine();
-            // A null line means end-of-stream. The loop then ends on the IsConnected check.
+            // A null line means end-of-stream: the process has exited or closed its end. The
+            // pipe can still report IsConnected, so the loop ends here.
             if (data == null)
             {
-                continue;
+                break;
             }
 
             try

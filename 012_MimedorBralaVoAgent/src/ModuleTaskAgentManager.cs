@@ -99,9 +99,10 @@ public partial class ModuleTaskAgentManager : ProcessManager, IDisposable
     {
         using var _ = Lock.EnterScope();
         // Only one manager may exist for each context. SingleOrDefault throws if the list ever
-        // holds two managers for the same id, so Instances must stay unique by context id.
+        // holds two managers for the same id, so Instances must stay unique by context id. One
+        // started for another application is not reused: Start below replaces it.
         var existing = Instances.SingleOrDefault(x => x._contextId == executionContext.ContextId);
-        if (existing is not null)
+        if (existing is not null && existing._executionContextResponse.ApplicationId == executionContext.ApplicationId)
         {
             return Task.FromResult(existing);
         }

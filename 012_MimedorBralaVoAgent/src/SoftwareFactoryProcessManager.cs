@@ -232,6 +232,19 @@ public class SoftwareFactoryProcessManager : ProcessManager, IDisposable
         OnStarted?.Invoke(this, EventArgs.Empty);
     }
 
+    /// <summary>
+    /// A process that has ended (as after a refused licence) is shut down and deregistered, so the
+    /// next run of its task starts a new one.
+    /// </summary>
+    protected override void OnProcessExited()
+    {
+        using var _ = Lock.EnterScope();
+        if (Instances.Contains(this))
+        {
+            ShutDown();
+        }
+    }
+
     public void Restart(bool attachDebugger = false)
     {
         Send(new RestartProcessMessage(attachDebugger));

@@ -68,16 +68,28 @@ public class FactoryJobTests : IDisposable
         try { Directory.Delete(_root, true); } catch (IOException) { }
     }
 
+    /// <summary>
+    /// Each run's host reports why, then one failed completion, and ends (its shutdown is the last
+    /// event); a run of the same task again (restarted in place from Mimedor.Common 3.9.1) starts a
+    /// new host.
+    /// </summary>
     [Fact]
-    public async Task A_software_factory_run_ends_refused_by_the_licence_check_with_its_message_then_a_failed_completion()
+    public async Task A_software_factory_run_ends_refused_by_the_licence_check_with_its_message_then_one_failed_completion_each_time()
     {
-        await Solution();
+        await Solution("<module moduleId=\"Mimedor.Common\" version=\"3.9.1\" />");
         await Listen("run");
 
-        await _agent.Call(Factory, "Run", ["run", Token, Sln, AppId, false], _context);
+        foreach (var run in new[] { 1, 2 })
+        {
+            await _agent.Call(Factory, "Run", ["run", Token, Sln, AppId, false], _context);
+            await Next("SoftwareFactoryShutDownCompletedMessage");
 
-        Assert.False((await Next("SoftwareFactoryExecutionCompletedMessage")).GetProperty("isSuccessful").GetBoolean());
-        Assert.Contains(Logged(), x => x.StartsWith("System.Exception: Could not validate license information."));
+            var completions = _taken.Where(x => x.Id == "SoftwareFactoryExecutionCompletedMessage").Select(x => x.Payload.GetProperty("isSuccessful").GetBoolean());
+            Assert.Equal(Enumerable.Repeat(false, run), completions);
+            Assert.DoesNotContain(_taken, x => x.Id == "SoftwareFactoryExecutionStartedMessage");
+            Assert.Equal(run, Logged().Count(x => x.StartsWith("System.Exception: Could not validate license information.")));
+            Assert.DoesNotContain(Logged(), x => x.Contains("exited unexpectedly"));
+        }
     }
 
     /// <summary>
@@ -123,6 +135,30 @@ public class FactoryJobTests : IDisposable
 
         await _agent.Call(Packages, "UninstallPackage", [AppId, new { ModuleIds = new[] { "Test.Factory" } }], _context);
         Assert.Equal("Test.Factory", File.ReadAllText($"{App}/uninstalled.txt"));
+    }
+
+    /// <summary>
+    /// A task runs in a host of its own application, and an install right after a task runs its
+    /// OnInstall in a host that knows the new module.
+    /// </summary>
+    [Fact]
+    public async Task Each_application_gets_its_own_task_host_and_an_install_right_after_a_task_runs_its_OnInstall()
+    {
+        await Solution();
+        const string otherId = "0b7c55a4-6a4e-4d3c-9d3e-6d2f1c9b1a02";
+        Directory.CreateDirectory($"{_root}/Other");
+        File.WriteAllText($"{_root}/Other/Other.application.config", $"<application version=\"1.0.0\" id=\"{otherId}\" name=\"Other\" location=\"src\"><metadata /></application>");
+        File.WriteAllText($"{_root}/Other/modules.config", "<modules />");
+        await _agent.Call("SolutionServiceNodeIpcProxy", "AddExistingApplication", [$"{_root}/Other/Other.application.config"], AgentFixture.Context(Sln));
+        await Install("1.0.0", applicationId: otherId);
+
+        var result = await _agent.Call(Tasks, "ExecuteModuleTask", [otherId, "Test.Factory.Echo", new[] { "a", "b" }], AgentFixture.Context(Sln, otherId));
+        Assert.Equal("a,b", result.GetProperty("returnValue").GetString());
+        var notInstalled = await _agent.Invoke(Tasks, "ExecuteModuleTask", [AppId, "Test.Factory.Echo", new[] { "a", "b" }], _context);
+        Assert.Contains("No Module Task with Id 'Test.Factory.Echo' found.", await notInstalled.Content.ReadAsStringAsync());
+
+        await Install("1.0.0");
+        Assert.Equal("Test.Factory", File.ReadAllText($"{App}/installed.txt"));
     }
 
     [Fact]
@@ -180,8 +216,8 @@ public class FactoryJobTests : IDisposable
         await _agent.Call("AssetRepositoryServiceNodeIpcProxy", "UpdateRepositories", [new[] { new { Name = "local", Address = Repo, IsBuiltIn = false, Context = 1 } }], _context);
     }
 
-    private Task Install(string version, string method = "InstallPackage") =>
-        _agent.Call(Packages, method, [AppId, new { PackageId = "Test.Factory", Version = version, Repository = Repo, InstallationSettings = AllAssets }], _context);
+    private Task Install(string version, string method = "InstallPackage", string applicationId = AppId) =>
+        _agent.Call(Packages, method, [applicationId, new { PackageId = "Test.Factory", Version = version, Repository = Repo, InstallationSettings = AllAssets }], AgentFixture.Context(Sln, applicationId));
 
     /// <summary>
     /// Receives the events of the context (and those without one) as the front end does.

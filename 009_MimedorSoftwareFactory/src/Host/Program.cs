@@ -32,6 +32,12 @@ public class Program
                 case 0:
                     {
                         using var factory = new SoftwareFactoryExecutionEnvironment<InteractiveConsoleChangeManager>(new ConsoleHost(), new Tracer(), false, true);
+                        // A failed setup has already reported its failed completion: no run starts.
+                        if (FactoryContext.Instance == null)
+                        {
+                            break;
+                        }
+
                         SoftwareFactoryExecutionTask sfTask = factory.CreateSoftwareFactoryTask();
                         var cts = new CancellationTokenSource();
                         await sfTask.StartAsync(cts.Token);
@@ -72,13 +78,20 @@ public class Program
                         // One client serves as both the host messaging channel and the tracer.
                         MessagingClient hostAndTracing = new MessagingClient(hostSenderRemoteId, hostReceiveRemoteId, parentPid);
 
-                        // Disposed if the first run fails to start (as after a refused licence),
-                        // which flushes the client's queued messages before the process ends.
+                        // Disposed when the setup fails (as after a refused licence), which writes
+                        // the client's queued messages before the process ends.
                         using var factory = new SoftwareFactoryExecutionEnvironment<InteractiveElectronChangeManager>(
                             hostAndTracing,
                             hostAndTracing,
                             attachDebugger,
                             false);
+
+                        // A failed setup has already reported why and its failed completion: no
+                        // run starts, and the host ends.
+                        if (FactoryContext.Instance == null)
+                        {
+                            break;
+                        }
 
                         var cts = new CancellationTokenSource();
                         Task currentTask = null;

@@ -98,11 +98,13 @@ public class ModuleMigrationService : IModuleMigrationService
     }
 
     /// <summary>
-    /// Gets or starts a host bound to the open solution file and this client version, without a
-    /// debugger or access token.
+    /// Starts a host bound to the open solution file and this client version, without a debugger
+    /// or access token. A running host was started before these modules changed and doesn't know
+    /// them, so it is shut down first.
     /// </summary>
     private async Task<ModuleTaskAgentManager> CreateHost(string applicationId)
     {
+        ModuleTaskAgentManager.Shutdown(null);
         return await ModuleTaskAgentManager.GetOrStartAsync(new ModuleTaskExecutionContextResponse
         {
             ApplicationId = applicationId,

@@ -34,7 +34,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.SoftwareFactoryServiceHandlers
             {
                 SoftwareFactoryProcessManager
                     .GetInstance(taskId)
-                    .ShutDown(); // we're hard resetting here because "cancel" is not really a supportable notion, as you cannot halt a software factory run midway through due to the way it stores changes in the metadata. If this behaviour needs to change in the future, this is the place to do it
+                    ?.ShutDown(); // we're hard resetting here because "cancel" is not really a supportable notion, as you cannot halt a software factory run midway through due to the way it stores changes in the metadata. If this behaviour needs to change in the future, this is the place to do it
 
                 // On older modules a restart means a full shutdown followed by a new run for the
                 // current solution file and application, using the same task id.
