@@ -550,8 +550,9 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
                     package.PreviousAbsolutePath = package.AbsolutePath;
                     // Only path segments from the application's own folder onward are rewritten;
                     // the folders above it keep their names, even one named like the application.
-                    var pathSegments = package.DirectoryPath.Split(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
-                    var applicationFolderIndex = app.DirectoryPath.Split(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }).Length - 1;
+                    var separators = new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
+                    var pathSegments = package.DirectoryPath.Split(separators);
+                    var applicationFolderIndex = app.DirectoryPath.Split(separators).Length - 1;
                     for (var index = applicationFolderIndex; index < pathSegments.Length; index++)
                     {
                         if (string.Equals(pathSegments[index], previousName, StringComparison.OrdinalIgnoreCase))

@@ -140,10 +140,16 @@ public class ElementSettingPersistable : IElementSettings
     /// Adds the type to the accepted children before the first entry with a higher Order, so the
     /// list stays in Order.
     /// </summary>
-    public void AddType(TypeOrderPersistable type)
+    public void AddType(TypeOrderPersistable type) => AddType(TypeOrder, type);
+
+    /// <summary>
+    /// Inserts the type before the first entry of <paramref name="typeOrder"/> with a higher Order;
+    /// package settings keep their accepted children the same way.
+    /// </summary>
+    internal static void AddType(List<TypeOrderPersistable> typeOrder, TypeOrderPersistable type)
     {
-        var index = TypeOrder.FindIndex(x => x.Order > type.Order);
-        TypeOrder.Insert(index < 0 ? TypeOrder.Count : index, type);
+        var index = typeOrder.FindIndex(x => x.Order > type.Order);
+        typeOrder.Insert(index < 0 ? typeOrder.Count : index, type);
     }
 
     /// <summary>
@@ -186,16 +192,25 @@ public class ElementSettingPersistable : IElementSettings
     /// this setting's children first and then anywhere in <paramref name="designerSettings"/>, then
     /// does the same for each child. Extensions whose target is not found are skipped.
     /// </summary>
-    public void ApplyChildExtensions(DesignerSettingsPersistable designerSettings)
+    public void ApplyChildExtensions(DesignerSettingsPersistable designerSettings) =>
+        ApplyChildExtensions(ChildElementExtensions, ChildElementSettings, designerSettings);
+
+    /// <summary>
+    /// Applies <paramref name="extensions"/> to their targets among <paramref name="children"/>, or
+    /// else anywhere in <paramref name="designerSettings"/>, then lets each child apply its own;
+    /// package settings apply theirs the same way.
+    /// </summary>
+    internal static void ApplyChildExtensions(List<ElementSettingExtensionPersistable> extensions,
+        List<ElementSettingPersistable> children, DesignerSettingsPersistable designerSettings)
     {
-        foreach (var extension in ChildElementExtensions)
+        foreach (var extension in extensions)
         {
-            var target = ChildElementSettings.FirstOrDefault(x => x.SpecializationTypeId == extension.SpecializationTypeId)
+            var target = children.FirstOrDefault(x => x.SpecializationTypeId == extension.SpecializationTypeId)
                          ?? designerSettings.GetElementSettings(extension.SpecializationTypeId);
             target?.AdjustFromExtension(extension);
         }
 
-        foreach (var childElementSetting in ChildElementSettings)
+        foreach (var childElementSetting in children)
         {
             childElementSetting.ApplyChildExtensions(designerSettings);
         }

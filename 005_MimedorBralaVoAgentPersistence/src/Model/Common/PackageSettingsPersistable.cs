@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml.Serialization;
 
 namespace Mimedor.BralaVo.Agent.Persistence.Model.Common;
@@ -57,31 +56,15 @@ public class PackageSettingsPersistable
     /// Adds the type to the accepted children before the first entry with a higher Order, so the
     /// list stays in Order.
     /// </summary>
-    public void AddType(TypeOrderPersistable type)
-    {
-        var index = TypeOrder.FindIndex(x => x.Order > type.Order);
-        TypeOrder.Insert(index < 0 ? TypeOrder.Count : index, type);
-    }
+    public void AddType(TypeOrderPersistable type) => ElementSettingPersistable.AddType(TypeOrder, type);
 
     /// <summary>
     /// Applies the child element extensions to the child element settings they target, looking in
     /// this package's children first and then anywhere in <paramref name="designerSettings"/>, then
     /// lets each child apply its own. Extensions whose target is not found are skipped.
     /// </summary>
-    public void ApplyChildExtensions(DesignerSettingsPersistable designerSettings)
-    {
-        foreach (var extension in ChildElementExtensions)
-        {
-            var target = ChildElementSettings.FirstOrDefault(x => x.SpecializationTypeId == extension.SpecializationTypeId)
-                         ?? designerSettings.GetElementSettings(extension.SpecializationTypeId);
-            target?.AdjustFromExtension(extension);
-        }
-
-        foreach (var childElementSetting in ChildElementSettings)
-        {
-            childElementSetting.ApplyChildExtensions(designerSettings);
-        }
-    }
+    public void ApplyChildExtensions(DesignerSettingsPersistable designerSettings) =>
+        ElementSettingPersistable.ApplyChildExtensions(ChildElementExtensions, ChildElementSettings, designerSettings);
 
     public override string ToString() => $"{SpecializationType} ({SpecializationTypeId})";
 }
