@@ -373,6 +373,11 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
 
         public IAssociation TryLookupAssociation(string associationId, bool inspectReferences = true)
         {
+            return TryLookupAssociation(associationId, inspectReferences, new HashSet<PackageLoader>());
+        }
+
+        private IAssociation TryLookupAssociation(string associationId, bool inspectReferences, HashSet<PackageLoader> visited)
+        {
             if (associationId == null)
             {
                 return null;
@@ -389,6 +394,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
                 return null;
             }
 
+            visited.Add(this);
             // Non-root packages never load new packages during an association lookup.
             var useCache = !IsRootPackage();
             var missingPackageRefs = new List<PackageReferenceModel>();
@@ -401,9 +407,15 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
                     continue;
                 }
 
-                // Called with the default inspectReferences, so the search continues through that
-                // package's own references, unlike the element and type lookups.
-                var result = loader.TryLookupAssociation(associationId);
+                // Called with inspectReferences true, so the search continues through that
+                // package's own references, unlike the element and type lookups. Packages already
+                // searched in this lookup are skipped.
+                if (!visited.Add(loader))
+                {
+                    continue;
+                }
+
+                var result = loader.TryLookupAssociation(associationId, true, visited);
                 if (result == null)
                 {
                     continue;
