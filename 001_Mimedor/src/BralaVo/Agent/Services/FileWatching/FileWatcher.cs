@@ -80,15 +80,18 @@ namespace Mimedor.BralaVo.Agent.Services.FileWatching
         /// </summary>
         public FileWatchSubscription[] UnsubscribeAll()
         {
-            foreach (var watcher in _watchers)
+            lock (_sync)
             {
-                watcher.Value.Stop();
-                watcher.Value.Dispose();
-            }
+                foreach (var watcher in _watchers)
+                {
+                    watcher.Value.Stop();
+                    watcher.Value.Dispose();
+                }
 
-            var ret = _watchers.Select(x => x.Value.Subscription).ToArray();
-            _watchers.Clear();
-            return ret;
+                var ret = _watchers.Select(x => x.Value.Subscription).ToArray();
+                _watchers.Clear();
+                return ret;
+            }
         }
     }
 }
