@@ -24,14 +24,10 @@ public class Diagram : IDiagram
         _loader = loader;
     }
 
-    /// <summary>
-    /// The parentheses mean the cached field holds the lazy query and only the returned value is
-    /// materialised, so each read re-runs the lookups.
-    /// </summary>
-    public IEnumerable<IElement> Elements => _elements ?? (_elements = _model.ClassVisuals.Select(x => _loader.LookupElement(x.Id))).ToList();
-    public IEnumerable<IElementVisual> ElementVisuals => _elementVisual ?? (_elementVisual = _model.ClassVisuals.Select(x => new ElementVisual(x, _loader))).ToList();
+    public IEnumerable<IElement> Elements => _elements ?? (_elements = _model.ClassVisuals.Select(x => _loader.LookupElement(x.Id)).ToList());
+    public IEnumerable<IElementVisual> ElementVisuals => _elementVisual ?? (_elementVisual = _model.ClassVisuals.Select(x => new ElementVisual(x, _loader)).ToList());
     /// <summary>
     /// Passes true to the association lookup for every association visual on the diagram.
     /// </summary>
-    public IEnumerable<IAssociation> Associations => _associations ?? (_associations = _model.AssociationVisuals.Select(x => _loader.LookupAssociation(x.Id, true))).ToList();
+    public IEnumerable<IAssociation> Associations => _associations ?? (_associations = _model.AssociationVisuals.Select(x => _loader.LookupAssociation(x.Id, true)).ToList());
 }
