@@ -535,12 +535,11 @@ namespace Mimedor.Metadata.Models
 
         protected bool Equals(StereotypeDefinition other)
         {
-            return string.Equals(Id, other.Id);
+            return !ReferenceEquals(null, other) && string.Equals(Id, other.Id);
         }
 
         /// <summary>
-        /// Any definition that is not a StereotypeDefinition, including null, becomes null here and
-        /// is passed on to the protected Equals.
+        /// Any definition that is not a StereotypeDefinition, including null, is not equal.
         /// </summary>
         public bool Equals(IStereotypeDefinition other) => Equals(other as StereotypeDefinition);
 

@@ -44,7 +44,7 @@ namespace Mimedor.Metadata.Models
 
         protected bool Equals(StereotypePropertyDefinition other)
         {
-            return string.Equals(Id, other.Id);
+            return !ReferenceEquals(null, other) && string.Equals(Id, other.Id);
         }
 
         /// <summary>
