@@ -107,7 +107,10 @@ internal class GitAttributesEolChecker
                 var lineParts = e.Data.Split(": eol: ");
                 var relativePath = lineParts[0];
                 var eolValue = lineParts[1];
-                var absolutePath = absolutePathsByRelative[relativePath];
+                if (!absolutePathsByRelative.TryGetValue(relativePath, out var absolutePath))
+                {
+                    return;
+                }
                 results.Add(
                     absolutePath,
                     eolValue switch
@@ -116,7 +119,7 @@ internal class GitAttributesEolChecker
                         "cr" => EndOfLine.CR,
                         "crlf" => EndOfLine.CRLF,
                         "unspecified" => null,
-                        _ => throw new InvalidOperationException("Unknown type: " + eolValue),
+                        _ => null,
                     });
             };
             // Error lines are collected and checked only after the process exits.
