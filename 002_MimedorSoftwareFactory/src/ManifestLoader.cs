@@ -154,6 +154,8 @@ namespace Mimedor.SoftwareFactory
                                         {
                                             Log.Info(
                                                 $"Loading assembly : {assemblyMetadata.AssemblyName} at version : {assemblyMetadata.Version}. This may affect module : {existing.PluginConfiguration.PackageFullName} as it was built with version {existing.Version}");
+                                            assemblyMetadata.IsPluginAssembly = existing.IsPluginAssembly;
+                                            assemblyMetadata.TypeFilters = existing.TypeFilters;
                                             assemblyFileNameMap[assemblyInfo.Name] = assemblyMetadata;
                                         }
                                         else if (existing.Version > assemblyMetadata.Version)
