@@ -98,11 +98,14 @@ namespace Mimedor.SoftwareFactory
                 }
                 // A reply awaited by SendAndWait goes to the waiter instead of the subscribers,
                 // matched only by the message type.
-                if (_waitForResponses.TryGetValue(message.GetType(), out var autoResetEvent))
+                lock (_waitForResponses)
                 {
-                    _response = message;
-                    autoResetEvent.Set();
-                    return;
+                    if (_waitForResponses.Remove(message.GetType(), out var autoResetEvent))
+                    {
+                        _response = message;
+                        autoResetEvent.Set();
+                        return;
+                    }
                 }
                 // An unhandled message type, or any failure while handling, is reported back to
                 // the host as a ClientErrorMessage instead of being thrown on the reader thread.
@@ -145,7 +148,14 @@ namespace Mimedor.SoftwareFactory
             {
                 while (_channel.Reader.TryRead(out var message))
                 {
-                    message.Invoke();
+                    try
+                    {
+                        message.Invoke();
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e);
+                    }
                 }
                 // Returns false only once the writer is completed, which ends the loop.
                 if (await _channel.Reader.WaitToReadAsync())
@@ -163,7 +173,10 @@ namespace Mimedor.SoftwareFactory
         public TResponse SendAndWait<TResponse>(IRequestMessage<TResponse> message) where TResponse : class
         {
             var autoResetEvent = new AutoResetEvent(false);
-            _waitForResponses.Add(typeof(TResponse), autoResetEvent);
+            lock (_waitForResponses)
+            {
+                _waitForResponses.Add(typeof(TResponse), autoResetEvent);
+            }
             Send(message);
             autoResetEvent.WaitOne();
             var response = _response;
@@ -173,28 +186,45 @@ namespace Mimedor.SoftwareFactory
         
         public Action Subscribe<TMessage>(Action<TMessage> handle) where TMessage : IMessage
         {
-            var subscriptions = _handlersByType.GetOrAdd(typeof(TMessage), static _ => new ConcurrentBag<Action<object>>());
             var action = new Action<object>(@object => handle((TMessage)@object));
-            subscriptions.Add(action);
-            // The returned delegate removes one handler from the bag, which may not be the one
-            // this call added.
-            return () => subscriptions.TryTake(out action);
+            lock (_handlersByType)
+            {
+                var subscriptions = _handlersByType.GetOrAdd(typeof(TMessage), static _ => new ConcurrentBag<Action<object>>());
+                subscriptions.Add(action);
+            }
+            // The returned delegate removes the handler this call added.
+            return () =>
+            {
+                lock (_handlersByType)
+                {
+                    if (_handlersByType.TryGetValue(typeof(TMessage), out var current))
+                    {
+                        _handlersByType[typeof(TMessage)] = new ConcurrentBag<Action<object>>(current.Where(x => !ReferenceEquals(x, action)));
+                    }
+                }
+            };
         }
 
         public void CancelWait()
         {
-            foreach (var value in _waitForResponses.Values)
+            lock (_waitForResponses)
             {
-                value.Set();
+                foreach (var value in _waitForResponses.Values)
+                {
+                    value.Set();
+                }
+                // Set wakes each waiter first, so SendAndWait returns whatever _response holds,
+                // typically null.
+                _waitForResponses.Clear();
             }
-            // Set wakes each waiter first, so SendAndWait returns whatever _response holds,
-            // typically null.
-            _waitForResponses.Clear();
         }
 
         public void UnsubscribeAll()
         {
-            _handlersByType.Clear();
+            lock (_handlersByType)
+            {
+                _handlersByType.Clear();
+            }
         }
 
         public void Debug(string message)
