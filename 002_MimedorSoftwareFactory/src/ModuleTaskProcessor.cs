@@ -39,11 +39,6 @@ public class ModuleTaskProcessor
     private readonly Dictionary<string, IModuleOnInstallMigration> _onInstallMigrations;
     private readonly Dictionary<string, IModuleOnUninstallMigration> _onUninstallMigrations;
     private readonly IChangeManager ChangeManager;
-    /// <summary>
-    /// Started when the processor is constructed and shared by every handler, so reported times are
-    /// read from this one stopwatch rather than from each message's own start.
-    /// </summary>
-    private readonly Stopwatch _timer = Stopwatch.StartNew();
     private static readonly object Lock = new object();
 
     public ModuleTaskProcessor(
@@ -91,6 +86,7 @@ public class ModuleTaskProcessor
 
     private void ExecuteModuleTaskHandler(ExecuteModuleTaskCommandMessage message)
     {
+        var timer = Stopwatch.StartNew();
         try
         {
             // Clears any context id left on this pool thread by an earlier message, so task
@@ -112,12 +108,12 @@ public class ModuleTaskProcessor
                 moduleTaskResult = task.Execute(message.Arguments);
             });
 
-            _timer.Stop();
+            timer.Stop();
             FactoryContext.Instance.Host.Send(new ModuleTaskExecutionCompletedEventMessage
             {
                 TaskId = message.TaskId,
                 ResultJson = moduleTaskResult,
-                ExecutionTimeMilliseconds = _timer.ElapsedMilliseconds,
+                ExecutionTimeMilliseconds = timer.ElapsedMilliseconds,
             });
         }
         catch (Exception e)
@@ -129,13 +125,14 @@ public class ModuleTaskProcessor
                 TaskId = message.TaskId,
                 ErrorMessage = $"Unexpected module task exception: {e}",
                 MustShutdown = false,
-                ExecutionTimeMilliseconds = _timer.ElapsedMilliseconds,
+                ExecutionTimeMilliseconds = timer.ElapsedMilliseconds,
             });
         }
     }
 
     private void ExecuteModuleTaskHandler(ExecuteModuleTaskWithFileChangesCommandMessage message)
     {
+        var timer = Stopwatch.StartNew();
         try
         {
             var applicationId = message.ApplicationId;
@@ -177,7 +174,7 @@ public class ModuleTaskProcessor
                     TaskId = message.TaskId,
                     ErrorMessage = exception.ToString(),
                     MustShutdown = true,
-                    ExecutionTimeMilliseconds = _timer.ElapsedMilliseconds,
+                    ExecutionTimeMilliseconds = timer.ElapsedMilliseconds,
                 });
 
                 return;
@@ -189,12 +186,12 @@ public class ModuleTaskProcessor
             {
                 TaskTracker.StartTask("No Outputs Registered. Task Completed.", () =>
                 {
-                    _timer.Stop();
+                    timer.Stop();
                     FactoryContext.Instance.Host.Send(new ModuleTaskExecutionCompletedEventMessage
                     {
                         TaskId = message.TaskId,
                         ResultJson = moduleTaskResult,
-                        ExecutionTimeMilliseconds = _timer.ElapsedMilliseconds,
+                        ExecutionTimeMilliseconds = timer.ElapsedMilliseconds,
                         MustShutdown = true
                     });
                 });
@@ -224,13 +221,13 @@ public class ModuleTaskProcessor
                 var prompt = s.StartSubTask("Gathering statistics", () =>
                 {
                     var prompt = ChangeManager.BuildUserPrompt(publishResult);
-                    prompt.ExecutionDurationMs = _timer.ElapsedMilliseconds;
+                    prompt.ExecutionDurationMs = timer.ElapsedMilliseconds;
 
                     var statistics = ChangeManager.GetStatistics();
                     // GetStatistics may return null; only the prompt always receives the duration.
                     if (statistics is not null)
                     {
-                        statistics.ExecutionDurationMs = _timer.ElapsedMilliseconds;
+                        statistics.ExecutionDurationMs = timer.ElapsedMilliseconds;
                     }
 
                     return prompt;
@@ -238,9 +235,9 @@ public class ModuleTaskProcessor
 
                 // The timer is paused while waiting on the user, so the reported execution time
                 // leaves out time spent deciding on the prompt.
-                _timer.Stop();
+                timer.Stop();
                 var confirmations = ChangeManager.GetConfirmationsFromUser(prompt);
-                _timer.Start();
+                timer.Start();
                 return confirmations;
             });
 
@@ -254,12 +251,12 @@ public class ModuleTaskProcessor
 
             TaskTracker.StartTask("Task Completed Successfully", () =>
             {
-                _timer.Stop();
+                timer.Stop();
                 FactoryContext.Instance.Host.Send(new ModuleTaskExecutionCompletedEventMessage
                 {
                     TaskId = message.TaskId,
                     ResultJson = moduleTaskResult,
-                    ExecutionTimeMilliseconds = _timer.ElapsedMilliseconds,
+                    ExecutionTimeMilliseconds = timer.ElapsedMilliseconds,
                     MustShutdown = true
                 });
             });
@@ -271,7 +268,7 @@ public class ModuleTaskProcessor
                 TaskId = message.TaskId,
                 ErrorMessage = $"Unexpected module task exception: {e}",
                 MustShutdown = true,
-                ExecutionTimeMilliseconds = _timer.ElapsedMilliseconds,
+                ExecutionTimeMilliseconds = timer.ElapsedMilliseconds,
             });
         }
     }
@@ -319,11 +316,10 @@ public class ModuleTaskProcessor
 
                 if (toVersion > fromVersion)
                 {
-                    // Exclusive lower bound and no upper bound: every migration strictly above
-                    // FromVersion qualifies, including any above ToVersion. From 1.0.0 to 2.0.0,
-                    // migrations 1.0.0, 1.5.0, 2.0.0 and 3.0.0 give 1.5.0, 2.0.0, 3.0.0, run in
+                    // Excludes FromVersion and includes ToVersion. From 1.0.0 to 2.0.0,
+                    // migrations 1.0.0, 1.5.0, 2.0.0 and 3.0.0 give 1.5.0, 2.0.0, run in
                     // ascending order.
-                    var migrationRange = $"({message.FromVersion},)";
+                    var migrationRange = $"({message.FromVersion},{message.ToVersion}]";
                     var upMigrations = migrations
                         .Select(migration => (Version: NuGetVersion.TryParse(migration.ModuleVersion, out var version)
                             ? version

@@ -48,7 +48,7 @@ public class FactoryJobTests : IDisposable
         _agent = agent;
         // The front end starts the agent with --client-version.
         ClientVersion.SetVersion("4.5.0");
-        foreach (var version in new[] { "1.0.0", "1.1.0" })
+        foreach (var version in new[] { "1.0.0", "1.0.5", "1.1.0" })
         {
             using var zip = ZipFile.Open(Path.Combine(Directory.CreateDirectory(Repo).FullName, $"Test.Factory.{version}.imod"), ZipArchiveMode.Create);
             zip.CreateEntryFromFile(Path.Combine(AppContext.BaseDirectory, "Test.Factory.dll"), "lib/Test.Factory.dll");
@@ -166,6 +166,10 @@ public class FactoryJobTests : IDisposable
     {
         await Solution();
         await Install("1.0.0");
+        Assert.False(File.Exists($"{App}/migrated.txt"));
+
+        // The 1.1.0 migration lies above 1.0.5, so it waits for 1.1.0.
+        await Install("1.0.5", "UpdatePackage");
         Assert.False(File.Exists($"{App}/migrated.txt"));
 
         await Install("1.1.0", "UpdatePackage");
