@@ -91,8 +91,11 @@ namespace Mimedor.SoftwareFactory
                         TryAddToPrevious(outputLogFile);
                     }
 
-                    outputLogFile.IsIgnored = true;
-                    outputLogFile.IsIgnoredNotes = file.IsIgnoredNotes;
+                    if ((file.State ?? string.Empty).Split(';').Contains("ignored"))
+                    {
+                        outputLogFile.IsIgnored = true;
+                        outputLogFile.IsIgnoredNotes = file.IsIgnoredNotes;
+                    }
                 }
             }
         }
