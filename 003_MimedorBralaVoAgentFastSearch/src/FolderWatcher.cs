@@ -13,11 +13,12 @@ namespace Mimedor.BralaVo.Agent.FastSearch;
 public class FolderWatcher : FileWatcher
 {
     /// <summary>
-    /// One debouncer shared by all subscriptions, so a burst across several applications invokes
-    /// only the last one's handler.
+    /// One debouncer shared by all subscriptions; a burst across several applications invokes
+    /// each changed application's handler once the burst ends.
     /// </summary>
     private readonly Debouncer _debouncer;
     private readonly Dictionary<string, Action> _applicationFileRegistry = [];
+    private readonly HashSet<string> _pendingApplications = [];
 
     public FolderWatcher()
     {
@@ -40,11 +41,24 @@ public class FolderWatcher : FileWatcher
 
     protected override void RaiseChange(string subscriptionName, string filePath, FileWatchSubscription subscription)
     {
-        // Each change restarts the 500 ms timer; only the last change's callback runs once changes
-        // stop.
+        // Each change restarts the 500 ms timer; once changes stop, every application that changed
+        // has its handler run.
+        lock (_pendingApplications)
+        {
+            _pendingApplications.Add(subscription.Name);
+        }
         _debouncer.Debounce(() =>
         {
-            _applicationFileRegistry[subscription.Name].Invoke();
+            string[] ids;
+            lock (_pendingApplications)
+            {
+                ids = [.. _pendingApplications];
+                _pendingApplications.Clear();
+            }
+            foreach (var id in ids)
+            {
+                _applicationFileRegistry[id].Invoke();
+            }
         });
     }
 
