@@ -337,9 +337,9 @@ namespace Mimedor.BralaVo.Agent.Persistence
         /// </summary>
         private void EnableCachingForCore(string path, IFolderWatcher toIgnore)
         {
-            // The prefix test is a plain string comparison, so "C:\ab" also counts as covered by a
-            // watcher on "C:\a".
-            if (_folderWatchers.Any(existing => !ReferenceEquals(toIgnore, existing) && path.StartsWith(existing.Path)))
+            // The prefix test compares whole path segments, so "C:\ab" is not covered by a watcher
+            // on "C:\a".
+            if (_folderWatchers.Any(existing => !ReferenceEquals(toIgnore, existing) && (path + Path.DirectorySeparatorChar).StartsWith(existing.Path + Path.DirectorySeparatorChar)))
             {
                 return;
             }
@@ -354,7 +354,7 @@ namespace Mimedor.BralaVo.Agent.Persistence
             for (var i = _folderWatchers.Count - 2; i >= 0; i--)
             {
                 var existing = _folderWatchers[i];
-                if (!ReferenceEquals(toIgnore, existing) && existing.Path.StartsWith(path))
+                if (!ReferenceEquals(toIgnore, existing) && (existing.Path + Path.DirectorySeparatorChar).StartsWith(path + Path.DirectorySeparatorChar))
                 {
                     existing.Dispose();
                     _folderWatchers.RemoveAt(i);
@@ -515,7 +515,7 @@ namespace Mimedor.BralaVo.Agent.Persistence
             while (populateStack.TryPop(out var node))
             {
                 // Watcher paths are matched by prefix, ignoring case.
-                if (_folderWatchers.Any(x => node.Path.StartsWith(x.Path, FileSystem.IgnoreCase, CultureInfo.InvariantCulture)))
+                if (_folderWatchers.Any(x => (node.Path + Path.DirectorySeparatorChar).StartsWith(x.Path + Path.DirectorySeparatorChar, FileSystem.IgnoreCase, CultureInfo.InvariantCulture)))
                 {
                     // all children will also be watched, so we don't need to go further down the tree
                     node.SetIsWatchedRecursively(true);
@@ -545,8 +545,7 @@ namespace Mimedor.BralaVo.Agent.Persistence
                     return;
                 }
 
-                // Files directly in this node are not invalidated, only files in the folders below
-                // it.
+                // Files directly in this node and in all folders below it are invalidated.
                 entry.InvalidateRecursively(reason);
             }
             finally
@@ -562,7 +561,7 @@ namespace Mimedor.BralaVo.Agent.Persistence
         {
             foreach (var fileSystemWatcher in _fileSystemWatchers)
             {
-                if (path.StartsWith(fileSystemWatcher.Path, FileSystem.IgnoreCase, CultureInfo.InvariantCulture))
+                if ((path + Path.DirectorySeparatorChar).StartsWith(fileSystemWatcher.Path + Path.DirectorySeparatorChar, FileSystem.IgnoreCase, CultureInfo.InvariantCulture))
                 {
                     fileSystemWatcher.OnChange(path);
                 }
@@ -623,13 +622,13 @@ namespace Mimedor.BralaVo.Agent.Persistence
 
                 while (populateStack.TryPop(out var node))
                 {
+                    foreach (var fileCacheEntry in node.Files.Values)
+                    {
+                        fileCacheEntry.Invalidate(true, reason);
+                    }
+
                     foreach (var directoryNode in node.Directories.Values)
                     {
-                        foreach (var fileCacheEntry in directoryNode.Files.Values)
-                        {
-                            fileCacheEntry.Invalidate(true, reason);
-                        }
-
                         populateStack.Push(directoryNode);
                     }
                 }
@@ -728,7 +727,7 @@ namespace Mimedor.BralaVo.Agent.Persistence
                 {
                     EnsureDebounceCleared();
                     // allowCommit true: the content is written to disk only if it differs from
-                    // what is cached or existence changes.
+                    // what is cached, the cache is stale, or existence changes.
                     UpdateDataAndNotify(true, content, true, "WriteAllText");
                 }
                 finally
@@ -902,7 +901,7 @@ namespace Mimedor.BralaVo.Agent.Persistence
                     throw new InvalidOperationException("Assertion failure: !exists on !allowCommit, but underlying check returned true");
                 }
 
-                var writeToDisk = (allowCommit && ((_exists != null && _exists != exists) || (content != null && _content != content)));
+                var writeToDisk = (allowCommit && (_existsInvalidated || _exists != exists || (content != null && (_contentInvalidated || _content != content))));
                 // Fires only when both existence and content were known before, so the first load
                 // never notifies.
                 var raiseFileSystemChangedEvents = _exists != null && _content != null && (_exists != exists || (content != null && _content != content));

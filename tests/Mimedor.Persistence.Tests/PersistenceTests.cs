@@ -178,5 +178,11 @@ public class PersistenceTests : IDisposable
         fileSystem.Delete(file);
         Assert.False(fileSystem.Exists(file));
         Assert.False(File.Exists(file));
+
+        // A file the cache never read is still deleted from disk.
+        var unread = P("b.txt");
+        File.WriteAllText(unread, "outside");
+        fileSystem.Delete(unread);
+        Assert.False(File.Exists(unread));
     }
 }
