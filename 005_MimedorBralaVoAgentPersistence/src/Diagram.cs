@@ -82,6 +82,12 @@ namespace Mimedor.BralaVo.Agent.Persistence
         {
             if (absolutePath != null)
             {
+                if (AbsolutePath != null)
+                {
+                    // Visuals still unloaded are read from the current location before it changes.
+                    _ = ClassVisuals;
+                    _ = AssociationVisuals;
+                }
                 AbsolutePath = absolutePath;
             }
             SaveIfChanged();
