@@ -235,7 +235,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
         /// </summary>
         public void ReplaceTargetIds(IDictionary<string, IIdentifiablePersistable> copyMap)
         {
-            if (copyMap.TryGetValue(ParentFolderId, out var tempIdentifiable))
+            if (ParentFolderId != null && copyMap.TryGetValue(ParentFolderId, out var tempIdentifiable))
             {
                 ParentFolderId = tempIdentifiable.Id;
             }
