@@ -65,16 +65,23 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
             }
             else if (Value != null && Value.StartsWith("[") && Value.EndsWith("]"))
             {
-                var ids = JsonConvert.DeserializeObject<string[]>(Value);
-                for (int i = 0; i < ids.Length; i++)
+                try
                 {
-                    if (copyMap.TryGetValue(ids[i], out tempIdentifiable))
+                    var ids = JsonConvert.DeserializeObject<string[]>(Value);
+                    for (int i = 0; i < ids.Length; i++)
                     {
-                        ids[i] = tempIdentifiable.Id;
+                        if (ids[i] != null && copyMap.TryGetValue(ids[i], out tempIdentifiable))
+                        {
+                            ids[i] = tempIdentifiable.Id;
+                        }
                     }
+                    // The array is written back in compact JSON form, so the original spacing is lost.
+                    Value = JsonConvert.SerializeObject(ids);
                 }
-                // The array is written back in compact JSON form, so the original spacing is lost.
-                Value = JsonConvert.SerializeObject(ids);
+                catch (JsonException)
+                {
+                    // Not a JSON array of strings; the value is kept as it is.
+                }
             }
 
 
