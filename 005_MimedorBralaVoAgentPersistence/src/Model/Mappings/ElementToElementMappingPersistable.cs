@@ -48,7 +48,7 @@ public class ElementToElementMappingPersistable : IElementToElementMappingPersis
 
         foreach (var mappedEnd in MappedEnds)
         {
-            foreach (var target in mappedEnd.TargetPath)
+            foreach (var target in mappedEnd.TargetPath ?? [])
             {
                 if (copyMap.TryGetValue(target.Id, out value))
                 {
@@ -57,9 +57,9 @@ public class ElementToElementMappingPersistable : IElementToElementMappingPersis
                 target.TypeReference?.ReplaceTargetIds(copyMap);
             }
 
-            foreach (var source in mappedEnd.Sources)
+            foreach (var source in mappedEnd.Sources ?? [])
             {
-                foreach (var target in source.Path)
+                foreach (var target in source.Path ?? [])
                 {
                     if (copyMap.TryGetValue(target.Id, out value))
                     {
