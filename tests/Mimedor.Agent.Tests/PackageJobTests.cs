@@ -228,7 +228,7 @@ public class PackageJobTests : IDisposable
         var template = details.GetProperty("packageOverrides").GetProperty("templates")[0];
         Assert.True(details.GetProperty("isCompatible").GetBoolean());
         Assert.True(template.GetProperty("isEnabled").GetBoolean());
-        Assert.Equal(("Entity", "Model"), (Text(template.GetProperty("overrides")[2], "default"), Text(template.GetProperty("overrides")[2], "value")));
+        Assert.Equal(("Entity", "Model"), (Text(template.GetProperty("overrides")[3], "default"), Text(template.GetProperty("overrides")[3], "value")));
 
         // A key the template doesn't have is refused before anything is written.
         var unknown = await Configure(false, ("Prefix", "X"));

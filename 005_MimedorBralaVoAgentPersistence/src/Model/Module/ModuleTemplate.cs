@@ -51,13 +51,14 @@ public class ModuleTemplate : IConfigurablePackageItem
     public List<ConfigurableKey> ConfigurationMetadata { get; set; }
     
     /// <summary>
-    /// Role and filename always come first, then each metadata key in declaration order, carrying
+    /// Role, location and filename always come first, then each metadata key in declaration order, carrying
     /// its default value.
     /// </summary>
     public List<ConfigurableValue> GetConfigurableValues()
     {
         var result = new List<ConfigurableValue>();
         result.Add(new ConfigurableValue(ROLE, TargetRole, "Which 'project role' this template targets. This determines where the outputs of the template will be installed.", ConfigType.String));
+        result.Add(new ConfigurableValue(LOCATION, LocationInProject, "Location within the project where the outputs of the template will be placed.", ConfigType.String));
         result.Add(new ConfigurableValue(FILENAME, FileName, "Pattern for the outputs file name.", ConfigType.String));
         foreach (var item in ConfigurationMetadata)
         {
