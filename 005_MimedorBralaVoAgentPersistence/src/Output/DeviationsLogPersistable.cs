@@ -113,9 +113,11 @@ namespace Mimedor.BralaVo.Agent.Persistence.Output
 
             var oldLog = XmlSerializationHelper.LoadFromFile<DeviationsLogPersistable>(oldPath);
             var newLog = XmlSerializationHelper.LoadFromFile<DeviationsLogPersistable>(path);
-            // ToDictionary throws if the new log holds two entries whose correlation ids differ
-            // only in case.
-            var correlationIds = newLog.Files.ToDictionary(x => x.CorrelationId, StringComparer.OrdinalIgnoreCase);
+            // Entries in the new log whose correlation ids match, ignoring case, are looked up
+            // through the first of them.
+            var correlationIds = newLog.Files
+                .GroupBy(x => x.CorrelationId, StringComparer.OrdinalIgnoreCase)
+                .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
 
             foreach (var item in oldLog.Files)
             {
