@@ -148,9 +148,6 @@ namespace Mimedor.BralaVo.Agent.Persistence.Serialization
                 throw CreateException<T>(ex, System.IO.Path.GetFullPath(filename));
             }
 
-            // Cached before AbsolutePath and the load hooks run, so other threads may see the
-            // object before it is fully initialized.
-            _fileCache?.TryAdd(filename, obj);
             obj.AbsolutePath = Mimedor.BralaVo.CrossPlatform.IO.Path.GetFullPath(filename);
             
             // With loadThisFileOnly, onLoad and Load are skipped, but OnAfterDeserialization still
@@ -162,6 +159,12 @@ namespace Mimedor.BralaVo.Agent.Persistence.Serialization
             }
 
             obj.OnAfterDeserialization();
+
+            // Cached only once fully initialized, and only when the load hooks have run.
+            if (!loadThisFileOnly)
+            {
+                _fileCache?.TryAdd(filename, obj);
+            }
 
             return obj;
         }
