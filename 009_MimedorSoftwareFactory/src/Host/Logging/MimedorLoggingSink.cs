@@ -24,7 +24,9 @@ namespace Mimedor.SoftwareFactory.Host.Logging
                 return;
             }
 
-            var message = logEvent.RenderMessage(_formatProvider);
+            var message = logEvent.Exception == null
+                ? logEvent.RenderMessage(_formatProvider)
+                : logEvent.RenderMessage(_formatProvider) + Environment.NewLine + logEvent.Exception;
             switch (logEvent.Level)
             {
                 case LogEventLevel.Verbose:

@@ -27,7 +27,9 @@ public class MimedorLoggingSink : ILogEventSink
             return;
         }
 
-        var message = logEvent.RenderMessage(_formatProvider);
+        var message = logEvent.Exception == null
+            ? logEvent.RenderMessage(_formatProvider)
+            : logEvent.RenderMessage(_formatProvider) + Environment.NewLine + logEvent.Exception;
 
         switch (logEvent.Level)
         {
