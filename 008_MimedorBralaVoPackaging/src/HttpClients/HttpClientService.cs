@@ -100,11 +100,16 @@ public class HttpClientService : IHttpClientService
 
     public async Task<HttpResponseMessage> SendStream(string fullRequestUri, HttpMethod method, Stream stream, bool isForModules, CancellationToken cancellationToken)
     {
+        var startPosition = stream.CanSeek ? stream.Position : 0;
         return await GetResponseOrNullOnNotFound(
             requestUri =>
             {
-                // The same stream is wrapped again on a redirect after it was read, so the second
-                // send may upload nothing.
+                // The same stream is wrapped again on a redirect; a seekable stream is rewound first,
+                // while a non-seekable one may upload nothing on the second send.
+                if (stream.CanSeek)
+                {
+                    stream.Position = startPosition;
+                }
                 var request = new HttpRequestMessage(method, requestUri)
                 {
                     Content = new StreamContent(stream)
