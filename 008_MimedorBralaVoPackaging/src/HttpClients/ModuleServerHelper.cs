@@ -113,7 +113,7 @@ namespace Mimedor.BralaVo.Packaging.HttpClients
                     // Only exceptions, such as a connection error or the 3-second client timeout,
                     // start the 30-second offline window.
                     _lastFailure = DateTime.Now;
-                    throw;
+                    cts.Cancel();
                 }
                 finally
                 {
