@@ -64,6 +64,11 @@ namespace Mimedor.BralaVo.Packaging
 					failedDeletes.Add((
 						PathHelper.EnsureUsesForwardSlashPathSeparator(folderPath, true), ex));
 				}
+				catch (IOException ex)
+				{
+					failedDeletes.Add((
+						PathHelper.EnsureUsesForwardSlashPathSeparator(folderPath, true), ex));
+				}
 			}
 		}
 
