@@ -42,7 +42,7 @@ namespace Mimedor.BralaVo.Packaging.Services.ApplicationTemplates
             return new PagedResult<ApplicationTemplateSearchResult>
             {
                 TotalCount = searchResult.Sum(x => x.TotalCount),
-                PageCount = searchResult.Max(x => x.PageCount),
+                PageCount = searchResult.Select(x => x.PageCount).DefaultIfEmpty().Max(),
                 PageSize = pagingCriteria.PageSize,
                 Page = pagingCriteria.PageNumber,
                 Data = results
