@@ -190,9 +190,8 @@ namespace Mimedor.BralaVo.Packaging.Services.MetadataInstallation
             var ends = associations.SelectMany(x => new MetadataInstallationAssociationEnd[] { x.SourceEnd, x.TargetEnd });
             foreach (var end in ends)
             {
-                // Unlike elements, association end ids aren't checked for being blank here; a
-                // blank id reaches AddEntry and is stored as a key.
-                if (!TryGetId(IdMapType.AssociationEnd, end.Id, out _))
+                // As with elements, blank association end ids are skipped and never stored as keys.
+                if (IdIsCompatible(end.Id) && !TryGetId(IdMapType.AssociationEnd, end.Id, out _))
                 {
                     AddEntry(IdMapType.AssociationEnd, end.Id, NewId(), designerContext);
                 }
