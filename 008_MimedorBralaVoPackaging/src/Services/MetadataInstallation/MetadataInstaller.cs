@@ -365,14 +365,18 @@ namespace Mimedor.BralaVo.Packaging.Services.MetadataInstallation
             {
                 var targetChild = FindExisting(sourceChild, package.GetChildElementsOf(targetId), existingElementsByExternalReference);
 
-                // Only elements with no existing match get a fresh id. Children are still walked,
-                // because a matched parent can hold new children.
+                // Only elements with no existing match get a fresh id; a matched one maps to the
+                // existing id. Children are still walked, because a matched parent can hold new children.
                 if (targetChild == null)
                 {
                     idMap.GetOrCreateId(IdMapType.Element, sourceChild.Id);
                 }
+                else if (!string.IsNullOrWhiteSpace(sourceChild.Id))
+                {
+                    idMap.ReplaceEntry(IdMapType.Element, sourceChild.Id, targetChild.Id);
+                }
 
-                PopulateElementIdMap(idMap, package, sourceChild.ChildElements, sourceChild.Id, existingElementsByExternalReference);
+                PopulateElementIdMap(idMap, package, sourceChild.ChildElements, targetChild?.Id ?? idMap.GetOrCreateId(IdMapType.Element, sourceChild.Id), existingElementsByExternalReference);
             }
         }
 
