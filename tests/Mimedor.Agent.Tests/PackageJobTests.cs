@@ -113,8 +113,10 @@ public class PackageJobTests : IDisposable
             Assert.Equal(("1.1.0 1.0.0", "1.1.0 1.0.0", "2.0.0-beta! 1.1.0 1.0.0"), (await Versions(false, true), await Versions(true, false), await Versions(true, true)));
         }
 
-        // "*" merges the repositories of the context and fails for a module that none holds.
+        // "*" merges the repositories of the context: none finds nothing, and a module that none
+        // holds fails.
         var (sln, app) = await EmptyApplication();
+        Assert.Empty(Content(await _agent.Call(Packages, "SearchPackages", ["*", "shop", false, false, Page], AgentFixture.Context(sln, app))).GetProperty("data").EnumerateArray());
         await UseRepositories(sln, Server);
         Assert.Equal("Shop.Base", Text(Content(await _agent.Call(Packages, "GetVersionDetails", ["*", "Shop.Base", "1.0.0"], AgentFixture.Context(sln, app))), "identifier"));
         var missing = await _agent.Invoke(Packages, "GetVersionDetails", ["*", "Nope", "1.0.0"], AgentFixture.Context(sln, app));

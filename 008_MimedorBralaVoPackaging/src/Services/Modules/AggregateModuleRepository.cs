@@ -42,11 +42,11 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                 .ToList();
 
             // Totals are summed before duplicates are removed, so TotalCount can exceed the number
-            // of distinct modules. With no results at all, Max throws.
+            // of distinct modules. With no results at all, PageCount is zero.
             return new PagedResult<ModuleSearchResult>()
             {
                 TotalCount = results.Sum(x => x.TotalCount),
-                PageCount = results.Max(x => x.PageCount),
+                PageCount = results.Select(x => x.PageCount).DefaultIfEmpty().Max(),
                 PageSize = pagingCriteria.PageSize,
                 Page = pagingCriteria.PageNumber,
                 Data = mergedResults
