@@ -145,7 +145,7 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                     var firstAppModule = applications.First().Modules.Values.FirstOrDefault();
 
                     if (firstAppModule != null && forceReinstallCache &&
-                        applications.All(app => app.Modules.Count <= 1 &&
+                        applications.All(app => app.Modules.Count == 1 &&
                                                 app.Modules.Values.First().Id == firstAppModule.Id &&
                                                 app.Modules.Values.First().Version == firstAppModule.Version))
                     {
@@ -470,8 +470,8 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
         {
             return await ModuleHelper.TrackBulkModuleOperation(async () =>
             {
-                await SemaphoreSlim.WaitAsync();
                 var application = _solutionContext.GetApplication(applicationId);
+                await SemaphoreSlim.WaitAsync();
 
                 try
                 {
