@@ -73,8 +73,8 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
         }
 
         /// <summary>
-        /// Lists every zip entry, including directory entries whose names end in a slash. Those
-        /// entries never match a file on disk, so a manifest holding one fails CheckIntegrity.
+        /// Lists every zip entry except directory entries whose names end in a slash. Those
+        /// entries never match a file on disk, so they are left out of the manifest.
         /// </summary>
         public static void WriteIntegrityFile(
             string folder,
@@ -84,15 +84,19 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
 
             foreach (var zipArchiveEntry in zipArchive.Entries)
             {
+                if (string.IsNullOrEmpty(zipArchiveEntry.Name))
+                {
+                    continue;
+                }
+
                 manifest.Items.Add(new ManifestItem
                 {
                     Path = zipArchiveEntry.FullName
                 });
             }
 
-            // OpenWrite does not truncate an existing file, so a shorter manifest written over a
-            // longer one leaves trailing bytes from the old file.
-            using var manifestFileStream = File.OpenWrite(Path.Join(folder, FileName));
+            // Create truncates an existing file, so no trailing bytes from an older manifest remain.
+            using var manifestFileStream = File.Create(Path.Join(folder, FileName));
             using var xmlWriter = XmlWriter.Create(manifestFileStream, XmlWriterSettings);
             Serializer.Serialize(xmlWriter, manifest, XmlSerializerNamespaces);
         }
