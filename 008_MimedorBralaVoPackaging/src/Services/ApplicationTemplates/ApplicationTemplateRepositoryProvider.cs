@@ -38,7 +38,7 @@ namespace Mimedor.BralaVo.Packaging.Services.ApplicationTemplates
             {
                 // Absolute file URIs go to the file system, anything else absolute to HTTP.
                 var uri = new Uri(address);
-                return uri.IsFile ? GetFileSystem(address) : GetHttp(address);
+                return uri.IsFile ? GetFileSystem(Path.IsPathRooted(address) ? address : uri.LocalPath) : GetHttp(address);
             }
             catch (Exception)
             {

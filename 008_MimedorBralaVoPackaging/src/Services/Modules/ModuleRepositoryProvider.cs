@@ -42,8 +42,9 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
             {
                 // File URIs and rooted local paths go to the file repository, and every other
                 // scheme goes to HTTP.
-                return new Uri(fullAddress).IsFile
-                    ? GetFileSystem(fullAddress)
+                var uri = new Uri(fullAddress);
+                return uri.IsFile
+                    ? GetFileSystem(Path.IsPathRooted(fullAddress) ? fullAddress : uri.LocalPath)
                     : GetHttp(fullAddress);
             }
             catch (Exception)

@@ -37,7 +37,8 @@ namespace Mimedor.BralaVo.Packaging.Services.Samples
             {
                 // Absolute file URIs go to the folder repository and other absolute URIs to the
                 // remote stub.
-                return new Uri(address).IsFile ? GetFileSystem(address) : GetHttp(address);
+                var uri = new Uri(address);
+                return uri.IsFile ? GetFileSystem(Path.IsPathRooted(address) ? address : uri.LocalPath) : GetHttp(address);
             }
             catch (Exception)
             {
