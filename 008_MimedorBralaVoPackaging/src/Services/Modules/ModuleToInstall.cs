@@ -73,7 +73,8 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                 (Settings.InstallTemplateOutputs || !request.Settings.InstallTemplateOutputs) &&
                 (Settings.EnableFactoryExtensions || !request.Settings.EnableFactoryExtensions) &&
                 (Settings.InstallDesigners || !request.Settings.InstallDesigners) &&
-                (Settings.InstallDesignerMetadata || !request.Settings.InstallDesignerMetadata))
+                (Settings.InstallDesignerMetadata || !request.Settings.InstallDesignerMetadata) &&
+                (Settings.InstallApplicationSettings || !request.Settings.InstallApplicationSettings))
             {
                 return;
             }
