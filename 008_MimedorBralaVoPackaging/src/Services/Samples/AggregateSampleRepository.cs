@@ -41,7 +41,7 @@ public class AggregateSampleRepository : ISampleRepository
         return new PagedResult<SampleSearchResult>
         {
             TotalCount = results.Sum(x => x.TotalCount),
-            PageCount = results.Max(x => x.PageCount),
+            PageCount = results.Select(x => x.PageCount).DefaultIfEmpty().Max(),
             PageSize = pagingCriteria.PageSize,
             Page = pagingCriteria.PageNumber,
             Data = data
