@@ -51,7 +51,7 @@ namespace Mimedor.BralaVo.Packaging.Services.ApplicationTemplates
                 .Where(x => NuGetVersion.TryParse(x.Metadata.Version, out var version) && (!version.IsPrerelease || searchCriteria.IncludePrerelease))
                 .Where(x => !searchCriteria.TemplateType.HasValue || x.Metadata.TemplateType == searchCriteria.TemplateType.Value)
                 .GroupBy(x => x.Metadata.Id)
-                .Select(x => x.OrderByDescending(m => SemanticVersion.Parse(m.Metadata.Version)).First())
+                .Select(x => x.OrderByDescending(m => NuGetVersion.Parse(m.Metadata.Version)).First())
                 .ToArray();
 
             return Task.FromResult(new PagedResult<ApplicationTemplateSearchResult>()

@@ -38,13 +38,13 @@ namespace Mimedor.BralaVo.Packaging.Services.Samples
             }
 
             // Versions that fail to parse are dropped here, which lets the later
-            // SemanticVersion.Parse run without throwing; only the highest version of each
+            // NuGetVersion.Parse run without throwing; only the highest version of each
             // identifier survives.
             var filtered = all
                 .Where(x => searchCriteria.IncludeIncompatible || x.SupportedClientVersions == null || ClientVersion.IsCompatible(x.SupportedClientVersions))
                 .Where(x => NuGetVersion.TryParse(x.Version, out var parsedVersion) && (!parsedVersion.IsPrerelease || searchCriteria.IncludePrerelease))
                 .GroupBy(x => x.Identifier)
-                .Select(x => x.OrderByDescending(m => SemanticVersion.Parse(m.Version)).First())
+                .Select(x => x.OrderByDescending(m => NuGetVersion.Parse(m.Version)).First())
                 .ToArray();
 
             // PageCount rounds up: 25 samples at a page size of 10 give 2 full pages plus 1
