@@ -176,6 +176,10 @@ public class Program
                                 {
                                     // Expected during cooperative cancellation
                                 }
+                                catch (Exception ex)
+                                {
+                                    Log.Error(ex, "Previous run ended with an error");
+                                }
                             }
                             finally
                             {
