@@ -80,7 +80,7 @@ public static class ApplicationTemplatePackager
 
         // Only the first .isln in the spec's folder is used; with none, no applications or source
         // output are packed.
-        var ideApplicationPath = Directory.EnumerateFiles(Path.GetDirectoryName(iatspecPath), "*.isln").FirstOrDefault();
+        var ideApplicationPath = Directory.EnumerateFiles(Path.GetDirectoryName(Path.GetFullPath(iatspecPath)), "*.isln").FirstOrDefault();
 
         if (ideApplicationPath != null)
         {
@@ -106,9 +106,9 @@ public static class ApplicationTemplatePackager
                                 string.Equals(part, "obj", StringComparison.OrdinalIgnoreCase) ||
                                 string.Equals(part, ".vs", StringComparison.OrdinalIgnoreCase)))
                         {
-                            // Added directly, without the AddEntry logging and slash fixing, so on
-                            // Windows the entry name may hold backslashes.
-                            archiveFile.CreateEntryFromFile(file, $"output/{application.Name}/{relativeFile}");
+                            // Added directly, without the AddEntry logging; directory separators
+                            // are turned into forward slashes here.
+                            archiveFile.CreateEntryFromFile(file, $"output/{application.Name}/{relativeFile.Replace(Path.DirectorySeparatorChar, '/')}");
                         }
                     }
                 }
