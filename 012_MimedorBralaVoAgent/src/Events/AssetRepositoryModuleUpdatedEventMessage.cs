@@ -29,10 +29,10 @@ namespace Mimedor.BralaVo.Agent.Events
         public string ModuleId { get; set; }
         public string ModuleVersion { get; set; }
         /// <summary>
-        /// Repository has no setter, so only the four-argument constructor sets it; the
-        /// parameterless path leaves it null.
+        /// Repository is set by the four-argument constructor or, on the parameterless path,
+        /// through its setter.
         /// </summary>
-        public string Repository { get; }
+        public string Repository { get; set; }
         public string ContextId { get; set; }
     }
 }
