@@ -48,10 +48,10 @@ public class AssetRepositoryFileWatcher : FileWatcher, IAssetRepositoryFileWatch
             {
                 var moduleId = match.Groups[1].Value;
                 // The version is rebuilt from the groups so it keeps the suffix exactly as in the
-                // file name. Group 6 (build) is checked first because it can only appear after a
-                // version with a pre-release part.
-                var version = match.Groups[6].Success ? $"{match.Groups[2]}.{match.Groups[3]}.{match.Groups[4]}-{match.Groups[5]}+{match.Groups[6]}" :
-                    match.Groups[5].Success ? $"{match.Groups[2]}.{match.Groups[3]}.{match.Groups[4]}-{match.Groups[5]}" : $"{match.Groups[2]}.{match.Groups[3]}.{match.Groups[4]}";
+                // file name. Group 5 (pre-release) and group 6 (build) are each appended only when
+                // present.
+                var version = $"{match.Groups[2]}.{match.Groups[3]}.{match.Groups[4]}" +
+                    (match.Groups[5].Success ? $"-{match.Groups[5]}" : "") + (match.Groups[6].Success ? $"+{match.Groups[6]}" : "");
 
                 // Only applications that reference this exact module id and version are notified,
                 // compared ignoring case. If none match, no event is published.
