@@ -92,6 +92,8 @@ public class TemplateSampleModuleJobTests : IDisposable
         var details = (await _agent.Call(Samples, "GetSampleDetails", [samples, "Store.Sample", "1.0.0"])).GetProperty("value");
         Assert.Equal(("Store sample", "Shop"), (details.GetProperty("name").GetString(), details.GetProperty("defaults").GetProperty("name").GetString()));
 
+        // A folder of the user's own named tmp beside the new solution is left alone.
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(_root, "Copy", "tmp")).FullName, "keep.txt"), "mine");
         var copy = (await _agent.Call(Samples, "CreateSample", [new
         {
             SampleIdentifier = "Store.Sample", SampleVersion = "1.0.0", SolutionName = "Copy", ApplicationName = "Outlet",
@@ -103,6 +105,7 @@ public class TemplateSampleModuleJobTests : IDisposable
         Assert.NotEqual(app, copy.GetProperty("id").GetString());
         Assert.True(File.Exists(Path.Combine(_root, "Copy", "Outlet", "Outlet.application.config")));
         Assert.True(File.Exists(Path.Combine(_root, "Copy", "src", "Program.cs")));
+        Assert.True(File.Exists(Path.Combine(_root, "Copy", "tmp", "keep.txt")));
     }
 
     [Fact]

@@ -56,9 +56,9 @@ public class CreateSampleSCH
         var template = await repository.Download(dto.SampleIdentifier, dto.SampleVersion, cancellationToken: cancellationToken);
 
         using var archive = new ZipArchive(new MemoryStream(template.Contents), ZipArchiveMode.Read, false);
-        // The extraction folder is a "tmp" directory beside the solution file, and the finally
-        // block deletes it recursively.
-        var tempPath = Path.Combine(Path.GetDirectoryName(dto.SolutionFilePath), "tmp");
+        // The extraction folder is a uniquely named directory beside the solution file, and the
+        // finally block deletes it recursively.
+        var tempPath = Path.Combine(Path.GetDirectoryName(dto.SolutionFilePath), "tmp-" + Guid.NewGuid().ToString("N"));
         try
         {
             archive.ExtractToDirectory(tempPath);
