@@ -159,9 +159,11 @@ public class IpcBridgingEventAggregator : IEventAggregator
             {
                 lock (_lockObject)
                 {
-                    // If pruning has already removed this type's list, the indexer throws
-                    // KeyNotFoundException.
-                    _registeredHandlers[eventType].Remove(weakReference);
+                    // If pruning has already removed this type's list, there is nothing to remove.
+                    if (_registeredHandlers.TryGetValue(eventType, out var currentHandlers))
+                    {
+                        currentHandlers.Remove(weakReference);
+                    }
                     PruneEvents(eventType);
                 }
             };
