@@ -27,7 +27,7 @@ public class SoftwareFactoryProcessManager : ProcessManager, IDisposable
 {
     /// <summary>
     /// This lock guards Instances for Start, ShutDown and the static Cancel, Restart and Shutdown.
-    /// GetInstance reads without it.
+    /// GetInstance reads under it as well.
     /// </summary>
     private static readonly Lock Lock = new();
     private static ICollection<SoftwareFactoryProcessManager> Instances { get; } = new List<SoftwareFactoryProcessManager>();
@@ -68,11 +68,12 @@ public class SoftwareFactoryProcessManager : ProcessManager, IDisposable
 
 
     /// <summary>
-    /// This lookup takes no lock, so it can race with Start or ShutDown changing the list. It
+    /// This lookup takes the lock, so it cannot overlap Start or ShutDown changing the list. It
     /// returns null when no instance has this context id.
     /// </summary>
     public static SoftwareFactoryProcessManager? GetInstance(string contextId)
     {
+        using var _ = Lock.EnterScope();
         return Instances.FirstOrDefault(x => x._contextId == contextId);
     }
 
