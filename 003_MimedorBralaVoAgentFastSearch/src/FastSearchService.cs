@@ -129,9 +129,9 @@ namespace Mimedor.BralaVo.Agent.FastSearch
             // returns zero or one registry entry.
             if (Guid.TryParse(searchText, out _))
             {
-                if (_elementRegistry.TryGetValue(searchText, out var stuff))
+                if (_elementRegistry.TryGetValue(searchText, out var registeredElement))
                 {
-                    return new List<RegisteredElement> { stuff };
+                    return new List<RegisteredElement> { registeredElement };
                 }
 
                 return new List<RegisteredElement>();
@@ -153,9 +153,6 @@ namespace Mimedor.BralaVo.Agent.FastSearch
 
             var parser = new MultiFieldQueryParser(LuceneVersion.LUCENE_48, fields, _analyzer, boosts);
             var hits = new List<ScoreDoc>();
-
-            // Cleanup
-            var searchTerms = (searchText ?? "").Replace(":", "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
 
             // The text must be cleaned inside CreateLuceneSearchString too, because this string
             // goes to the query parser, not the raw text.

@@ -86,7 +86,7 @@ namespace Mimedor.Metadata.Models
             // Prefers each end's own name and falls back to the name of the element its type
             // reference points at.
             return
-                $"[{((ICanBeReferencedType)SourceEnd)?.Name ?? SourceEnd?.TypeReference.Element?.Name} ({SourceEnd?.TypeReference.Element?.Id}) -> {((ICanBeReferencedType)TargetEnd)?.Name ?? TargetEnd?.TypeReference.Element?.Name} ({TargetEnd?.TypeReference.Element?.Id}) - {Id}] ({SpecializationType})";
+                $"[{SourceEnd?.Name ?? SourceEnd?.TypeReference.Element?.Name} ({SourceEnd?.TypeReference.Element?.Id}) -> {TargetEnd?.Name ?? TargetEnd?.TypeReference.Element?.Name} ({TargetEnd?.TypeReference.Element?.Id}) - {Id}] ({SpecializationType})";
         }
     }
 }

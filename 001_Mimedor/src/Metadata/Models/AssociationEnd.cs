@@ -17,7 +17,7 @@ public class AssociationEnd : IAssociationEnd, IMutableElement
     private IElement _parentElement;
     private bool _childrenRequireSorting = true;
     private List<IElement> _childElements = new();
-    private IList<IAssociationEnd> _associatedClasses = new List<IAssociationEnd>();
+    private IList<IAssociationEnd> _associationEnds = new List<IAssociationEnd>();
     public IEnumerable<IGenericType> GenericTypes { get; } = Enumerable.Empty<IGenericType>();
 
     public AssociationEnd(AssociationEndPersistable model, PackageLoader loader)
@@ -50,11 +50,10 @@ public class AssociationEnd : IAssociationEnd, IMutableElement
         Mappings = (_model.Mappings)?.Select(x => new ElementToElementMapping(x, this, _loader)).ToList() ?? new List<ElementToElementMapping>();
         Value = model.Value;
 
-        // Each child registers itself through its ParentElement setter; the local variable is not
-        // otherwise used.
+        // Each child registers itself through its ParentElement setter.
         foreach (var elementModel in model.ChildElements)
         {
-            Element childElement = new(elementModel, loader) { ParentElement = this };
+            new Element(elementModel, loader) { ParentElement = this };
         }
     }
 
@@ -159,9 +158,9 @@ public class AssociationEnd : IAssociationEnd, IMutableElement
     {
         // Returns a fresh list ordered by Order on each read; every entry must be an
         // AssociationEnd or the cast throws.
-        get => _associatedClasses.OrderBy(x => ((AssociationEnd)x).Order).ToList();
+        get => _associationEnds.OrderBy(x => ((AssociationEnd)x).Order).ToList();
         // The assigned value must be an IList of association ends or the cast throws.
-        set => _associatedClasses = (IList<IAssociationEnd>)value;
+        set => _associationEnds = (IList<IAssociationEnd>)value;
     }
     /// <summary>
     /// Keeps only associations whose source end points at this end, each listed once.
@@ -169,7 +168,7 @@ public class AssociationEnd : IAssociationEnd, IMutableElement
     public IEnumerable<IAssociation> OwnedAssociations => AssociatedElements.Select(x => x.Association).Distinct().Where(x => Equals(x.SourceEnd.TypeReference.Element, this));
     public void AddAssociationEnd(IAssociationEnd associationEnd)
     {
-        _associatedClasses.Add(associationEnd);
+        _associationEnds.Add(associationEnd);
     }
 
     public IAssociationEnd OtherEnd()

@@ -18,7 +18,7 @@ namespace Mimedor.Metadata.Models
 
         private IElement _parentElement;
         private int? _order;
-        private IList<IAssociationEnd> _associatedClasses = new List<IAssociationEnd>();
+        private IList<IAssociationEnd> _associationEnds = new List<IAssociationEnd>();
         private bool _childrenRequireSorting = true;
         private List<IElement> _childElements = new();
 
@@ -164,10 +164,10 @@ namespace Mimedor.Metadata.Models
             {
                 // Every entry is cast to AssociationEnd, so adding an end of another
                 // implementation makes this getter throw.
-                return _associatedClasses.OrderBy(x => ((AssociationEnd)x).Order).ToList();
+                return _associationEnds.OrderBy(x => ((AssociationEnd)x).Order).ToList();
             }
             // The cast throws if the value given does not implement IList.
-            set => _associatedClasses = (IList<IAssociationEnd>)value;
+            set => _associationEnds = (IList<IAssociationEnd>)value;
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace Mimedor.Metadata.Models
 
         public void AddAssociationEnd(IAssociationEnd associationEnd)
         {
-            _associatedClasses.Add(associationEnd);
+            _associationEnds.Add(associationEnd);
         }
 
         public string Comment { get; set; }
@@ -381,10 +381,10 @@ namespace Mimedor.Metadata.Models
                     // that generic is preferred over a global lookup, so a member of a generic
                     // instance resolves to its specific child rather than the open definition.
                     var closedGenericElement = (_previous?.Element as IElement)?.TypeReference?.Element as ClosedGenericElement;
-                    var fieldResults = closedGenericElement?.ChildElements.SingleOrDefault(x => x.Id == Id);
+                    var matchingChild = closedGenericElement?.ChildElements.SingleOrDefault(x => x.Id == Id);
                     // The result is cached only when it is not null. A failed lookup is tried
                     // again on the next read, so targets that load later can still resolve.
-                    _element ??= fieldResults ?? _loader.TryLookupType(Id);
+                    _element ??= matchingChild ?? _loader.TryLookupType(Id);
                 }
                 catch (Exception ex)
                 {

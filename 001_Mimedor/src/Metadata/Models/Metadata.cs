@@ -227,7 +227,7 @@ namespace Mimedor.Metadata.Models
             {
                 // Looks up each active property's definition by Id; SingleOrDefault throws if the
                 // definition holds two properties with the same Id.
-                var propertyDefinition = Definition.Properties.SingleOrDefault(pd => ((IMetadataModel)pd).Id == property.DefinitionId);
+                var propertyDefinition = Definition.Properties.SingleOrDefault(pd => pd.Id == property.DefinitionId);
                 // A property with no matching definition is logged and dropped here, so Properties
                 // can hold fewer items than the active persisted properties.
                 if (propertyDefinition is null)

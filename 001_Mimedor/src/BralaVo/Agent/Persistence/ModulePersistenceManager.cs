@@ -48,9 +48,9 @@ public class ModulePersistenceManager : BasePersistenceManager, IModulePersisten
 
             return _context.GetModuleConfiguration(installedModule, false);
         }
-        catch (InvalidOperationException ionopEx)
+        catch (InvalidOperationException ex)
         {
-            throw new Exception($"More than one module '{moduleId}' has been installed. Inspect Modules.config and remove invalid duplicate packages.", ionopEx);
+            throw new Exception($"More than one module '{moduleId}' has been installed. Inspect Modules.config and remove invalid duplicate packages.", ex);
         }
     }
 

@@ -193,14 +193,14 @@ public abstract class SolutionContextBase : ISolutionContext
     public string GetApplicationPath(string applicationId)
     {
         // SingleOrDefault throws if the solution lists the same application id twice.
-        var application = Solution.ApplicationReferences.SingleOrDefault(x => x.Id == applicationId);
-        if (application == null)
+        var applicationReference = Solution.ApplicationReferences.SingleOrDefault(x => x.Id == applicationId);
+        if (applicationReference == null)
         {
             throw new System.Exception($"Application with id [{applicationId ?? "null"}] could not be found");
         }
 
         // Relative paths are resolved against the solution file's directory.
-        return PathInterop.Combine(PathInterop.GetDirectoryName(Solution.AbsolutePath), application.RelativePath);
+        return PathInterop.Combine(PathInterop.GetDirectoryName(Solution.AbsolutePath), applicationReference.RelativePath);
     }
 
     public string GetApplicationDirectory(string applicationId)

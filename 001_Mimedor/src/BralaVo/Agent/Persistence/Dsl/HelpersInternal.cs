@@ -14,9 +14,9 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl
         public static List<IStereotype> Adapt(this IEnumerable<StereotypePersistable> stereotypeModelsToAdapt, ICanBeReferencedType owner, ICommonPersistenceDataProvider dataProvider, string referencedByErrorContext)
         {
             var result = new List<IStereotype>();
-            foreach (var element in stereotypeModelsToAdapt)
+            foreach (var stereotypeModel in stereotypeModelsToAdapt)
             {
-                result.Add(new Mimedor.Metadata.Models.Stereotype(element, owner, dataProvider));
+                result.Add(new Mimedor.Metadata.Models.Stereotype(stereotypeModel, owner, dataProvider));
             }
 
             return result;

@@ -48,7 +48,7 @@ namespace Mimedor.BralaVo.Agent.Services.FileWatching
         /// </summary>
         /// <param name="path">The directory to be watched.</param>
         /// <param name="includeSubFolders">include subfolders in the watch criteria.</param>
-        /// <param name="notifyFilters">Notifyfilters to be used.</param>
+        /// <param name="notifyFilters"><see cref="System.IO.NotifyFilters"/> to be used.</param>
         /// <returns>A criteria based upon whole directory.</returns>
         public static WatchCriteria Directory(string path, bool includeSubFolders,
             NotifyFilters notifyFilters = DefaultNotifyFilters)
@@ -66,7 +66,7 @@ namespace Mimedor.BralaVo.Agent.Services.FileWatching
         ///     filename or match pattern to match on.
         ///     This is a simple filter, not the full Regex functionality.
         /// </param>
-        /// <param name="notifyFilters">Notifyfilters to be used.</param>
+        /// <param name="notifyFilters"><see cref="System.IO.NotifyFilters"/> to be used.</param>
         /// <returns>A criteria based upon a single file pattern.</returns>
         public static WatchCriteria Directory(string path, bool includeSubFolders, string matchPattern,
             NotifyFilters notifyFilters = DefaultNotifyFilters)
@@ -83,7 +83,7 @@ namespace Mimedor.BralaVo.Agent.Services.FileWatching
         ///     A collection of filenames/match patterns to match on.
         ///     This is a simple filter, not the full Regex functionality.
         /// </param>
-        /// <param name="notifyFilters">Notifyfilters to be used.</param>
+        /// <param name="notifyFilters"><see cref="System.IO.NotifyFilters"/> to be used.</param>
         /// <returns>A criteria based upon the list of single file patterns.</returns>
         public static WatchCriteria Directory(string path, bool includeSubFolders,
             IReadOnlyCollection<string> matchPatterns, NotifyFilters notifyFilters = DefaultNotifyFilters)
@@ -95,7 +95,7 @@ namespace Mimedor.BralaVo.Agent.Services.FileWatching
         ///     Creates a criteria for a single file.
         /// </summary>
         /// <param name="fullFileName">The full path and filename to be watched.</param>
-        /// <param name="notifyFilters">Notifyfilters to be used.</param>
+        /// <param name="notifyFilters"><see cref="System.IO.NotifyFilters"/> to be used.</param>
         /// <returns>A criteria based upon a single file.</returns>
         public static WatchCriteria File(string fullFileName, NotifyFilters notifyFilters = DefaultNotifyFilters)
         {

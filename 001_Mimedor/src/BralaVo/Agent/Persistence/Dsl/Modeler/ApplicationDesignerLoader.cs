@@ -16,10 +16,10 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
 
             // designerId may be given as a designer name; a matching metadata location swaps it
             // for that location's id.
-            var foundById = application.MetadataLocations.SingleOrDefault(x => x.Name == designerId);
-            if (foundById is not null)
+            var locationWithMatchingName = application.MetadataLocations.SingleOrDefault(x => x.Name == designerId);
+            if (locationWithMatchingName is not null)
             {
-                designerId = foundById.Id;
+                designerId = locationWithMatchingName.Id;
             }
 
             // Throws unless the designer is registered on the application and its designer file
@@ -90,9 +90,9 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
 
             foreach (PackageLoader loader in loaders)
             {
-                foreach (var element in loader.Associations)
+                foreach (var association in loader.Associations)
                 {
-                    yield return element;
+                    yield return association;
                 }
             }
         }
@@ -113,9 +113,9 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
 
             foreach (PackageLoader loader in loaders)
             {
-                foreach (var element in loader.StereotypeDefinitions)
+                foreach (var stereotypeDefinition in loader.StereotypeDefinitions)
                 {
-                    yield return element;
+                    yield return stereotypeDefinition;
                 }
             }
         }

@@ -616,9 +616,9 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
         {
             // Returns the live list, so ends registered later are visible to callers already
             // holding it. Unknown ids get a fresh empty list.
-            if (_mappedEndRegistry.TryGetValue(elementId, out var elementToElementMappedEnd))
+            if (_mappedEndRegistry.TryGetValue(elementId, out var mappedEnds))
             {
-                return elementToElementMappedEnd;
+                return mappedEnds;
             }
 
             return new List<IElementToElementMappedEnd>();

@@ -43,7 +43,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
         /// </summary>
         public void Load(ApplicationDesignerPersistable designer, IElementApplication application)
         {
-            var loadTasks = new List<PackageLoader>();
+            var rootLoaders = new List<PackageLoader>();
             foreach (var packageReference in designer.PackageReferences.Where(x => !x.IsExternal))
             {
                 var loader = TryGetOrCreateInstance(packageReference, application, null);
@@ -53,18 +53,18 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
                     throw new Exception($"Failed to load package model from reference: [{packageReference}]. Requested by designer [{designer.Name}]");
                 }
 
-                loadTasks.Add(loader);
+                rootLoaders.Add(loader);
             }
 
-            foreach (var loadTask in loadTasks)
+            foreach (var rootLoader in rootLoaders)
             {
-                foreach (var packageReference in loadTask.PackageModel.References)
+                foreach (var packageReference in rootLoader.PackageModel.References)
                 {
                     // This requestedBy has a null parent, so the cycle chain starts at the
                     // designer package.
-                    if (TryGetOrCreateInstance(packageReference, application, new PackageReferenceItem(loadTask.PackageModel, null)) == null)
+                    if (TryGetOrCreateInstance(packageReference, application, new PackageReferenceItem(rootLoader.PackageModel, null)) == null)
                     {
-                        throw new Exception($"Failed to load package model from reference: [{packageReference}]. Requested by {loadTask.PackageModel.Name ?? "Unknown"}");
+                        throw new Exception($"Failed to load package model from reference: [{packageReference}]. Requested by {rootLoader.PackageModel.Name ?? "Unknown"}");
                     }
                 }
             }
@@ -140,16 +140,16 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
 
         public PackageLoader TryGetLoaderFromReference(PackageReferenceModel packageReference, PackageReferenceItem requestedBy, bool searchCacheOnly = true)
         {
-            if (packageReference.AbsolutePath != null && _packageLoaders.TryGetValue(packageReference.AbsolutePath, out var loadedPackage))
+            if (packageReference.AbsolutePath != null && _packageLoaders.TryGetValue(packageReference.AbsolutePath, out var loader))
             {
-                return loadedPackage;
+                return loader;
             }
 
             // The Id fallback finds loaders registered for module references and for references
             // without a path.
-            if (_packageLoaders.TryGetValue(packageReference.PackageId, out loadedPackage))
+            if (_packageLoaders.TryGetValue(packageReference.PackageId, out loader))
             {
-                return loadedPackage;
+                return loader;
             }
 
             if (!searchCacheOnly)
