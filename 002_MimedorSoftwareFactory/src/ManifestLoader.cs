@@ -76,15 +76,15 @@ namespace Mimedor.SoftwareFactory
                     // otherwise only types whose full name is listed.
                     if (types.TypeFilters.Count > 0)
                     {
-                        var types2 = types.Assembly.GetExportedTypes()
+                        var matchingTypes = types.Assembly.GetExportedTypes()
                             .Where(t => types.TypeFilters.Contains(t.FullName) && !t.IsAbstract);
-                        exportedTypes.AddRange(types2);
+                        exportedTypes.AddRange(matchingTypes);
                     }
                     else
                     {
-                        var types2 = types.Assembly.GetExportedTypes()
+                        var matchingTypes = types.Assembly.GetExportedTypes()
                             .Where(t => !t.IsAbstract);
-                        exportedTypes.AddRange(types2);
+                        exportedTypes.AddRange(matchingTypes);
                     }
                 }
                 catch (Exception e)
@@ -169,14 +169,14 @@ namespace Mimedor.SoftwareFactory
                                 // Matched by file name within this plugin's folder. The marker is
                                 // written to whichever entry holds that name, which may be a
                                 // higher version taken from another folder.
-                                var dllsToInspect = lib.DllsToInspect.FirstOrDefault(x => x.DllName == file.Name);
-                                if (dllsToInspect != null)
+                                var dllToInspect = lib.DllsToInspect.FirstOrDefault(x => x.DllName == file.Name);
+                                if (dllToInspect != null)
                                 {
                                     // Throws KeyNotFoundException if the file was ignored because
                                     // it is already loaded in the process, so a DLL listed for
                                     // inspection cannot be one that is already loaded.
                                     assemblyFileNameMap[assemblyInfo.Name].IsPluginAssembly = true;
-                                    assemblyFileNameMap[assemblyInfo.Name].TypeFilters = dllsToInspect.TypeFilters;
+                                    assemblyFileNameMap[assemblyInfo.Name].TypeFilters = dllToInspect.TypeFilters;
                                 }
                             });
                         }

@@ -91,7 +91,7 @@ namespace Mimedor.SoftwareFactory
             {
                 var messageWrapper = SerializationHelper.DeserializeFromXml<MessageWrapper>(data);
                 var type = _messageMapping[messageWrapper.Type];
-                var message = SerializationHelper.DeserializeFromXmL(type, messageWrapper.Message);
+                var message = SerializationHelper.DeserializeFromXml(type, messageWrapper.Message);
                 if (message is not IMessage)
                 {
                     throw new Exception(type.Name + " does not implement IMessage");
@@ -133,8 +133,8 @@ namespace Mimedor.SoftwareFactory
             _channel.Writer.TryWrite(() =>
             {
                 _stopwatch.Start();
-                var valuePreped = SerializationHelper.PrepareMessage(SerializationHelper.SerializeToXml(message));
-                var messageWrapper = new MessageWrapper(message.GetType().Name, valuePreped);
+                var preparedXml = SerializationHelper.PrepareMessage(SerializationHelper.SerializeToXml(message));
+                var messageWrapper = new MessageWrapper(message.GetType().Name, preparedXml);
                 var xml = Regex.Escape(SerializationHelper.SerializeToXml(messageWrapper));
                 _senderWriter.WriteLine(xml);
                 _senderWriter.Flush();

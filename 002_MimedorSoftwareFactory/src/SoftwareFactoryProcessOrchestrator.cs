@@ -534,8 +534,8 @@ namespace Mimedor.SoftwareFactory
 
             // When the current output carries no deviation list, the count and hash are taken from
             // the logged deviation instead.
-            var oriDeviationsCount = outputFile.Deviations?.Count ?? deviation.Count;
-            var crcHash = outputFile.Deviations != null ? outputFile.DeviationsHash : deviation.DeviationsHash;
+            var deviationsCount = outputFile.Deviations?.Count ?? deviation.Count;
+            var deviationsHash = outputFile.Deviations != null ? outputFile.DeviationsHash : deviation.DeviationsHash;
             // Content is hashed with "\n" passed in, so the stored hash matches the form the
             // deviations log uses.
             var newContentHash = HashingHelper.SecureHash(outputFile.Content, "\n");
@@ -543,7 +543,7 @@ namespace Mimedor.SoftwareFactory
             var accountName = FactoryContext.Instance.UserAccountName;
             var displayName = FactoryContext.Instance.UserDisplayName;
 
-            deviation.Approve(oriDeviationsCount, crcHash, newContentHash, accountName, displayName);
+            deviation.Approve(deviationsCount, deviationsHash, newContentHash, accountName, displayName);
             deviationsLog.Save();
 
             _outputManager.SendFileSystemChangedMessage(outputFile, application.FilePath, _outputLog);
@@ -565,7 +565,7 @@ namespace Mimedor.SoftwareFactory
             };
             // No content factory is passed. The file hash comes from the output file itself.
             deviation.Update(relativeFilePath, outputFile.Deviations.Count, outputFile.DeviationsHash,
-                (Func<string>?)null, outputFile.GetFileHashForDeviationsLog(), FactoryContext.Instance.UserAccountName,
+                null, outputFile.GetFileHashForDeviationsLog(), FactoryContext.Instance.UserAccountName,
                 FactoryContext.Instance.UserDisplayName);
             return deviation;
         }

@@ -56,13 +56,13 @@ public class TrackedTask
     {
         // The child carries this task's id as its parent, which places it under this task in the
         // host's progress tree.
-        var p = new TrackedTask(_contextId, message, _taskMessage.Id, subTaskCount: subTaskCount);
+        var subTask = new TrackedTask(_contextId, message, _taskMessage.Id, subTaskCount: subTaskCount);
 
         var wasCancelled = false;
         try
         {
             ct.ThrowIfCancellationRequested();
-            action(p);
+            action(subTask);
         }
         catch (OperationCanceledException) when (ct.IsCancellationRequested)
         {
@@ -100,7 +100,7 @@ public class TrackedTask
         {
             // The child completes on every path so its parent's count of finished sub-tasks stays
             // correct.
-            p.Complete(wasCancelled);
+            subTask.Complete(wasCancelled);
         }
     }
 

@@ -271,7 +271,7 @@ public abstract class ProcessManager
         var messageWrapper = SerializationHelper.DeserializeFromXml<MessageWrapper>(data);
         // A Type missing from _messageMapping throws KeyNotFoundException, which the read loop
         // logs.
-        var obj = SerializationHelper.DeserializeFromXmL(_messageMapping[messageWrapper.Type], messageWrapper.Message);
+        var obj = SerializationHelper.DeserializeFromXml(_messageMapping[messageWrapper.Type], messageWrapper.Message);
         if (obj is not IMessage message)
         {
             throw new Exception($"{obj.GetType().Name} does not implement {nameof(IMessage)}");

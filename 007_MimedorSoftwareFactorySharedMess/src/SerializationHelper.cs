@@ -50,7 +50,7 @@ public static class SerializationHelper
         return result;
     }
 
-    public static object DeserializeFromXmL(Type messageType, string xmlData)
+    public static object DeserializeFromXml(Type messageType, string xmlData)
     {
         var serializer = SerializerCache.GetOrAdd(messageType, type => new XmlSerializer(type));
         StringReader reader = new StringReader(xmlData);

@@ -23,7 +23,7 @@ public class MessagingTests
             .Where(x => x.IsAssignableTo(typeof(IMessage)) && !x.IsAbstract && !x.IsInterface)
             .ToDictionary(x => x.Name, x => x);
         var wrapper = SerializationHelper.DeserializeFromXml<MessageWrapper>(Regex.Unescape(line));
-        var received = Assert.IsType<ErrorMessage>(SerializationHelper.DeserializeFromXmL(mapping[wrapper.Type], wrapper.Message));
+        var received = Assert.IsType<ErrorMessage>(SerializationHelper.DeserializeFromXml(mapping[wrapper.Type], wrapper.Message));
 
         Assert.Equal(sent.Message, received.Message);
         Assert.Equal(sent.ParentId, received.ParentId);

@@ -16,10 +16,10 @@ public class MimedorModuleMetadata : IModulePluginInfo, IMimedorModuleConfig
     private readonly ModuleConfigurationPersistable _config;
     private readonly ModuleConfigurationOverrides _overrides;
 
-    public MimedorModuleMetadata(ModuleConfigurationPersistable config, ModuleConfigurationOverrides overrrides)
+    public MimedorModuleMetadata(ModuleConfigurationPersistable config, ModuleConfigurationOverrides overrides)
     {
         _config = config;
-        _overrides = overrrides;
+        _overrides = overrides;
         if (_overrides is not null)
         {
             Log.Debug($"Template : {config.Id} configured with package overrides.");
@@ -55,10 +55,10 @@ public class MimedorModuleMetadata : IModulePluginInfo, IMimedorModuleConfig
                 var defaults = decorator.GetConfigurableValues();
                 // Only the first override with a matching Id is used; later duplicates are
                 // ignored.
-                var overrrides = _overrides?.Decorators?.FirstOrDefault(d => d.Id == decorator.Id);
-                var withOverrrides = Combine(defaults, overrrides?.Overrides);
-                var instanceIsEnabled = GetIsEnabled(decorator.Enabled, overrrides);
-                result.Add(CreateDecortorConfig(decorator.Id, instanceIsEnabled, withOverrrides.ToList()));
+                var overrides = _overrides?.Decorators?.FirstOrDefault(d => d.Id == decorator.Id);
+                var combinedValues = Combine(defaults, overrides?.Overrides);
+                var instanceIsEnabled = GetIsEnabled(decorator.Enabled, overrides);
+                result.Add(CreateDecoratorConfig(decorator.Id, instanceIsEnabled, combinedValues.ToList()));
             }
 
             return result;
@@ -78,10 +78,10 @@ public class MimedorModuleMetadata : IModulePluginInfo, IMimedorModuleConfig
             foreach (var fe in _config.FactoryExtensions)
             {
                 var defaults = fe.GetConfigurableValues();
-                var overrrides = _overrides?.FactoryExtensions?.FirstOrDefault(d => d.Id == fe.Id);
-                var withOverrrides = Combine(defaults, overrrides?.Overrides);
-                var instanceIsEnabled = GetIsEnabled(fe.Enabled, overrrides);
-                result.Add(CreateFactoryExtensionConfig(fe.Id, instanceIsEnabled, withOverrrides.ToList()));
+                var overrides = _overrides?.FactoryExtensions?.FirstOrDefault(d => d.Id == fe.Id);
+                var combinedValues = Combine(defaults, overrides?.Overrides);
+                var instanceIsEnabled = GetIsEnabled(fe.Enabled, overrides);
+                result.Add(CreateFactoryExtensionConfig(fe.Id, instanceIsEnabled, combinedValues.ToList()));
             }
 
             return result;
@@ -94,7 +94,7 @@ public class MimedorModuleMetadata : IModulePluginInfo, IMimedorModuleConfig
     /// overrides {A=2, B=3} give {A=2, B=3}.
     /// </summary>
     private IEnumerable<IConfigValue> Combine(
-        List<ConfigurableValue> decoratorValues, List<OverrideValue> overrrides
+        List<ConfigurableValue> decoratorValues, List<OverrideValue> overrides
     )
     {
         var list = new Dictionary<string, string>();
@@ -104,9 +104,9 @@ public class MimedorModuleMetadata : IModulePluginInfo, IMimedorModuleConfig
             list[item.Key] = item.DefaultValue;
         }
 
-        if (overrrides is not null)
+        if (overrides is not null)
         {
-            foreach (var item in overrrides)
+            foreach (var item in overrides)
             {
                 list[item.Key] = item.Value;
             }
@@ -122,7 +122,7 @@ public class MimedorModuleMetadata : IModulePluginInfo, IMimedorModuleConfig
         return final;
     }
 
-    private IDecoratorConfig CreateDecortorConfig(string decoratorId,
+    private IDecoratorConfig CreateDecoratorConfig(string decoratorId,
         bool enabled,
         IList<IConfigValue> values)
     {
@@ -198,15 +198,15 @@ public class MimedorModuleMetadata : IModulePluginInfo, IMimedorModuleConfig
             foreach (var template in _config.Templates)
             {
                 var defaults = template.GetConfigurableValues();
-                var overrrides = _overrides?.Templates?.FirstOrDefault(t => t.Id == template.Id);
-                var withOverrrides = Combine(defaults, overrrides?.Overrides);
-                var instanceIsEnabled = GetIsEnabled(template.Enabled, overrrides);
+                var overrides = _overrides?.Templates?.FirstOrDefault(t => t.Id == template.Id);
+                var combinedValues = Combine(defaults, overrides?.Overrides);
+                var instanceIsEnabled = GetIsEnabled(template.Enabled, overrides);
                 result.Add(
                     CreateTemplateConfig(
                         template.Id,
                         instanceIsEnabled,
                         template.TargetFrameworks,
-                        withOverrrides.ToList()
+                        combinedValues.ToList()
                     ));
             }
 

@@ -49,10 +49,6 @@ public class Program
                 case 4:
                     {
                         int index = 0;
-                        if (args.Length < 4)
-                        {
-                            throw new ArgumentException("Expected 4 args: attachDebugger, parentPid, hostSenderId, hostReceiveId.");
-                        }
 
                         // An unparsable debugger flag falls back to false instead of failing
                         // startup.
@@ -199,7 +195,7 @@ public class Program
                     }
 
                 default:
-                    throw new Exception($"Unexpected number of arguments. Expected {4}, but got {args.Length}. Arguments:{Environment.NewLine}{string.Join(Environment.NewLine, args)}{Environment.NewLine}");
+                    throw new Exception($"Unexpected number of arguments. Expected 4, but got {args.Length}. Arguments:{Environment.NewLine}{string.Join(Environment.NewLine, args)}{Environment.NewLine}");
             }
         }
         catch (Exception e)

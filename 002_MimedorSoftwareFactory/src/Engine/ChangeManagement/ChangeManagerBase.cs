@@ -248,8 +248,8 @@ public abstract partial class ChangeManagerBase : IChangeManager, IChanges
                 {
                     task.StartSubTask($"Processing deviation {deviation.OutputFile.TargetFilePath}", () =>
                     {
-                        var fileChange = WriteStagedDeviation(deviation.OutputFile, deviation.Deviation);
-                        result.Deviations.Add(fileChange);
+                        var fileDeviation = WriteStagedDeviation(deviation.OutputFile, deviation.Deviation);
+                        result.Deviations.Add(fileDeviation);
                     });
                 }
             }, changes.Length + publishResult.Deviations.Count());

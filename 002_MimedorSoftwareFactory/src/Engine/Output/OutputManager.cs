@@ -223,31 +223,31 @@ internal class OutputManager : IOutputManager, IDisposable
 
         // Removal is driven by the log, so nothing is removed when there is no output log. OnceOff
         // entries are never deleted because CanDelete is false for them.
-        foreach (var filesToBeRemoved in outputLog?.GetFilesNoLongerBeingGenerated() ?? [])
+        foreach (var fileToRemove in outputLog?.GetFilesNoLongerBeingGenerated() ?? [])
         {
-            var behaviours = OutputManager.FileOutputBehaviour.Create(filesToBeRemoved.OverwriteBehaviour);
+            var behaviours = OutputManager.FileOutputBehaviour.Create(fileToRemove.OverwriteBehaviour);
             if (!behaviours.CanDelete)
             {
                 continue;
             }
 
-            task.StartSubTask($"Removing file: {filesToBeRemoved.FullPath}", () =>
+            task.StartSubTask($"Removing file: {fileToRemove.FullPath}", () =>
             {
                 // The delete command is sent only for files still on disk, but the project entry
                 // is removed either way so the output target does not keep a dangling item.
-                if (FileSystem.Exists(filesToBeRemoved.FullPath))
+                if (FileSystem.Exists(fileToRemove.FullPath))
                 {
                     _eventDispatcher.Publish(new SoftwareFactoryEventV2("Mimedor.SoftwareFactory.DeleteFileCommand", new Dictionary<string, object>
                     {
-                        ["CorrelationId"] = filesToBeRemoved.CorrelationId,
-                        ["FullFileName"] = filesToBeRemoved.FullPath,
+                        ["CorrelationId"] = fileToRemove.CorrelationId,
+                        ["FullFileName"] = fileToRemove.FullPath,
                         ["HasDestructiveChanges"] = Mimedor.Engine.HasDestructiveChanges.HasDestructiveChanges
                     }));
                 }
 
-                if (filesToBeRemoved.ProjectId is not null)
+                if (fileToRemove.ProjectId is not null)
                 {
-                    NotifyToRemoveFromProject(filesToBeRemoved.FullPath, filesToBeRemoved.ProjectId);
+                    NotifyToRemoveFromProject(fileToRemove.FullPath, fileToRemove.ProjectId);
                 }
             });
         }
@@ -318,8 +318,8 @@ internal class OutputManager : IOutputManager, IDisposable
     {
         // When there is no log file yet, an empty log stands in, so the previous deviation is null
         // and the change is still staged.
-        var deviationAllLogPersistable = DeviationsLogPersistable.TryLoad(applicationFilePath) ?? new DeviationsLogPersistable(applicationFilePath);
-        var previousDeviation = deviationAllLogPersistable.GetFilesByCorrelationId().GetValueOrDefault(outputFile.CorrelationId);
+        var deviationsLog = DeviationsLogPersistable.TryLoad(applicationFilePath) ?? new DeviationsLogPersistable(applicationFilePath);
+        var previousDeviation = deviationsLog.GetFilesByCorrelationId().GetValueOrDefault(outputFile.CorrelationId);
         string ignoredReason = null;
         var isIgnoredFile = outputLog?.TryGetIsIgnored(outputFile.CorrelationId, outputFile.PreviousFilePath, out ignoredReason) ?? default;
         var change = _changeManager.WriteStagedChange(outputFile, isIgnoredFile, ignoredReason);
@@ -398,8 +398,7 @@ internal class OutputManager : IOutputManager, IDisposable
 
         foreach (var transformer in applicableTransformers)
         {
-            var obj = transformer.GetType();
-            var description = TypeHelper.GetDescription(obj);
+            var description = TypeHelper.GetDescription(transformer.GetType());
             Log.Info($"Transforming output with {description}.");
             transformer.Transform(outputFile);
         }
@@ -517,13 +516,13 @@ internal class OutputManager : IOutputManager, IDisposable
     /// </summary>
     private void NotifyToRemoveFromProject(string absolutePath, string projectId)
     {
-        var dotNetCommand = new SoftwareFactoryEventV2("Mimedor.SoftwareFactory.RemoveProjectItemEvent", new Dictionary<string, object>
+        var softwareFactoryEvent = new SoftwareFactoryEventV2("Mimedor.SoftwareFactory.RemoveProjectItemEvent", new Dictionary<string, object>
         {
             ["OutputTargetId"] = projectId,
             ["Path"] = absolutePath,
             ["HasDestructiveChanges"] = Mimedor.Engine.HasDestructiveChanges.HasDestructiveChanges
         });
-        _eventDispatcher.Publish(dotNetCommand);
+        _eventDispatcher.Publish(softwareFactoryEvent);
     }
 
     /// <summary>
@@ -546,14 +545,14 @@ internal class OutputManager : IOutputManager, IDisposable
             metadata.Add(item.Key, item.Value);
         }
 
-        var dotNetCommand = new SoftwareFactoryEventV2("Mimedor.SoftwareFactory.AddProjectItemEvent", metadata);
-        _eventDispatcher.Publish(dotNetCommand);
+        var softwareFactoryEvent = new SoftwareFactoryEventV2("Mimedor.SoftwareFactory.AddProjectItemEvent", metadata);
+        _eventDispatcher.Publish(softwareFactoryEvent);
     }
 
     private void CreateFile(IOutputFile output)
     {
         var asBinary = output as OutputBinaryFile;
-        var dotNetCommand = new SoftwareFactoryEventV2("Mimedor.SoftwareFactory.CreateFileCommand", new Dictionary<string, object>
+        var softwareFactoryEvent = new SoftwareFactoryEventV2("Mimedor.SoftwareFactory.CreateFileCommand", new Dictionary<string, object>
         {
             ["CorrelationId"] = output.CorrelationId,
             ["FullFileName"] = output.TargetFilePath,
@@ -564,13 +563,13 @@ internal class OutputManager : IOutputManager, IDisposable
             ["BinaryTemplateOutput"] = asBinary?.BinaryTemplateOutput,
             ["HasDestructiveChanges"] = output.HasDestructiveChanges
         });
-        _eventDispatcher.Publish(dotNetCommand);
+        _eventDispatcher.Publish(softwareFactoryEvent);
     }
 
     private void OverwriteFile(IOutputFile output)
     {
         var asBinary = output as OutputBinaryFile;
-        var dotNetCommand = new SoftwareFactoryEventV2("Mimedor.SoftwareFactory.OverwriteFileCommand", new Dictionary<string, object>
+        var softwareFactoryEvent = new SoftwareFactoryEventV2("Mimedor.SoftwareFactory.OverwriteFileCommand", new Dictionary<string, object>
         {
             ["CorrelationId"] = output.CorrelationId,
             ["FullFileName"] = output.TargetFilePath,
@@ -581,13 +580,13 @@ internal class OutputManager : IOutputManager, IDisposable
             ["BinaryTemplateOutput"] = asBinary?.BinaryTemplateOutput,
             ["HasDestructiveChanges"] = output.HasDestructiveChanges
         });
-        _eventDispatcher.Publish(dotNetCommand);
+        _eventDispatcher.Publish(softwareFactoryEvent);
     }
 
     private void RenameFileAndOverwrite(string filePath, string previousFilePath, IOutputFile output, bool isUpdateable, string context)
     {
         var asBinary = output as OutputBinaryFile;
-        var dotNetCommand = new SoftwareFactoryEventV2("Mimedor.SoftwareFactory.RenameFileCommand", new Dictionary<string, object>
+        var softwareFactoryEvent = new SoftwareFactoryEventV2("Mimedor.SoftwareFactory.RenameFileCommand", new Dictionary<string, object>
         {
             ["CorrelationId"] = output.CorrelationId,
             ["FullFileName"] = filePath,
@@ -599,7 +598,7 @@ internal class OutputManager : IOutputManager, IDisposable
             ["BinaryTemplateOutput"] = asBinary?.BinaryTemplateOutput,
             ["HasDestructiveChanges"] = output.HasDestructiveChanges
         });
-        _eventDispatcher.Publish(dotNetCommand);
+        _eventDispatcher.Publish(softwareFactoryEvent);
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ namespace Mimedor.SoftwareFactory.Engine.Runtime
         {
             // CorrelationId is null when the template metadata lacks one.
             return TryGetFileLogCore(template.GetMetadata().GetFullLocationPathWithFileName(),
-                template.GetMetadata().CustomMetadata.TryGetValue("CorrelationId", out var correlationId) == true
+                template.GetMetadata().CustomMetadata.TryGetValue("CorrelationId", out var correlationId)
                 ? correlationId
                 : null);
         }

@@ -78,7 +78,7 @@ public class Program
                 // Any argument count other than four ends up in the fatal log, with every argument
                 // listed one per line.
                 throw new Exception(
-                    $"Unexpected number of arguments. Expected {4}, but got {args.Length}. Arguments:{Environment.NewLine}" +
+                    $"Unexpected number of arguments. Expected 4, but got {args.Length}. Arguments:{Environment.NewLine}" +
                     string.Join(Environment.NewLine, args) + Environment.NewLine);
             }
         }
