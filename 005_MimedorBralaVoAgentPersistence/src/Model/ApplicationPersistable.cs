@@ -527,14 +527,13 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
 
         public void RenamePackages(string previousName)
         {
-            var app = this;
-            foreach (var designerConfig in app.GetDesigners())
+            foreach (var designerConfig in GetDesigners())
             {
                 foreach (var designerConfigRef in designerConfig.PackageReferences)
                 {
                     var package = designerConfigRef.TryLoadPackage();
                     // Packages owned by another application are referenced but not renamed.
-                    if (package.ApplicationId != app.Id)
+                    if (package.ApplicationId != Id)
                     {
                         continue;
                     }
@@ -544,7 +543,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
                     // new "Store", package "Shop.Api" becomes "Store.Api".
                     if (package.Name.StartsWith(previousName))
                     {
-                        package.Name = app.Name + package.Name.Substring(previousName.Length);
+                        package.Name = Name + package.Name.Substring(previousName.Length);
                     }
 
                     package.PreviousAbsolutePath = package.AbsolutePath;
@@ -552,12 +551,12 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
                     // the folders above it keep their names, even one named like the application.
                     var separators = new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
                     var pathSegments = package.DirectoryPath.Split(separators);
-                    var applicationFolderIndex = app.DirectoryPath.Split(separators).Length - 1;
+                    var applicationFolderIndex = DirectoryPath.Split(separators).Length - 1;
                     for (var index = applicationFolderIndex; index < pathSegments.Length; index++)
                     {
                         if (string.Equals(pathSegments[index], previousName, StringComparison.OrdinalIgnoreCase))
                         {
-                            pathSegments[index] = app.Name;
+                            pathSegments[index] = Name;
                         }
                         else if (string.Equals(pathSegments[index], prevPackageName, StringComparison.OrdinalIgnoreCase))
                         {
@@ -575,7 +574,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
                         // "previousName." are renamed to the new application name.
                         foreach (var stereotypedElement in package.FindChildElements(x => x.Name.StartsWith(previousName + ".")))
                         {
-                            stereotypedElement.Name = stereotypedElement.Name.Replace(previousName + ".", app.Name + ".");
+                            stereotypedElement.Name = stereotypedElement.Name.Replace(previousName + ".", Name + ".");
                         }
                     }
 
@@ -671,12 +670,12 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
             // Designers registered to this module but no longer supplied by its new version are
             // removed. ToList snapshots the matches because UninstallDesigner mutates
             // MetadataLocations.
-            foreach (var designerId in MetadataLocations
+            foreach (var designerLocation in MetadataLocations
                 .Where(x => x.Module == module.Id)
                 .Where(x => module.GetDesignersForInstallation().All(d => d.Id != x.Id))
                 .ToList())
             {
-                UninstallDesigner(designerId.Id);
+                UninstallDesigner(designerLocation.Id);
             }
         }
 

@@ -44,10 +44,10 @@ internal class AssociationPersistableCollection : IAssociationPersistableCollect
 
     public IAssociationPersistable Get(string id)
     {
-        if (!TryGet(id, out var property))
+        if (!TryGet(id, out var association))
             throw new KeyNotFoundException($"Element [{id}] doesn't exists on element {_parent}");
 
-        return property;
+        return association;
     }
 
     /// <summary>

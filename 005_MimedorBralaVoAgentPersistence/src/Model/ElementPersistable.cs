@@ -133,10 +133,10 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
             // parent links.
             get
             {
-                foreach (var result in _childElements)
+                foreach (var child in _childElements)
                 {
-                    result.IsChild = true;
-                    result.Parent = this;
+                    child.IsChild = true;
+                    child.Parent = this;
                 }
 
                 return _childElements;
@@ -386,11 +386,10 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
         /// </summary>
         public void ReplaceTargetIds(IDictionary<string, IIdentifiablePersistable> copyMap)
         {
-            var entry = this;
             // ParentFolderId is passed to the lookup without a null check.
-            if (copyMap.TryGetValue(entry.ParentFolderId, out var target))
+            if (copyMap.TryGetValue(ParentFolderId, out var target))
             {
-                entry.ParentFolderId = target.Id;
+                ParentFolderId = target.Id;
             }
             // Value and metadata values are treated as possible ids. Any value that equals a
             // copied id is remapped.
@@ -398,15 +397,15 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
             {
                 Value = target.Id;
             }
-            entry.TypeReference?.ReplaceTargetIds(copyMap);
-            entry.Diagram?.ReplaceTargetIds(copyMap);
-            foreach (var stereotype in entry.Stereotypes)
+            TypeReference?.ReplaceTargetIds(copyMap);
+            Diagram?.ReplaceTargetIds(copyMap);
+            foreach (var stereotype in Stereotypes)
             {
                 stereotype.ReplaceTargetIds(copyMap);
             }
-            if (entry.Mapping != null)
+            if (Mapping != null)
             {
-                foreach (var mapped in entry.Mapping.Path)
+                foreach (var mapped in Mapping.Path)
                 {
                     if (copyMap.TryGetValue(mapped.Id, out target))
                     {
@@ -420,7 +419,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
                     }
                 }
             }
-            foreach (var mapping in entry.Mappings)
+            foreach (var mapping in Mappings)
             {
                 mapping.ReplaceTargetIds(copyMap);
             }

@@ -44,10 +44,10 @@ internal class GenericTypePersistableCollection : IGenericTypePersistableCollect
 
     public IGenericTypePersistable Get(string id)
     {
-        if (!TryGet(id, out var property))
+        if (!TryGet(id, out var genericType))
             throw new KeyNotFoundException($"No property found with id ({id}).");
 
-        return property;
+        return genericType;
     }
 
     /// <summary>
@@ -56,16 +56,16 @@ internal class GenericTypePersistableCollection : IGenericTypePersistableCollect
     /// </summary>
     public IGenericTypePersistable Add(string id, string name)
     {
-        var property = new GenericType { Id = id, Name = name };
-        _list.Add(property);
-        return property;
+        var genericType = new GenericType { Id = id, Name = name };
+        _list.Add(genericType);
+        return genericType;
     }
 
     public IGenericTypePersistable Update(string id, string name)
     {
-        var property = Get(id);
-        property.Name = name;
-        return property;
+        var genericType = Get(id);
+        genericType.Name = name;
+        return genericType;
     }
 
     /// <summary>
@@ -73,8 +73,8 @@ internal class GenericTypePersistableCollection : IGenericTypePersistableCollect
     /// </summary>
     public void Remove(string id)
     {
-        var property = Get(id);
-        Remove(property);
+        var genericType = Get(id);
+        Remove(genericType);
     }
 
     public void Remove(IGenericTypePersistable property)

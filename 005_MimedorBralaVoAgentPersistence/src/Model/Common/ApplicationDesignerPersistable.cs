@@ -712,7 +712,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
 
                     // The output goes beside the role: under the role's parent element, or in the
                     // package itself when the parent isn't found.
-                    var parent = (IElementPersistable)existingPackage.GetElementById(existingRole.ParentFolderId)
+                    var parent = existingPackage.GetElementById(existingRole.ParentFolderId)
                         ?? existingPackage;
 
                     if (AllowCreateSubFolders(existingRole) && !string.IsNullOrWhiteSpace(template.LocationInProject))
@@ -749,7 +749,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
                         specializationType: templateOutputSettings.SpecializationType,
                         specializationTypeId: templateOutputSettings.SpecializationTypeId,
                         name: template.Id,
-                        parentId: ((IElementPersistable)parent)?.Id ?? existingRole.ParentFolderId);
+                        parentId: parent?.Id ?? existingRole.ParentFolderId);
                     
                     templateElement.ExternalReference = module.Id;
                     templateElement.AddMetadata("status", "assigned");
@@ -901,9 +901,9 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
             foreach (var settings in module.GetDesignerSettingsForInstallation(this))
             {
                 // Removes every reference carrying this Id, including duplicates.
-                foreach (var refr in DesignerReferences.Where(x => x.Id == settings.Id).ToList())
+                foreach (var reference in DesignerReferences.Where(x => x.Id == settings.Id).ToList())
                 {
-                    RemoveDesignerSettings(refr);
+                    RemoveDesignerSettings(reference);
                 }
             }
         }

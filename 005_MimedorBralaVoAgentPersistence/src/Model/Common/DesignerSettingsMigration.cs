@@ -15,7 +15,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
                 // Only a document without a version attribute is migrated; stamping 3.1.1
                 // afterwards keeps this step from running on it again.
                 MigrateFrom_Unversioned_To_3_1_1(doc);
-                doc.Root.Add(versionAttr = new XAttribute("version", "3.1.1"));
+                doc.Root.Add(new XAttribute("version", "3.1.1"));
             }
         }
 
@@ -28,18 +28,18 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
         {
             foreach (var elementExtensionOrSetting in doc.XPathSelectElements("//elementSetting").Concat(doc.XPathSelectElements("//childElementSetting")).Concat(doc.XPathSelectElements("//elementExtension")))
             {
-                var elk = elementExtensionOrSetting.Element("mappingSettings");
-                if (elk != null)
+                var mappingSettingElement = elementExtensionOrSetting.Element("mappingSettings");
+                if (mappingSettingElement != null)
                 {
-                    elk.SetElementValue("name", "Mapping");
-                    elk.SetElementValue("shortcut", "ctrl + shift + m");
-                    elk.Name = "mappingSetting";
+                    mappingSettingElement.SetElementValue("name", "Mapping");
+                    mappingSettingElement.SetElementValue("shortcut", "ctrl + shift + m");
+                    mappingSettingElement.Name = "mappingSetting";
                     // Detaching first moves the renamed element into the new wrapper; adding it
                     // while still attached would leave it in place and add a copy.
-                    elk.Remove();
+                    mappingSettingElement.Remove();
 
                     var settings = new XElement("mappingSettings");
-                    settings.Add(elk);
+                    settings.Add(mappingSettingElement);
                     elementExtensionOrSetting.Add(settings);
                 }
             }

@@ -487,7 +487,7 @@ public class PackageModelPersistable : PersistableBase<PackageModelPersistable>,
         {
             if (TryGetElementById(element.ParentFolderId, out var parent))
             {
-                ((ElementPersistable)parent).ChildElements.Remove(element);
+                parent.ChildElements.Remove(element);
             }
             else
             {

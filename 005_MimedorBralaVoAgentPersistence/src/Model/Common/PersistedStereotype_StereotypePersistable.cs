@@ -132,7 +132,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
         /// </summary>
         public IStereotypePersistable Add(string definitionId, string name, string definitionPackageId, string definitionPackageName, Action<IStereotypePersistable> configure = null)
         {
-            var property = new StereotypePersistable
+            var stereotype = new StereotypePersistable
             {
                 DefinitionId = definitionId,
                 Name = name,
@@ -142,18 +142,18 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
             
             if (configure != null)
             {
-                configure(property);
+                configure(stereotype);
             }
 
-            _list.Add(property);
-            return property;
+            _list.Add(stereotype);
+            return stereotype;
         }
 
         public void Remove(string id)
         {
-            var property = Get(id);
+            var stereotype = Get(id);
 
-            Remove(property);
+            Remove(stereotype);
         }
 
         public void Remove(IStereotypePersistable property)

@@ -19,7 +19,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
                 MigrateFrom_Unversioned_To_3_1_0(doc);
                 // Stamping the version after migrating means the same document is never migrated
                 // twice.
-                doc.Root.Add(versionAttribute = new XAttribute("version", "3.1.0"));
+                doc.Root.Add(new XAttribute("version", "3.1.0"));
             }
         }
 

@@ -68,8 +68,8 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
         /// </summary>
         public void Remove(string id)
         {
-            var property = Get(id);
-            Remove(property);
+            var trait = Get(id);
+            Remove(trait);
         }
 
         public void Remove(IImplementedTraitPersistable property)

@@ -28,8 +28,8 @@ public class ModuleMigrationsPersistable
 
         return Migrations.Any(x =>
             {
-                var version = SemanticVersion.TryParse(x.Version, out var migrationVersion);
-                return version
+                var parsed = SemanticVersion.TryParse(x.Version, out var migrationVersion);
+                return parsed
                        && (migrationVersion >= fromV && migrationVersion <= toV 
                        || migrationVersion >= toV && migrationVersion <= fromV);
             }
