@@ -141,7 +141,7 @@ namespace Mimedor.BralaVo.Packaging.Api
                                 isRequired: m.IsRequired ?? true,
                                 isNew: m.IsNew,
                                 minimumLicenseRequired: m.MinimumLicenseRequired);
-                        }).ToList() ?? null,
+                        }).ToList(),
                         dependencies: c.Dependencies,
                         incompatibilities: c.Incompatibilities,
                         minimumLicenseRequired: c.MinimumLicenseRequired,

@@ -38,8 +38,8 @@ internal static class ZipArchiveExtensionMethods
     
     public static void AddEntry(this ZipArchive zipArchive, string entryName, byte[] sourceFile, ILog log)
     {
-        using var fileStream = new MemoryStream(sourceFile);
-        zipArchive.AddEntry(entryName, fileStream,log);
+        using var contentStream = new MemoryStream(sourceFile);
+        zipArchive.AddEntry(entryName, contentStream,log);
     }
 
     public static void AddEntry(this ZipArchive zipArchive, string entryName, Stream sourceFile, ILog log)

@@ -66,11 +66,11 @@ namespace Mimedor.BralaVo.Packaging.Services.ApplicationTemplates
         {
             // Sources are tried in order; the first non-null download wins and exceptions from a
             // source move on to the next.
-            foreach (var nextModuleRepo in _repositories)
+            foreach (var repository in _repositories)
             {
                 try
                 {
-                    var applicationTemplate = await nextModuleRepo.Download(applicationTemplateId, applicationTemplateVersion, onProgress, cancellationToken);
+                    var applicationTemplate = await repository.Download(applicationTemplateId, applicationTemplateVersion, onProgress, cancellationToken);
                     if (applicationTemplate != null)
                     {
                         return applicationTemplate;

@@ -336,7 +336,7 @@ namespace Mimedor.BralaVo.Packaging.Services.MetadataInstallation
 
             PopulateElementIdMap(idMap, package, sourceChildren, package.Id, externalIdToElement);
 
-            var externalIdToAssociate = package.Associations
+            var externalIdToAssociation = package.Associations
                 .Where(x => !string.IsNullOrWhiteSpace(x.ExternalReference))
                 .ToDictionary(x => x.ExternalReference, x => x);
 
@@ -344,7 +344,7 @@ namespace Mimedor.BralaVo.Packaging.Services.MetadataInstallation
             {
                 // Associations already present by external reference keep their ids; only new ones
                 // reserve end ids and child element ids.
-                if (!externalIdToAssociate.ContainsKey(settingsAssociation.Id))
+                if (!externalIdToAssociation.ContainsKey(settingsAssociation.Id))
                 {
                     idMap.GetOrCreateId(IdMapType.AssociationEnd, settingsAssociation.SourceEnd.Id);
                     idMap.GetOrCreateId(IdMapType.AssociationEnd, settingsAssociation.TargetEnd.Id);

@@ -80,8 +80,8 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                 return XmlSerializationHelper.LoadFromFile<ModuleConfigurationPersistable>(
                     GetAbsoluteModSpecPath(moduleId, version),
                     false,
-                    (IXmlFileMigration)null,
-                    (Action<ModuleConfigurationPersistable>)null,
+                    null,
+                    null,
                     false);
             });
         }

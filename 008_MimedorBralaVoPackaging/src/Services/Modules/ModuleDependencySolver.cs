@@ -224,7 +224,7 @@ internal static class ModuleDependencySolver
             }
         }
 
-        var mostRecentDepths = GetMaxDependencyDepths(baseDependencies);
+        var maxDepths = GetMaxDependencyDepths(baseDependencies);
 
         // Modules that are only present because they were already installed are left out, unless
         // they are top-level requests. The rest are ordered by role first: designers that provide
@@ -235,22 +235,22 @@ internal static class ModuleDependencySolver
             .Where(x => x.IsTopLevelRequest || !x.IsAlreadyInstalledOnly)
             .OrderBy(module =>
             {
-                var installers = moduleDataProvider.GetDesignerConfigs(module.Id, module.Version.ToString());
-                if (installers is null)
+                var designerConfigs = moduleDataProvider.GetDesignerConfigs(module.Id, module.Version.ToString());
+                if (designerConfigs is null)
                 {
                     return 0;
                 }
 
-                if (installers.Any(x => x.ProvidesOutputTargets()))
+                if (designerConfigs.Any(x => x.ProvidesOutputTargets()))
                 {
                     return 0;
                 }
 
-                return installers.Count > 0
+                return designerConfigs.Count > 0
                     ? 1
                     : 2;
             })
-            .ThenBy(x => mostRecentDepths[x.Id])
+            .ThenBy(x => maxDepths[x.Id])
             .ThenBy(x => x.Id)
             .ToImmutableList()
             , new ModuleDependencyGraph(baseDependencies));

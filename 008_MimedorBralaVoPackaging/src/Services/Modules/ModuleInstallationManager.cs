@@ -723,9 +723,9 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
                     continue;
                 }
 
-                if (outgoing.TryGetValue(id, out var avdDeps))
+                if (outgoing.TryGetValue(id, out var nextDependencies))
                 {
-                    foreach (var d in avdDeps)
+                    foreach (var d in nextDependencies)
                     {
                         forwardStack.Push(d);
                     }

@@ -263,14 +263,12 @@ namespace Mimedor.BralaVo.Packaging.Services.Modules
         private bool IsMissing((string Item1, string Item2) module)
         {
             var path = $"{module.Item1}.{module.Item2}";
-            var missing = ModuleIntegrityHelper.CheckIntegrity(Path.Combine(_solutionContext.ModulesRepositoryPath, path));
-            // At this point the variable holds the integrity result, so true means the module is
-            // present.
-            if (missing)
+            var isIntact = ModuleIntegrityHelper.CheckIntegrity(Path.Combine(_solutionContext.ModulesRepositoryPath, path));
+            if (isIntact)
             {
                 Log(Level.Debug, $"Module {module.Item1}.{module.Item2} is already present and does not need to be restored");
             }
-            return !missing;
+            return !isIntact;
         }
 
         private static void Log(Level level, string message)

@@ -87,14 +87,14 @@ public static class ApplicationTemplatePackager
             var solution = SolutionPersistable.Load(ideApplicationPath);
             // Keyed on the output folder, so applications that share an output folder have its
             // source added only once.
-            var appNamesDone = new System.Collections.Generic.HashSet<string>();
+            var packedOutputFolders = new System.Collections.Generic.HashSet<string>();
             foreach (var application in solution.GetApplications())
             {
                 archiveFile.AddAllFilesInDirectory(application.DirectoryPath, $"applications/{application.Name}", log);
                 var appOutputFolder = application.GetOutputLocation();
                 if (metadata.IncludeSourceCode == true &&
                     Directory.Exists(appOutputFolder) &&
-                    appNamesDone.Add(appOutputFolder))
+                    packedOutputFolders.Add(appOutputFolder))
                 {
                     foreach (var file in Directory.GetFiles(appOutputFolder, "*.*", SearchOption.AllDirectories))
                     {

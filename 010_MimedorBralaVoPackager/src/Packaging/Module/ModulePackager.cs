@@ -231,15 +231,15 @@ public class ModulePackager
         // before it is serialized into the archive.
         moduleConfiguration.Hash = LocalHashingHelper.InsecureHash(hash.ToString());
 
-        var resourcesPath = Path.Combine(moduleConfiguration.DirectoryPath, ModuleConstants.ContentFolder);
-        if (Directory.Exists(resourcesPath))
+        var contentPath = Path.Combine(moduleConfiguration.DirectoryPath, ModuleConstants.ContentFolder);
+        if (Directory.Exists(contentPath))
         {
             log.Warning($"Including resources from the 'content' folder will be made obsolete in later versions of the packager. Please rename the folder to 'resources'.");
-            archiveFile.AddAllFilesInDirectory(resourcesPath, ModuleConstants.ContentFolder, log);
+            archiveFile.AddAllFilesInDirectory(contentPath, ModuleConstants.ContentFolder, log);
         }
 
-        var resourcesPath1 = Path.Combine(moduleConfiguration.DirectoryPath, ModuleConstants.ResourcesFolder);
-        archiveFile.AddAllFilesInDirectory(resourcesPath1, ModuleConstants.ContentFolder, log);
+        var resourcesPath = Path.Combine(moduleConfiguration.DirectoryPath, ModuleConstants.ResourcesFolder);
+        archiveFile.AddAllFilesInDirectory(resourcesPath, ModuleConstants.ContentFolder, log);
         
         // The spec is written last, so it carries the inlined release notes, index entries and
         // hash filled in above.
@@ -273,7 +273,7 @@ public class ModulePackager
         // Replacement ignores case, so "$OUTDIR$" and "$outdir$" are replaced too.
         return input
             .Replace("$configuration$", configurationValue,  StringComparison.OrdinalIgnoreCase)
-            .Replace("$id$".ToLowerInvariant(), idValue,  StringComparison.OrdinalIgnoreCase)
+            .Replace("$id$", idValue,  StringComparison.OrdinalIgnoreCase)
             .Replace("$outDir$".ToLowerInvariant(), outDirValue,  StringComparison.OrdinalIgnoreCase);
     }
 }
