@@ -29,7 +29,7 @@ public class ContextFilteringEventAggregator : IEventAggregator
 
     public Action Subscribe<T>(Action<T> callback) where T : IIpcEvent
     {
-        Action<T> c = payload =>
+        Action<T> filteredCallback = payload =>
         {
             // Events from other contexts are dropped silently.
             if (payload.ContextId == _contextId)
@@ -38,7 +38,7 @@ public class ContextFilteringEventAggregator : IEventAggregator
             }
         };
         // Keeps the wrapper delegate referenced for this instance's lifetime.
-        _references.Add(c);
-        return _eventAggregator.Subscribe(c);
+        _references.Add(filteredCallback);
+        return _eventAggregator.Subscribe(filteredCallback);
     }
 }

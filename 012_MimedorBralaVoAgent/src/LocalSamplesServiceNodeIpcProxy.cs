@@ -50,15 +50,15 @@ namespace Mimedor.BralaVo.Agent
                 switch (methodName)
                 {
                     case "SearchSamples":
-                        return JsonConvert.SerializeObject(new DTO<object?>((await SearchSamples(methodParameters, cancellationToken)) as object), _jsonSerializerSettings);
+                        return JsonConvert.SerializeObject(new DTO<object?>(await SearchSamples(methodParameters, cancellationToken)), _jsonSerializerSettings);
                     case "GetSampleDetails":
-                        return JsonConvert.SerializeObject(new DTO<object?>((await GetSampleDetails(methodParameters, cancellationToken)) as object), _jsonSerializerSettings);
+                        return JsonConvert.SerializeObject(new DTO<object?>(await GetSampleDetails(methodParameters, cancellationToken)), _jsonSerializerSettings);
                     case "CreateSample":
-                        return JsonConvert.SerializeObject(new DTO<object?>((await CreateSample(methodParameters, cancellationToken)) as object), _jsonSerializerSettings);
+                        return JsonConvert.SerializeObject(new DTO<object?>(await CreateSample(methodParameters, cancellationToken)), _jsonSerializerSettings);
                     case "PackageSolutionAsSample":
-                        return JsonConvert.SerializeObject(new DTO<object?>((await PackageSolutionAsSample(methodParameters, cancellationToken)) as object), _jsonSerializerSettings);
+                        return JsonConvert.SerializeObject(new DTO<object?>(await PackageSolutionAsSample(methodParameters, cancellationToken)), _jsonSerializerSettings);
                     case "GetSampleSpecifcation":
-                        return JsonConvert.SerializeObject(new DTO<object?>((await GetSampleSpecifcation(methodParameters, cancellationToken)) as object), _jsonSerializerSettings);
+                        return JsonConvert.SerializeObject(new DTO<object?>(await GetSampleSpecifcation(methodParameters, cancellationToken)), _jsonSerializerSettings);
 
                     default:
                         throw new Exception("Unknown method: " + methodName);

@@ -107,7 +107,7 @@ public partial class ModuleTaskAgentManager : ProcessManager, IDisposable
             return Task.FromResult(existing);
         }
 
-        var (filePath, workingDirectory, arguments) = EnvironmentHelpers.GetMacroProcessStartInfo();
+        var (filePath, workingDirectory, arguments) = EnvironmentHelpers.GetModuleTasksHostStartInfo();
 
         var taskCompletionSource = new TaskCompletionSource<ModuleTaskAgentManager>();
         // The debugger flag and this process's id are added to the start arguments, and every

@@ -43,7 +43,7 @@ namespace Mimedor.BralaVo.Agent
                 // Each parameter arrives as its own JSON-encoded string, so positions must match
                 // the target method's signature. Too few entries throws IndexOutOfRangeException,
                 // which is passed back like any other failure.
-                string[] methodParameters = ((IEnumerable<object>)(object[])dynamicInput.methodParameters).Select(x => (string)x).ToArray();
+                string[] methodParameters = ((object[])dynamicInput.methodParameters).Select(x => (string)x).ToArray();
                 // Headers go into the operation context before dispatch, so the called service
                 // runs with them in place. A duplicate header name throws from ToDictionary and is
                 // returned as an error.

@@ -214,8 +214,8 @@ public class SupportJobTests
     public async Task Received_events_reach_the_handlers_of_their_context()
     {
         var received = new List<ConfirmFileChangesMessage>();
-        var handlers = new ContextFilteringEventAggregator(IpcBridgingEventAggregator.Instance, "ctx-a");
-        var unsubscribe = handlers.Subscribe<ConfirmFileChangesMessage>(received.Add);
+        var contextAggregator = new ContextFilteringEventAggregator(IpcBridgingEventAggregator.Instance, "ctx-a");
+        var unsubscribe = contextAggregator.Subscribe<ConfirmFileChangesMessage>(received.Add);
 
         var request = new HttpRequestMessage(HttpMethod.Post, "api/ipc/event-aggregator/receive")
         {

@@ -130,11 +130,11 @@ public class IpcBridgingEventAggregator : IEventAggregator
                 var handlersCopy = handlers.ToArray();
                 foreach (var item in handlersCopy)
                 {
-                    if (!item.TryGetTarget(out var result))
+                    if (!item.TryGetTarget(out var handler))
                     {
                         continue;
                     }
-                    ((Action<T>)result)(payload);
+                    ((Action<T>)handler)(payload);
                 }
             }
         }

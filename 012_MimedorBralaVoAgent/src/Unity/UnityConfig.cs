@@ -122,7 +122,7 @@ public class UnityConfig
 
         // Only assemblies loaded at this point are scanned, so types in assemblies loaded later
         // get no convention registration.
-        var assemblies = AppDomain.CurrentDomain.GetAssemblies().Where(x => x.FullName.StartsWith("Mimedor") || x.FullName.StartsWith("Mimedor")).ToArray();
+        var assemblies = AppDomain.CurrentDomain.GetAssemblies().Where(x => x.FullName.StartsWith("Mimedor")).ToArray();
 
         // Each class maps to an interface named I<ClassName>; per-resolve lifetime shares one
         // instance within a single resolve graph.

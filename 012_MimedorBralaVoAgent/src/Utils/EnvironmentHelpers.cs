@@ -8,12 +8,12 @@ namespace Mimedor.BralaVo.Agent.Utils
     {
         public record ProcessStartInfo(string FilePath, string WorkingDirectory, string[] Arguments);
 
-        public static ProcessStartInfo GetMacroProcessStartInfo()
+        public static ProcessStartInfo GetModuleTasksHostStartInfo()
         {
             return GetProcessStartInfo("Mimedor.ModuleTasks.Host");
         }
 
-        public static ProcessStartInfo GetSFProcessStartInfo()
+        public static ProcessStartInfo GetSoftwareFactoryHostStartInfo()
         {
             return GetProcessStartInfo("Mimedor.SoftwareFactory.Host");
         }

@@ -93,11 +93,11 @@ public class PackageAsModuleSCH
 
         if (moduleDependencies.Any())
         {
-            var missingDependencyModules = application.Modules
+            var dependencyModules = application.Modules
                 .Where(p => moduleDependencies.Contains(p.ModuleId))
                 .ToArray();
 
-            foreach (var module in missingDependencyModules)
+            foreach (var module in dependencyModules)
             {
                 // Ids already in the dependency list are not added twice.
                 if (modulePackageConfig.Dependencies.Exists(p => p.ModuleId == module.ModuleId))

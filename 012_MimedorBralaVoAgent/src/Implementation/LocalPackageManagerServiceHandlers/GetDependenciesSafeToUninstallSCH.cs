@@ -33,7 +33,7 @@ public class GetDependenciesSafeToUninstallSCH
     {
         // Pairs are flattened as (applicationId, module) so the owning application is kept after
         // grouping by module id.
-        var dependingModules = applicationIds.Select(applicationId =>
+        var safeToUninstall = applicationIds.Select(applicationId =>
         {
             var application = _solutionContext.GetApplication(applicationId);
             var modules = _moduleInstallationManager.GetDependenciesSafeToUninstall(application, moduleIds);
@@ -45,7 +45,7 @@ public class GetDependenciesSafeToUninstallSCH
 
         // The summary row for each module uses its highest version across applications. Rows are
         // sorted by module id.
-        var result = dependingModules
+        var result = safeToUninstall
             .Select(x => x.Value
                 .First().m)
             .OrderBy(x => x.Id)
@@ -60,7 +60,7 @@ public class GetDependenciesSafeToUninstallSCH
                 supportedClientVersions: x.SupportedClientVersions,
                 localPackageNotFound: x.LocalPackageNotFound,
                 minimumLicenseRequired: null,
-                installedInApplications: dependingModules[x.Id]
+                installedInApplications: safeToUninstall[x.Id]
                     .Select(m => ApplicationInstalledModuleDTO.Create(
                         id: m.m.Id,
                         applicationId: m.applicationId,

@@ -46,16 +46,16 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
                     continue;
                 }
 
-                var x = module.MapToDTO<InstalledPackageDetailsDTO>();
-                x.ApplicationId = applicationId;
-                x.IsCompatible = Mimedor.BralaVo.Common.ClientVersion.IsCompatible(module.SupportedClientVersions);
+                var details = module.MapToDTO<InstalledPackageDetailsDTO>();
+                details.ApplicationId = applicationId;
+                details.IsCompatible = Mimedor.BralaVo.Common.ClientVersion.IsCompatible(module.SupportedClientVersions);
                 // When the local package is missing, PackageOverrides is left as MapToDTO produced
                 // it and no override lookup is made.
                 if (!module.LocalPackageNotFound)
                 {
-                    x.PackageOverrides = PopulateTemplateConfiguration(applicationId, packageId, module);
+                    details.PackageOverrides = GetPackageOverrides(applicationId, packageId, module);
                 }
-                results.Add(x);
+                results.Add(details);
             }
             return results;
         }
@@ -64,7 +64,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
         /// Each item carries its default values together with any persisted override for the same
         /// key; the persisted overrides may be null, and then every override value is null.
         /// </summary>
-        private InstalledPackageOverrideDTO PopulateTemplateConfiguration(
+        private InstalledPackageOverrideDTO GetPackageOverrides(
         string applicationId,
             string packageId,
             ModuleConfigurationPersistable module)
@@ -72,7 +72,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
             // Get persisted package overrides
             var overrides = _packageOverridePersistenceManager.GetPackageOverrides(applicationId, packageId);
 
-            var returnObj = new InstalledPackageOverrideDTO
+            var packageOverrides = new InstalledPackageOverrideDTO
             {
                 Templates = [],
                 Decorators = [],
@@ -96,7 +96,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
                 // The enabled flag is read from the reserved "IsEnabled" override key rather than
                 // from the item's configurable values.
                 var isEnabled = GetIsEnabled(template.Id, template.Enabled, templateOverride?.GetOverride("IsEnabled"));
-                returnObj.Templates.Add(InstalledModuleItemOverridesDTO.Create(
+                packageOverrides.Templates.Add(InstalledModuleItemOverridesDTO.Create(
                     template.Id,
                     isEnabled,
                     templateValues));
@@ -115,7 +115,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
                     .ToList();
                 {
                     var isEnabled = GetIsEnabled(decorator.Id, decorator.Enabled, decoratorOverride?.GetOverride("IsEnabled"));
-                    returnObj.Decorators.Add(InstalledModuleItemOverridesDTO.Create(
+                    packageOverrides.Decorators.Add(InstalledModuleItemOverridesDTO.Create(
                         decorator.Id,
                         isEnabled,
                         decoratorValues));
@@ -135,13 +135,13 @@ namespace Mimedor.BralaVo.Agent.Implementation.LocalPackageManagerServiceHandler
                     .ToList();
 
                 var isEnabled = GetIsEnabled(factoryExtension.Id, factoryExtension.Enabled, factoryExtOverride?.GetOverride("IsEnabled"));
-                returnObj.FactoryExtensions.Add(InstalledModuleItemOverridesDTO.Create(
+                packageOverrides.FactoryExtensions.Add(InstalledModuleItemOverridesDTO.Create(
                     factoryExtension.Id,
                     isEnabled,
                     factoryExtValues));
             }
 
-            return returnObj;
+            return packageOverrides;
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ public class RestoreAllSCH
         {
             // Only User-type settings groups are kept. When more than one application provides the
             // same group Id, DistinctBy keeps the first one found.
-            var modifiedPackages = _solutionContext.GetApplications()
+            var userSettingGroups = _solutionContext.GetApplications()
                 .SelectMany(application => _moduleInstallationManager.GetAllApplicationSettings(application))
                 .Where(x => x.Type == SettingGroupPersistableType.UserSettings)
                 .DistinctBy(x => x.Id);
@@ -50,7 +50,7 @@ public class RestoreAllSCH
             // data.
             UserSettingsPersistable
                 .LoadFromAppData()
-                .AddOrUpdatedModuleSettings(modifiedPackages.OrderBy(x => x.Title).ToList());
+                .AddOrUpdatedModuleSettings(userSettingGroups.OrderBy(x => x.Title).ToList());
         });
 
         return modulesWereRestored;

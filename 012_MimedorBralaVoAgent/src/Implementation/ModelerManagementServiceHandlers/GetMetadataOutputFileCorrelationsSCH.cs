@@ -39,7 +39,7 @@ public class GetMetadataOutputFileCorrelationsSCH
         // A file tied to several models appears once under each model id.
         var items = outputLog.Files
             .SelectMany(x => x.Models, (file, model) => (file, model))
-            .GroupBy(x => x.Item2.Id)
+            .GroupBy(x => x.model.Id)
             .Select(grouping => new MetadataFileCorrelationDto
             {
                 ModelId = grouping.Key,

@@ -37,33 +37,33 @@ namespace Mimedor.BralaVo.Agent.Implementation.ModuleConfigurationServiceHandler
             var overrides = _packageOverridePersistenceManager.GetPackageOverrides(dto.ApplicationId, dto.ModuleId) ?? new Persistence.Model.Module.ModuleConfigurationOverrides { ModuleId = dto.ModuleId };
             // Holds the override entries for this one item; edits to it are saved through the
             // overrides object at the end.
-            var item2 = overrides.GetItemOverrides(dto.ItemType, dto.ItemId);
+            var itemOverrides = overrides.GetItemOverrides(dto.ItemType, dto.ItemId);
 
             // Matching the module's own enabled state removes the override instead of storing a
             // redundant one.
             if (item.Enabled == dto.IsEnabled)
             {
-                item2.RemoveOverride("IsEnabled");
+                itemOverrides.RemoveOverride("IsEnabled");
             }
             else
             {
-                item2.SetOverride("IsEnabled", dto.IsEnabled.ToString());
+                itemOverrides.SetOverride("IsEnabled", dto.IsEnabled.ToString());
             }
             var configValues = item.GetConfigurableValues();
             // Each key from the user must exist exactly once in the item's configurable values.
             // Single throws before anything is saved if a key is unknown or duplicated.
-            foreach (var userValues in dto.Overrides)
+            foreach (var userOverride in dto.Overrides)
             {
-                var configValue = configValues.Single(x => x.Key == userValues.Key);
+                var configValue = configValues.Single(x => x.Key == userOverride.Key);
                 // Compared as plain strings, so a value that differs only in case or formatting
                 // still counts as an override.
-                if (configValue.DefaultValue == userValues.Value)
+                if (configValue.DefaultValue == userOverride.Value)
                 {
-                    item2.RemoveOverride(userValues.Key);
+                    itemOverrides.RemoveOverride(userOverride.Key);
                 }
                 else
                 {
-                    item2.SetOverride(userValues.Key, userValues.Value);
+                    itemOverrides.SetOverride(userOverride.Key, userOverride.Value);
                 }
             }
 

@@ -40,12 +40,12 @@ public class ToggleModuleItemEnabledSCH
 
         var applicationModule = _modulePersistenceManager.GetInstalledModule(
             _solutionContext.GetApplication(dto.ApplicationId), dto.ModuleId);
-        var itemOnIDE = applicationModule.GetIConfigurablePackageItem(dto.ItemType, dto.ItemId).Enabled;
+        var enabledByDefault = applicationModule.GetIConfigurablePackageItem(dto.ItemType, dto.ItemId).Enabled;
 
         var itemOverrides = modulePackageOverride.GetItemOverrides(dto.ItemType, dto.ItemId);
         // Matching the installed default drops the override instead of storing a redundant one, so
         // later changes to the module's default still take effect.
-        if (itemOnIDE == dto.IsEnabled)
+        if (enabledByDefault == dto.IsEnabled)
         {
             itemOverrides.RemoveOverride("IsEnabled");
         }

@@ -62,7 +62,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.SoftwareFactoryServiceHandlers
                 SoftwareFactoryProcessManager.Shutdown(taskId);
             }
 
-            var (fileName, processArguments, args) = EnvironmentHelpers.GetSFProcessStartInfo();
+            var (fileName, workingDirectory, args) = EnvironmentHelpers.GetSoftwareFactoryHostStartInfo();
 
             var response = new ExecutionContextResponse()
             {
@@ -78,7 +78,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.SoftwareFactoryServiceHandlers
             // so a path with spaces stays one argument.
             var appRunProcess = new SoftwareFactoryProcessManager(
                 filePath: fileName,
-                workingDirectory: processArguments,
+                workingDirectory: workingDirectory,
                 contextId: taskId,
                 args.Append(attachDebugger.ToString())
                 .Append(Environment.ProcessId.ToString(CultureInfo.InvariantCulture))

@@ -25,12 +25,12 @@ namespace Mimedor.BralaVo.Agent.Implementation.UserSettingsServiceHandlers
 
         public async Task<UserSettingsDTO> Handle(CancellationToken cancellationToken = default)
         {
-            var result = UserSettingsPersistable.LoadFromAppData();
+            var userSettings = UserSettingsPersistable.LoadFromAppData();
             var repositories = AssetRepositoriesPersistable.LoadFromAppData();
 
             // When no OpenInIde section is stored, the result defaults to Auto with no custom IDE
             // executable or arguments.
-            var openInIde = result?.OpenInIde ?? new OpenInIdeSettings()
+            var openInIde = userSettings?.OpenInIde ?? new OpenInIdeSettings()
             {
                 PreferredIde = IdeType.Auto,
                 OtherIdeExecutable = null,
@@ -38,7 +38,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.UserSettingsServiceHandlers
             };
 
             // When no admin section is stored, the organisation id defaults to null.
-            var adminSettings = result?.AdminSettings ?? new AdminSettings()
+            var adminSettings = userSettings?.AdminSettings ?? new AdminSettings()
             {
                 OrganizationId = null
             };
@@ -47,7 +47,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.UserSettingsServiceHandlers
             // C:\Users\x\source\repos on Windows.
             return new UserSettingsDTO()
             {
-                DefaultApplicationLocation = result.DefaultApplicationLocation ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "source", "repos"),
+                DefaultApplicationLocation = userSettings.DefaultApplicationLocation ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "source", "repos"),
                 Repositories = repositories.Entries.Select(x => Contracts.AssetRepositoryService.AssetRepositoryDTO.Create(
                     name: x.Name,
                     address: x.Address,
@@ -55,8 +55,8 @@ namespace Mimedor.BralaVo.Agent.Implementation.UserSettingsServiceHandlers
                     isBuiltIn: x.IsBuiltIn,
                     context: x.Context))
                     .ToList(),
-                DiffToolExecutable = result.DiffToolExecutable,
-                DiffToolArguments = result.DiffToolArguments,
+                DiffToolExecutable = userSettings.DiffToolExecutable,
+                DiffToolArguments = userSettings.DiffToolArguments,
                 OpenInIde = new OpenInIdeSettingsDto
                 {
                     PreferredIde = openInIde.PreferredIde,
@@ -69,7 +69,7 @@ namespace Mimedor.BralaVo.Agent.Implementation.UserSettingsServiceHandlers
                 {
                     OrganizationId = adminSettings.OrganizationId,
                 },
-                SettingGroups = result.SettingGroups.MapToDTO<ApplicationModuleSettingsPersistable, Mimedor.BralaVo.Agent.Contracts.ApplicationService.ApplicationModuleSettingsDTO>()
+                SettingGroups = userSettings.SettingGroups.MapToDTO<ApplicationModuleSettingsPersistable, Mimedor.BralaVo.Agent.Contracts.ApplicationService.ApplicationModuleSettingsDTO>()
             };
         }
     }
