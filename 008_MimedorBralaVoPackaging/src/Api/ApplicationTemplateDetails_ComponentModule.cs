@@ -4,27 +4,6 @@ using Mimedor.Metadata.Models;
 
 namespace Mimedor.BralaVo.Packaging.Api
 {
-    /// <summary>
-    /// A named group of template components, shown together under one selection mode.
-    /// </summary>
-    public class ApplicationTemplateDetails_ComponentGroup
-    {
-        public ApplicationTemplateDetails_ComponentGroup(string name, ComponentGroupSelectionMode selectionMode, List<ApplicationTemplateDetails_Component> components)
-        {
-            Name = name;
-            SelectionMode = selectionMode;
-            // A null list is stored as empty, so the group can be enumerated straight after
-            // construction; the setter can still assign null later.
-            Components = components ?? [];
-        }
-
-        public string Name { get; set; }
-
-        public ComponentGroupSelectionMode SelectionMode { get; set; }
-
-        public List<ApplicationTemplateDetails_Component> Components { get; set; }
-    }
-
     public class ApplicationTemplateDetails_ComponentModule
     {
         /// <summary>
@@ -50,6 +29,7 @@ namespace Mimedor.BralaVo.Packaging.Api
         public bool IsNew { get; }
         public string MinimumLicenseRequired { get; set;}
     }
+
     
     /// <summary>
     /// Five independent flags that control which parts of a module get installed. Every flag must
@@ -71,20 +51,5 @@ namespace Mimedor.BralaVo.Packaging.Api
         public bool InstallTemplateOutputs { get; set; }
         public bool InstallDesignerMetadata { get; set; }
         public bool InstallApplicationSettings { get; set; }
-    }
-
-    /// <summary>
-    /// A plain id and version pair.
-    /// </summary>
-    public class ApplicationTemplateDetails_Module
-    {
-        public ApplicationTemplateDetails_Module(string id, string version)
-        {
-            Id = id;
-            Version = version;
-        }
-
-        public string Id { get; set; }
-        public string Version { get; set; }
     }
 }
