@@ -23,8 +23,8 @@ using Xunit;
 namespace Mimedor.Agent.Tests;
 
 /// <summary>
-/// One agent for every job test: the real host, controller and Unity container, in process. The
-/// agent keeps process-wide state (operation context, client version, publisher), so the job tests
+/// One agent for every agent test: the real host, controller and Unity container, in process. The
+/// agent keeps process-wide state (operation context, client version, publisher), so the agent tests
 /// share one collection and run one after another.
 /// </summary>
 public class AgentFixture : WebApplicationFactory<Program>

@@ -16,7 +16,7 @@ namespace Mimedor.Agent.Tests;
 /// application the agent makes, with the Domain designer and its installed module laid in.
 /// </summary>
 [Collection("Agent")]
-public class ModellingJobTests
+public class ModellingTests
 {
     private const string Modeler = "ModelerManagementServiceNodeIpcProxy";
     private const string Search = "SearchMetadataServiceNodeIpcProxy";
@@ -30,7 +30,7 @@ public class ModellingJobTests
     private const string StringType = "e0000000-0000-0000-0000-000000000009";
     private readonly AgentFixture _agent;
 
-    public ModellingJobTests(AgentFixture agent) => _agent = agent;
+    public ModellingTests(AgentFixture agent) => _agent = agent;
 
     [Fact]
     public async Task A_saved_model_loads_back_exports_and_tells_hub_clients()

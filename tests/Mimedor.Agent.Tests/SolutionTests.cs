@@ -19,7 +19,7 @@ namespace Mimedor.Agent.Tests;
 /// back after each.
 /// </summary>
 [Collection("Agent")]
-public class SolutionJobTests : IDisposable
+public class SolutionTests : IDisposable
 {
     private const string Solutions = "SolutionServiceNodeIpcProxy";
     private const string Applications = "ApplicationServiceNodeIpcProxy";
@@ -27,7 +27,7 @@ public class SolutionJobTests : IDisposable
 
     private readonly string _clientVersion = ClientVersion.Version;
 
-    public SolutionJobTests(AgentFixture agent)
+    public SolutionTests(AgentFixture agent)
     {
         _agent = agent;
         ClientVersion.SetVersion("4.5.0");

@@ -23,7 +23,7 @@ namespace Mimedor.Agent.Tests;
 /// its 2.0.0-beta is for clients 5.x only.
 /// </summary>
 [Collection("Agent")]
-public class PackageJobTests : IDisposable
+public class PackageTests : IDisposable
 {
     private const string Repositories = "AssetRepositoryServiceNodeIpcProxy";
     private const string Packages = "LocalPackageManagerServiceNodeIpcProxy";
@@ -36,7 +36,7 @@ public class PackageJobTests : IDisposable
     private readonly string _root = Directory.CreateTempSubdirectory("mimedor-packages-").FullName;
     private readonly string _repo;
 
-    public PackageJobTests(AgentFixture agent)
+    public PackageTests(AgentFixture agent)
     {
         _agent = agent;
         _ = agent.Server; // the agent's start sets the file system the packager reads through

@@ -22,7 +22,7 @@ namespace Mimedor.Agent.Tests;
 /// 1.1.0 into a folder repository of the solution.
 /// </summary>
 [Collection("Agent")]
-public class FactoryJobTests : IDisposable
+public class FactoryTests : IDisposable
 {
     private const string Factory = "SoftwareFactoryServiceNodeIpcProxy";
     private const string Tasks = "ModuleTaskServiceNodeIpcProxy";
@@ -43,7 +43,7 @@ public class FactoryJobTests : IDisposable
     private readonly ConcurrentQueue<(string Id, JsonElement Payload)> _events = new();
     private HubConnection _hub;
 
-    public FactoryJobTests(AgentFixture agent)
+    public FactoryTests(AgentFixture agent)
     {
         _agent = agent;
         // The front end starts the agent with --client-version.

@@ -22,11 +22,11 @@ namespace Mimedor.Agent.Tests;
 /// suggestions, project types and client events, each called through the agent.
 /// </summary>
 [Collection("Agent")]
-public class SupportJobTests
+public class SupportTests
 {
     private readonly AgentFixture _agent;
 
-    public SupportJobTests(AgentFixture agent) => _agent = agent;
+    public SupportTests(AgentFixture agent) => _agent = agent;
 
     /// <summary>
     /// A solution with one empty application, made through the agent.

@@ -19,7 +19,7 @@ namespace Mimedor.Agent.Tests;
 /// against a folder repository that the project's packager fills with the test module and template.
 /// </summary>
 [Collection("Agent")]
-public class TemplateSampleModuleJobTests : IDisposable
+public class TemplateSampleModuleTests : IDisposable
 {
     private const string Templates = "LocalApplicationTemplateServiceNodeIpcProxy";
     private const string Samples = "LocalSamplesServiceNodeIpcProxy";
@@ -32,7 +32,7 @@ public class TemplateSampleModuleJobTests : IDisposable
     private readonly AgentFixture _agent;
     private readonly string _root = Directory.CreateTempSubdirectory("mimedor-templates-").FullName;
 
-    public TemplateSampleModuleJobTests(AgentFixture agent) => _agent = agent;
+    public TemplateSampleModuleTests(AgentFixture agent) => _agent = agent;
 
     public void Dispose() => Directory.Delete(_root, true);
 
