@@ -77,12 +77,10 @@ namespace Mimedor.SoftwareFactory
 
         public ModuleTaskProcessor Initialize(TrackedTask task)
         {
-            var modulesConfig = _executionContext;
-
             var solutionManager = new SolutionPersistenceManager();
 
-            var mimedorSolution = solutionManager.Load(modulesConfig.MimedorSolutionFilePath);
-            var solutionContext = new StaticSolutionContext(mimedorSolution, mimedorSolution.GetApplication(modulesConfig.ApplicationId));
+            var mimedorSolution = solutionManager.Load(_executionContext.MimedorSolutionFilePath);
+            var solutionContext = new StaticSolutionContext(mimedorSolution, mimedorSolution.GetApplication(_executionContext.ApplicationId));
 
             // Signals the host after the solution has loaded but before modules load.
             _client.Send(new TaskExecutionStartedMessage());
@@ -95,8 +93,8 @@ namespace Mimedor.SoftwareFactory
 
                 ModuleConfigManager = new ModuleConfigManager(solutionContext);
 
-                var pluginConfigurations = ModuleConfigManager.GetModuleInfo(modulesConfig.ApplicationId)
-                    .Where(x => modulesConfig.ModuleIds == null || modulesConfig.ModuleIds.Contains(x.Id))
+                var pluginConfigurations = ModuleConfigManager.GetModuleInfo(_executionContext.ApplicationId)
+                    .Where(x => _executionContext.ModuleIds == null || _executionContext.ModuleIds.Contains(x.Id))
                     .Select(x => new PluginConfiguration(
                         x.Id,
                         x.Version,
@@ -110,11 +108,11 @@ namespace Mimedor.SoftwareFactory
 
             // manifestLoader is assigned inside the sub-task callback, and ModuleConfigManager is
             // set in the same callback.
-            var processor = ModuleTaskAgentServicesManager.LoadPlugins(task, manifestLoader, ModuleConfigManager, modulesConfig);
+            var processor = ModuleTaskAgentServicesManager.LoadPlugins(task, manifestLoader, ModuleConfigManager, _executionContext);
             var solutionConfig = new SolutionConfig(solutionContext);
             processor.RegisterSolutionConfig(solutionConfig);
             processor.RegisterSolutionMetadataProvider(solutionConfig);
-            processor.RegisterApplicationConfig(solutionConfig.GetApplicationConfig(modulesConfig.ApplicationId));
+            processor.RegisterApplicationConfig(solutionConfig.GetApplicationConfig(_executionContext.ApplicationId));
 
             return processor.CreateProcessor();
         }

@@ -138,12 +138,12 @@ namespace Mimedor.SoftwareFactory
         {
             // Each plug-in is registered under a fresh GUID name so several implementations of one
             // interface can coexist instead of replacing each other.
-            foreach (var type in pluginTypes.IMetadataProviders)
+            foreach (var type in pluginTypes.MetadataProviders)
             {
                 Logging.Log.Info($"Discovered Metadata Provider : {TypeHelper.GetDescription(type)}");
                 _container.RegisterType(typeof(IMetadataProvider), type, Guid.NewGuid().ToString());
             }
-            foreach (var type in pluginTypes.ITemplateRegistrations)
+            foreach (var type in pluginTypes.TemplateRegistrations)
             {
                 Logging.Log.Info($"Discovered Registration : {TypeHelper.GetDescription(type)}");
                 _container.RegisterType(typeof(IRegistration), type, Guid.NewGuid().ToString());
@@ -169,11 +169,11 @@ namespace Mimedor.SoftwareFactory
             {
                 if (typeof(IMetadataProvider).IsAssignableFrom(type))
                 {
-                    pluginTypes.IMetadataProviders.Add(type);
+                    pluginTypes.MetadataProviders.Add(type);
                 }
                 if (typeof(IRegistration).IsAssignableFrom(type))
                 {
-                    pluginTypes.ITemplateRegistrations.Add(type);
+                    pluginTypes.TemplateRegistrations.Add(type);
                 }
                 if (typeof(IFactoryExtension).IsAssignableFrom(type))
                 {

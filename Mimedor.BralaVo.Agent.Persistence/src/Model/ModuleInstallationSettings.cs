@@ -52,12 +52,9 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model
             return this;
         }
 
-        /// <summary>
-        /// This sets InstallDesignerMetadata, whatever the parameter is called.
-        /// </summary>
-        public ModuleInstallationSettings WithInstallModuleMetadata(bool installModuleMetadata)
+        public ModuleInstallationSettings WithInstallDesignerMetadata(bool installDesignerMetadata)
         {
-            InstallDesignerMetadata = installModuleMetadata;
+            InstallDesignerMetadata = installDesignerMetadata;
             return this;
         }
 

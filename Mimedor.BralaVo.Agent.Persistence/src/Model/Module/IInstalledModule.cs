@@ -10,11 +10,8 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Module;
 public interface IInstalledModule
 {
     IEnumerable<ApplicationDesignerPersistable> GetDesignersForInstallation();
-    /// <summary>
-    /// The parameter is a designer model despite its name, not an id string.
-    /// </summary>
-    IEnumerable<DesignerSettingsPersistable> GetDesignerSettingsForInstallation(ApplicationDesignerPersistable targetDesignerId);
-    IEnumerable<PackageModelPersistable> GetPackagesForInstallation(ApplicationDesignerPersistable targetDesignerId);
+    IEnumerable<DesignerSettingsPersistable> GetDesignerSettingsForInstallation(ApplicationDesignerPersistable designer);
+    IEnumerable<PackageModelPersistable> GetPackagesForInstallation(ApplicationDesignerPersistable designer);
 
     DesignerSettingsPersistable GetDesignerSetting(string settingsId);
 

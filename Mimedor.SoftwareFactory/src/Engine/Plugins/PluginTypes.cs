@@ -9,8 +9,8 @@ namespace Mimedor.SoftwareFactory.Engine.Plugins;
 /// </summary>
 public class PluginTypes
 {
-    public List<Type> IMetadataProviders { get; } = new();
-    public List<Type> ITemplateRegistrations { get; } = new();
+    public List<Type> MetadataProviders { get; } = new();
+    public List<Type> TemplateRegistrations { get; } = new();
     public List<Type> FactoryExtensions { get; } = new();
     public List<Type> ModuleTasks { get; } = new();
     public List<Type> ModuleMigrations { get; } = new();

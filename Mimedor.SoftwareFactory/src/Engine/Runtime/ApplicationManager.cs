@@ -74,7 +74,7 @@ namespace Mimedor.SoftwareFactory.Engine.Runtime
         private readonly IExecutionOutputLog _executionOutputLog;
         private readonly OutputTargetEventEmitter _outputTargetEventEmitter;
         private readonly OutputTargets _outputTargets = new OutputTargets();
-        private string _solutionRootDirectory;
+        private string _outputRootDirectory;
 
         public ApplicationManager(
             IApplicationConfig application,
@@ -106,7 +106,7 @@ namespace Mimedor.SoftwareFactory.Engine.Runtime
             EventDispatcher = new EventDispatcher();
             // Computed lazily by OutputRootDirectory, because the location tokens depend on the
             // solution root.
-            _solutionRootDirectory = null;
+            _outputRootDirectory = null;
         }
 
         public string Id => _application.Id;
@@ -144,7 +144,7 @@ namespace Mimedor.SoftwareFactory.Engine.Runtime
                 // "$(ApplicationDir)", which resolves to the application directory itself. For
                 // example, DirectoryPath "/ws/app" with "$(SolutionDir)/out", and a solution at
                 // "/ws", gives "/ws/app/../out".
-                return _solutionRootDirectory ??= Path.Combine(_application.DirectoryPath, ReplaceLocationTokens(_application.OutputLocation?.Trim() ?? "$(ApplicationDir)"));
+                return _outputRootDirectory ??= Path.Combine(_application.DirectoryPath, ReplaceLocationTokens(_application.OutputLocation?.Trim() ?? "$(ApplicationDir)"));
             }
         }
 
