@@ -154,7 +154,7 @@ namespace Mimedor.BralaVo.Agent.FastSearch
             var parser = new MultiFieldQueryParser(LuceneVersion.LUCENE_48, fields, _analyzer, boosts);
             var hits = new List<ScoreDoc>();
 
-            // The text must be cleaned inside CreateLuceneSearchString too, because this string
+            // The text must be cleaned inside CreateLuceneSearchString, because this string
             // goes to the query parser, not the raw text.
             var luceneQueryString = CreateLuceneSearchString(searchText);
             if (referenceTypeId != null)
