@@ -339,7 +339,7 @@ namespace Mimedor.BralaVo.Agent.Persistence
         {
             // The prefix test compares whole path segments, so "C:\ab" is not covered by a watcher
             // on "C:\a".
-            if (_folderWatchers.Any(existing => !ReferenceEquals(toIgnore, existing) && (path + Path.DirectorySeparatorChar).StartsWith(existing.Path + Path.DirectorySeparatorChar)))
+            if (_folderWatchers.Any(existing => !ReferenceEquals(toIgnore, existing) && IsAtOrBelow(path, existing.Path, false, CultureInfo.CurrentCulture)))
             {
                 return;
             }
@@ -354,7 +354,7 @@ namespace Mimedor.BralaVo.Agent.Persistence
             for (var i = _folderWatchers.Count - 2; i >= 0; i--)
             {
                 var existing = _folderWatchers[i];
-                if (!ReferenceEquals(toIgnore, existing) && (existing.Path + Path.DirectorySeparatorChar).StartsWith(path + Path.DirectorySeparatorChar))
+                if (!ReferenceEquals(toIgnore, existing) && IsAtOrBelow(existing.Path, path, false, CultureInfo.CurrentCulture))
                 {
                     existing.Dispose();
                     _folderWatchers.RemoveAt(i);
@@ -515,7 +515,7 @@ namespace Mimedor.BralaVo.Agent.Persistence
             while (populateStack.TryPop(out var node))
             {
                 // Watcher paths are matched by prefix, ignoring case.
-                if (_folderWatchers.Any(x => (node.Path + Path.DirectorySeparatorChar).StartsWith(x.Path + Path.DirectorySeparatorChar, FileSystem.IgnoreCase, CultureInfo.InvariantCulture)))
+                if (_folderWatchers.Any(x => IsAtOrBelow(node.Path, x.Path, FileSystem.IgnoreCase, CultureInfo.InvariantCulture)))
                 {
                     // all children will also be watched, so we don't need to go further down the tree
                     node.SetIsWatchedRecursively(true);
@@ -555,13 +555,19 @@ namespace Mimedor.BralaVo.Agent.Persistence
         }
 
         /// <summary>
+        /// Whether path is folder itself or lies below it, compared by whole path segments.
+        /// </summary>
+        private static bool IsAtOrBelow(string path, string folder, bool ignoreCase, CultureInfo culture) =>
+            (path + Path.DirectorySeparatorChar).StartsWith(folder + Path.DirectorySeparatorChar, ignoreCase, culture);
+
+        /// <summary>
         /// Runs on the caller's thread and iterates the subscriber list without taking the lock.
         /// </summary>
         private void NotifyWatchersOfChange(string path)
         {
             foreach (var fileSystemWatcher in _fileSystemWatchers)
             {
-                if ((path + Path.DirectorySeparatorChar).StartsWith(fileSystemWatcher.Path + Path.DirectorySeparatorChar, FileSystem.IgnoreCase, CultureInfo.InvariantCulture))
+                if (IsAtOrBelow(path, fileSystemWatcher.Path, FileSystem.IgnoreCase, CultureInfo.InvariantCulture))
                 {
                     fileSystemWatcher.OnChange(path);
                 }

@@ -373,7 +373,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
 
         public IAssociation TryLookupAssociation(string associationId, bool inspectReferences = true)
         {
-            return TryLookupAssociation(associationId, inspectReferences, new HashSet<PackageLoader>());
+            return TryLookupAssociation(associationId, inspectReferences, new HashSet<PackageLoader> { this });
         }
 
         private IAssociation TryLookupAssociation(string associationId, bool inspectReferences, HashSet<PackageLoader> visited)
@@ -394,7 +394,6 @@ namespace Mimedor.BralaVo.Agent.Persistence.Dsl.Modeler
                 return null;
             }
 
-            visited.Add(this);
             // Non-root packages never load new packages during an association lookup.
             var useCache = !IsRootPackage();
             var missingPackageRefs = new List<PackageReferenceModel>();
