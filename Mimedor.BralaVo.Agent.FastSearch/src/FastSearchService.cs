@@ -179,8 +179,11 @@ namespace Mimedor.BralaVo.Agent.FastSearch
                     .OrderBy(x => x.Score)); // Skip already added
             }
 
-            // Secondly execute a more relaxed search
-            hits.AddRange(searcher.Search(parser.Parse(luceneQueryString), maxResults).ScoreDocs.Where(x => hits.All(h => h.Doc != x.Doc)));
+            // Secondly execute a more relaxed search, when the text leaves any terms to query
+            if (!string.IsNullOrWhiteSpace(luceneQueryString))
+            {
+                hits.AddRange(searcher.Search(parser.Parse(luceneQueryString), maxResults).ScoreDocs.Where(x => hits.All(h => h.Doc != x.Doc)));
+            }
 
             return hits.Select(hit =>
             {
@@ -196,10 +199,14 @@ namespace Mimedor.BralaVo.Agent.FastSearch
                 return "";
             }
 
-            // Colons are stripped so typed text cannot name a Lucene field of its own. Splitting
-            // on spaces with RemoveEmptyEntries means repeated spaces never produce empty terms.
-            string[] searchTerms = searchText.Replace(":", "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
-
+            // Colons are stripped so typed text cannot name a Lucene field of its own, and the
+            // query syntax left in each term is escaped. Splitting on spaces with
+            // RemoveEmptyEntries means repeated spaces never produce empty terms.
+            string[] searchTerms = searchText.Replace(":", "").Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(QueryParserBase.Escape).ToArray();
+            if (searchTerms.Length == 0)
+            {
+                return "";
+            }
 
             // The first term always becomes a prefix match on the analyzed Name field. For
             // example, "CustomerOrder" yields "Name:CustomerOrder* OR
@@ -424,7 +431,7 @@ namespace Mimedor.BralaVo.Agent.FastSearch
             var doc = new Document
             {
                 new StringField("Id", registrationKey, Field.Store.YES),
-                new StringField("ElementId", typeInfo.ElementId, Field.Store.NO),
+                new StringField("ElementId", registrationKey, Field.Store.NO),
                 new StringField("ApplicationId", typeInfo.ApplicationId, Field.Store.NO),
             };
 

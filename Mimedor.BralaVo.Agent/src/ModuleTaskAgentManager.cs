@@ -124,14 +124,13 @@ public partial class ModuleTaskAgentManager : ProcessManager, IDisposable
             eventAggregator,
             executionContext);
 
-        instance.Start();
-        // OnReady is hooked up after Start, so a ready message that arrives before this line is
-        // never seen and the returned task would never complete. These handlers must stay
-        // registered before the process can report back.
+        // The handlers are hooked up before Start, so a ready message that arrives at once is
+        // still seen and the returned task completes.
         instance.OnReady += (_, _) => taskCompletionSource.SetResult(instance);
         // An initialization failure faults the task that GetOrStartAsync hands back, and
         // HandleDynamic then shuts the process down.
         instance.OnInitializationFailure += (_, args) => taskCompletionSource.SetException(new Exception(args.Message));
+        instance.Start();
 
         return taskCompletionSource.Task;
     }

@@ -71,6 +71,8 @@ public class ModellingTests
         var stats = (await _agent.Call(Search, "LoadCurrentSolutionMetadata", [], context)).GetProperty("argument");
         Assert.Equal((3, 1, 2), (stats.GetProperty("noOfElements").GetInt32(), stats.GetProperty("noOfAssociations").GetInt32(), stats.GetProperty("noOfPackages").GetInt32()));
         Assert.Equal("e0000000-0000-0000-0000-000000000003", Single(await Find(sln, "Purch")).GetProperty("elementId").GetString());
+        Assert.Equal("e0000000-0000-0000-0000-000000000003", Single(await Find(sln, "Purch (")).GetProperty("elementId").GetString());
+        Assert.Equal(0, (await Find(sln, "::")).GetArrayLength());
         var byId = Single(await Find(sln, Customer));
         Assert.Equal(("Customers", "square"), (byId.GetProperty("location").GetString(), byId.GetProperty("icon").GetProperty("source").GetString()));
         var usages = (await _agent.Call(Search, "FindUsagesOfType", [StringType, null], context)).GetProperty("argument");

@@ -55,6 +55,10 @@ namespace Mimedor.BralaVo.Agent.Migrations
                 // Single throws unless exactly one reference in the solution matches the
                 // application id.
                 solution.ApplicationReferences.Single(x => x.Id == application.Id).Name = application.Name;
+                // The old configuration is read from the application file before SaveAllChanges,
+                // so the legacy section is captured before the file is rewritten; it is null when
+                // that section is absent.
+                var oldDesigner = XmlSerializationHelper.LoadFromFile<ApplicationMigrationToV2_2_0Persistable>(application.AbsolutePath)?.Configuration;
                 // The location gains one "../" level, so "App/app.config" becomes
                 // "../App/app.config".
                 application.RelativeLocation = "../" + application.RelativeLocation;
@@ -188,10 +192,6 @@ namespace Mimedor.BralaVo.Agent.Migrations
                     }
                 }
                 
-                // The old configuration is read from the application file before SaveAllChanges,
-                // so the legacy section is captured before the file is rewritten; it is null when
-                // that section is absent.
-                var oldDesigner = XmlSerializationHelper.LoadFromFile<ApplicationMigrationToV2_2_0Persistable>(application.AbsolutePath)?.Configuration;
                 application.SaveAllChanges();
 
                 // Each of these three modules is updated to 3.0.0 only if it was already

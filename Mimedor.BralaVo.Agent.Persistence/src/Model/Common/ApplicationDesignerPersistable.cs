@@ -773,7 +773,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
                 template.Delete();
             }
 
-            NotifyTemplateOutputsUpdated();
+            NotifyTemplateOutputsUpdated(templateOutputSettings.SpecializationTypeId);
         }
         
         public void RemoveTemplateOutputs(ModuleConfigurationPersistable module)
@@ -800,13 +800,13 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common
                 element.Delete();
             }
 
-            NotifyTemplateOutputsUpdated();
+            NotifyTemplateOutputsUpdated(templateOutputSettings.SpecializationTypeId);
         }
 
-        private void NotifyTemplateOutputsUpdated()
+        private void NotifyTemplateOutputsUpdated(string templateOutputTypeId)
         {
             var unassignedTemplateOutputs = GetPackages()
-                .SelectMany(package => package.GetElementsOfType(this.OutputConfiguration.TemplateOutputTypeId)
+                .SelectMany(package => package.GetElementsOfType(templateOutputTypeId)
                     .Where(x => x.GetMetadata("status") == "unassigned")
                     .ToList()).ToList();
             DomainPublisher.Instance.Publish(new TemplateOutputsUpdatedEvent(Application.Id, this, unassignedTemplateOutputs)).Wait();

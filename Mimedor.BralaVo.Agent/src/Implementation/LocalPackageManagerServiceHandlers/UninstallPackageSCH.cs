@@ -52,9 +52,6 @@ public class UninstallPackageSCH
                     func: async () =>
                     {
                         var uninstalledModules = await _moduleInstallationManager.UninstallModule(applicationId, moduleId, details.RemoveDependencies, details.ForceUninstall);
-                        // Watching is switched back on after each module, not only at the end; the
-                        // finally block enables it again regardless.
-                        _fileWatcher.Enable();
                         return uninstalledModules.Select(x => ModuleIdentifierDTO.Create(x.Id, x.Version)).ToList();
                     },
                     onCompletionMessage: () => $"Uninstalled {moduleId} from {application.Name}");

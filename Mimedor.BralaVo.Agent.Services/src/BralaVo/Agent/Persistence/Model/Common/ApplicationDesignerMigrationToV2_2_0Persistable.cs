@@ -18,7 +18,7 @@ namespace Mimedor.BralaVo.Agent.Persistence.Model.Common;
 [XmlRoot("config")]
 public class ApplicationDesignerMigrationToV2_2_0Persistable : PersistableBase<ApplicationDesignerMigrationToV2_2_0Persistable>
 {
-    private ApplicationDesignerMigrationToV2_2_0Persistable _designer;
+    private ApplicationDesignerPersistable _designer;
     private IList<PackageModelPersistable> _prevPackages;
     private IList<PackageModelPersistable> _packages;
 
@@ -49,7 +49,7 @@ public class ApplicationDesignerMigrationToV2_2_0Persistable : PersistableBase<A
     public bool LoadStartPage { get; set; }
 
     [XmlIgnore]
-    public int DisplayOrder => Designer.DisplayOrder;
+    public int DisplayOrder => Designer.Order;
 
     [XmlElement("settings")]
     public DesignerSettingsPersistable PrimarySettings { get; set; }
@@ -78,7 +78,7 @@ public class ApplicationDesignerMigrationToV2_2_0Persistable : PersistableBase<A
     /// Loaded lazily once and cached; later changes to DesignerReference are ignored.
     /// </summary>
     [XmlIgnore]
-    public ApplicationDesignerMigrationToV2_2_0Persistable Designer => _designer ??= Load(PathInterop.Combine(DirectoryPath, DesignerReference.Path));
+    public ApplicationDesignerPersistable Designer => _designer ??= ApplicationDesignerPersistable.Load(PathInterop.Combine(DirectoryPath, DesignerReference.Path));
 
     public IList<PackageModelPersistable> GetPackages()
     {
