@@ -174,6 +174,46 @@ public class PackageTests : IDisposable
     }
 
     [Fact]
+    public async Task A_template_output_no_role_takes_is_left_unassigned_and_marks_its_designer_in_error()
+    {
+        var (sln, app) = await EmptyApplication();
+        var store = Path.Combine(_root, "Store");
+        var outputs = Path.Combine(store, "App", "Mimedor.Metadata", "Outputs");
+        void Write(string path, string text)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+            File.WriteAllText(path, text);
+        }
+        // An output designer whose settings name the template output type only by name, as
+        // designers without a templateOutputTypeId do.
+        Write(Path.Combine(store, ".mimedor", "modules", "Test.Outputs.1.0.0", "Test.Outputs.1.0.0.imodspec"),
+            """<package><id>Test.Outputs</id><version>1.0.0</version><index><entry type="designer-settings" id="outputs-settings" name="Outputs" location="Outputs.designer.settings" /></index></package>""");
+        Write(Path.Combine(store, ".mimedor", "modules", "Test.Outputs.1.0.0", "Outputs.designer.settings"),
+            """<settings version="3.1.0"><id>outputs-settings</id><name>Outputs</name><elementSettings><elementSetting specializationType="Role" specializationTypeId="role" /><elementSetting specializationType="Template Output" specializationTypeId="template-output" /></elementSettings></settings>""");
+        Write(Path.Combine(store, "App", "modules.config"), """<modules><module moduleId="Test.Outputs" version="1.0.0" /></modules>""");
+        Write(Path.Combine(outputs, "Outputs.designer.config"),
+            """<config><id>outputs</id><name>Outputs</name><outputConfiguration /><designerReferences><designerReference id="outputs-settings" name="Outputs" module="Test.Outputs" /></designerReferences><packageReferences><packageReference packageId="site"><path>Site/Site.pkg.config</path></packageReference></packageReferences></config>""");
+        Write(Path.Combine(outputs, "Site", "Site.pkg.config"), """<package id="site"><name>Site</name></package>""");
+        var config = Path.Combine(store, "App", "App.application.config");
+        File.WriteAllText(config, File.ReadAllText(config).Replace("<metadata />",
+            """<metadata><location id="outputs" name="Outputs" location="Mimedor.Metadata/Outputs/Outputs.designer.config" /></metadata>"""));
+        var status = new TaskCompletionSource<JsonElement>();
+        await using var hub = await _agent.ConnectHub();
+        hub.On<string, JsonElement>("Receive", (name, payload) =>
+        {
+            if (name == "DesignerErrorStatusChangedEvent") status.TrySetResult(payload);
+        });
+        await UseRepositories(sln, _repo);
+
+        await Install(AgentFixture.Context(sln, app), app, "Shop.Base", _repo);
+
+        // No role is named Domain or Default, so the Shop.Base.Entity output waits unassigned.
+        Assert.Contains("<name>Shop.Base.Entity</name>", File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(outputs, "Site", "Elements", "Template Output")))));
+        var changed = await status.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal(("outputs", true), (Text(changed, "designerId"), changed.GetProperty("hasErrors").GetBoolean()));
+    }
+
+    [Fact]
     public async Task A_module_whose_dependency_no_repository_holds_is_not_installed()
     {
         var (sln, app) = await EmptyApplication();
