@@ -156,6 +156,15 @@ public class AgentFixture : WebApplicationFactory<Program>
         }
         return headers;
     }
+
+    /// <summary>
+    /// Writes a file, making its folder first.
+    /// </summary>
+    public static void Write(string path, string text)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, text);
+    }
 }
 
 [CollectionDefinition("Agent")]

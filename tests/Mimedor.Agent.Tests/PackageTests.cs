@@ -179,21 +179,16 @@ public class PackageTests : IDisposable
         var (sln, app) = await EmptyApplication();
         var store = Path.Combine(_root, "Store");
         var outputs = Path.Combine(store, "App", "Mimedor.Metadata", "Outputs");
-        void Write(string path, string text)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-            File.WriteAllText(path, text);
-        }
         // An output designer whose settings name the template output type only by name, as
         // designers without a templateOutputTypeId do.
-        Write(Path.Combine(store, ".mimedor", "modules", "Test.Outputs.1.0.0", "Test.Outputs.1.0.0.imodspec"),
+        AgentFixture.Write(Path.Combine(store, ".mimedor", "modules", "Test.Outputs.1.0.0", "Test.Outputs.1.0.0.imodspec"),
             """<package><id>Test.Outputs</id><version>1.0.0</version><index><entry type="designer-settings" id="outputs-settings" name="Outputs" location="Outputs.designer.settings" /></index></package>""");
-        Write(Path.Combine(store, ".mimedor", "modules", "Test.Outputs.1.0.0", "Outputs.designer.settings"),
+        AgentFixture.Write(Path.Combine(store, ".mimedor", "modules", "Test.Outputs.1.0.0", "Outputs.designer.settings"),
             """<settings version="3.1.0"><id>outputs-settings</id><name>Outputs</name><elementSettings><elementSetting specializationType="Role" specializationTypeId="role" /><elementSetting specializationType="Template Output" specializationTypeId="template-output" /></elementSettings></settings>""");
-        Write(Path.Combine(store, "App", "modules.config"), """<modules><module moduleId="Test.Outputs" version="1.0.0" /></modules>""");
-        Write(Path.Combine(outputs, "Outputs.designer.config"),
+        AgentFixture.Write(Path.Combine(store, "App", "modules.config"), """<modules><module moduleId="Test.Outputs" version="1.0.0" /></modules>""");
+        AgentFixture.Write(Path.Combine(outputs, "Outputs.designer.config"),
             """<config><id>outputs</id><name>Outputs</name><outputConfiguration /><designerReferences><designerReference id="outputs-settings" name="Outputs" module="Test.Outputs" /></designerReferences><packageReferences><packageReference packageId="site"><path>Site/Site.pkg.config</path></packageReference></packageReferences></config>""");
-        Write(Path.Combine(outputs, "Site", "Site.pkg.config"), """<package id="site"><name>Site</name></package>""");
+        AgentFixture.Write(Path.Combine(outputs, "Site", "Site.pkg.config"), """<package id="site"><name>Site</name></package>""");
         var config = Path.Combine(store, "App", "App.application.config");
         File.WriteAllText(config, File.ReadAllText(config).Replace("<metadata />",
             """<metadata><location id="outputs" name="Outputs" location="Mimedor.Metadata/Outputs/Outputs.designer.config" /></metadata>"""));

@@ -187,10 +187,10 @@ public class SolutionTests : IDisposable
         var dir = Dir();
         var (sln, alpha, path) = await NewApplication(dir, "Alpha");
         Domain($"{dir}/Alpha", alpha, "Alpha.Domain");
-        Write($"{dir}/Alpha/Mimedor.Metadata/Domain/Alpha.Domain/Elements/Customer.xml", "<class id=\"el-1\" type=\"Class\" typeId=\"class\"><name>Customer</name><parentFolderId>Alpha.Domain</parentFolderId><packageId>Alpha.Domain</packageId></class>");
-        Write($"{dir}/Alpha/.mimedor/output-log.xml", "<outputLog><files><file relativePath=\"Api/Program.cs\"><models><model id=\"el-1\" locationType=\"Line\" locationValue=\"3\" /></models></file>" +
+        AgentFixture.Write($"{dir}/Alpha/Mimedor.Metadata/Domain/Alpha.Domain/Elements/Customer.xml", "<class id=\"el-1\" type=\"Class\" typeId=\"class\"><name>Customer</name><parentFolderId>Alpha.Domain</parentFolderId><packageId>Alpha.Domain</packageId></class>");
+        AgentFixture.Write($"{dir}/Alpha/.mimedor/output-log.xml", "<outputLog><files><file relativePath=\"Api/Program.cs\"><models><model id=\"el-1\" locationType=\"Line\" locationValue=\"3\" /></models></file>" +
             "<file relativePath=\"Api/Gone.cs\" /></files></outputLog>");
-        Write($"{dir}/out/Api/Program.cs", "class Program {}");
+        AgentFixture.Write($"{dir}/out/Api/Program.cs", "class Program {}");
 
         var correlation = (await _agent.Call("ModelerManagementServiceNodeIpcProxy", "GetMetadataOutputFileCorrelations", [alpha], AgentFixture.Context(sln))).GetProperty("result").GetProperty("items").EnumerateArray().Single();
         Assert.Equal(("el-1", $"{dir}/out/Api/Program.cs"), (correlation.GetProperty("modelId").GetString(), correlation.GetProperty("files")[0].GetProperty("absolutePath").GetString()));
@@ -235,10 +235,10 @@ public class SolutionTests : IDisposable
     {
         Patch($"{appDir}/{Path.GetFileName(appDir)}.application.config", "<metadata />",
             "<metadata><location id=\"dsg\" name=\"Domain\" location=\"Mimedor.Metadata/Domain/Domain.designer.config\" /></metadata>");
-        Write($"{appDir}/Mimedor.Metadata/Domain/Domain.designer.config", "<config><id>dsg</id><name>Domain</name><packageReferences>" +
+        AgentFixture.Write($"{appDir}/Mimedor.Metadata/Domain/Domain.designer.config", "<config><id>dsg</id><name>Domain</name><packageReferences>" +
             $"<packageReference packageId=\"{package}\" include=\"{package}\"><path>{package}/{package}.pkg.config</path></packageReference></packageReferences></config>");
         var file = $"{appDir}/Mimedor.Metadata/Domain/{package}/{package}.pkg.config";
-        Write(file, $"<package id=\"{package}\" type=\"Domain Package\" typeId=\"domain\"><applicationId>{appId}</applicationId><designerId>dsg</designerId>" +
+        AgentFixture.Write(file, $"<package id=\"{package}\" type=\"Domain Package\" typeId=\"domain\"><applicationId>{appId}</applicationId><designerId>dsg</designerId>" +
             $"<name>{package}</name><references>{references}</references></package>");
         return file;
     }
@@ -251,15 +251,9 @@ public class SolutionTests : IDisposable
         var dir = Dir();
         foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
         {
-            Write(Path.Combine(dir, Path.GetRelativePath(source, file)), File.ReadAllText(file));
+            AgentFixture.Write(Path.Combine(dir, Path.GetRelativePath(source, file)), File.ReadAllText(file));
         }
         return dir;
-    }
-
-    private static void Write(string path, string text)
-    {
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        File.WriteAllText(path, text);
     }
 
     private static void Patch(string path, string from, string to) => File.WriteAllText(path, File.ReadAllText(path).Replace(from, to));
